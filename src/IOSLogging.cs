@@ -1,0 +1,9 @@
+using MELLENIA.Analytics.CrashLogging;
+using UnityEngine;
+
+
+/// <summary>
+/// This class has no members of its own.
+/// </summary>
+public class IOSLogging : MonoBehaviour {
+}

@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace MELLENIA.LocalizationModule
+{
+    [Serializable]
+    public class LocalizationResponceScriptData
+    {
+        public List<LocalizedString> localizations;
+    }
+}

@@ -1,0 +1,59 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace MELLENIA.Social.Gamecenter
+{
+  /// <summary>
+  /// One leaderboard entry, built from one element of the list the module loads.
+  /// </summary>
+  public class GameCenterLeaderboard
+  {
+    private string identifier;
+    private string title;
+
+    public GameCenterLeaderboard(Dictionary<string, object> initDict)
+    {
+      Init(initDict);
+    }
+
+    public string Identifier
+    {
+      get { return identifier; }
+    }
+    
+    public string Title
+    {
+      get { return title; }
+    }
+
+    public void Init(Dictionary<string, object> initDict)
+    {
+      if (initDict == null)
+      {
+        return;
+      }
+
+      if (initDict.ContainsKey("identifier"))
+      {
+        identifier = (string) initDict["identifier"];
+      }
+
+      // When both keys are present, groupIdentifier is read second and replaces identifier.
+      if (initDict.ContainsKey("groupIdentifier"))
+      {
+        identifier = (string) initDict["groupIdentifier"];
+      }
+      
+      if (initDict.ContainsKey("title"))
+      {
+        title = (string) initDict["title"];
+      }
+    }
+
+    public string Description()
+    {
+      return "Leaderboard < identifier : " + (!string.IsNullOrEmpty(identifier) ? identifier : "-") +
+             ", title : " + (!string.IsNullOrEmpty(title) ? title : "-") + ">";
+    }
+  }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace MELLENIA.Utils
+{
+    public class EnumFlagsAttribute : PropertyAttribute
+    {
+        public EnumFlagsAttribute() { }
+    }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+using MELLENIA.GUI;
+using MELLENIA.Cache;
+using MELLENIA.Constants;
+using MELLENIA.Utils;
+using MELLENIA.PlayerProfile;
+using MELLENIA.Analytics;
+using MELLENIA.Analytics.SSO;
+using MELLENIA.Analytics.Util;
+
+/// <summary>
+/// This singleton declares no members of its own.
+/// </summary>
+public class MusicKitPlugin : UnitySingleton<MusicKitPlugin> {
+}

@@ -1,0 +1,11 @@
+using MELLENIA.Frameworks.PerformanceTest;
+using MELLENIA.Utils;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Has no members, so attaching it adds no behaviour.
+/// </summary>
+public class UIButtonClicker : MonoBehaviour
+{
+}
