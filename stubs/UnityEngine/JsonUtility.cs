@@ -1,0 +1,62 @@
+// Stand-in for the Unity engine (JsonUtility), written from the game's callers: Unity's field rules
+// (public and [SerializeField] fields, no properties, no dictionaries, [NonSerialized] skipped, nested types
+// need [Serializable], missing keys keep the initialisers) on top of Newtonsoft.Json.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+
+namespace UnityEngine
+{
+    public static class JsonUtility
+    {
+        internal static readonly JsonSerializerSettings Settings = new JsonSerializerSettings
+        {
+            ContractResolver = new UnityFieldResolver(),
+            ObjectCreationHandling = ObjectCreationHandling.Replace,
+            MissingMemberHandling = MissingMemberHandling.Ignore,
+            ReferenceLoopHandling = ReferenceLoopHandling.Ignore
+        };
+
+        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
+
+        public static object FromJson(string json, Type type)
+        {
+            if (string.IsNullOrEmpty(json)) return null;
+            return JsonConvert.DeserializeObject(json, type, Settings);
+        }
+
+        public static string ToJson(object obj) => ToJson(obj, false);
+
+        public static string ToJson(object obj, bool prettyPrint)
+        {
+            if (obj == null) return "";
+            return JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, Settings);
+        }
+    }
+
+    internal sealed class UnityFieldResolver : DefaultContractResolver
+    {
+        protected override List<MemberInfo> GetSerializableMembers(Type objectType)
+        {
+            if (SerializedFields.IsEngineType(objectType)) return base.GetSerializableMembers(objectType);
+            return SerializedFields.Of(objectType)
+                .Where(f => SerializedFields.IsSerializable(f.FieldType) && !typeof(Object).IsAssignableFrom(f.FieldType))
+                .Cast<MemberInfo>().ToList();
+        }
+
+        protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+        {
+            JsonProperty property = base.CreateProperty(member, memberSerialization);
+            if (member is FieldInfo && !SerializedFields.IsEngineType(member.DeclaringType))
+            {
+                property.PropertyName = member.Name;
+                property.Readable = true;
+                property.Writable = true;
+            }
+            return property;
+        }
+    }
+}
