@@ -1,6 +1,6 @@
 // Stands in for the GCM Android push plugin as PushProviderAndriod, MELLENIAContentProvider and SocialProvider call
 // it: keeps the callbacks, but no push service is here, so nothing registers; GetDeviceLocalization gives the
-// device's language ("en", "de" ...) from the current UI culture; ShareTextData logs the text.
+// device's language ("en", "de" ...) from the current UI culture ("en" when none is set); ShareTextData logs the text.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -22,7 +22,11 @@ public static class GCM
     public static void Register(params string[] senderIds) =>
         Debug.Log("[GCM stand-in] no push service: not registered for " + string.Join(", ", senderIds));
 
-    public static string GetDeviceLocalization() => CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
+    public static string GetDeviceLocalization()
+    {
+        var culture = CultureInfo.CurrentUICulture;
+        return culture.Equals(CultureInfo.InvariantCulture) ? "en" : culture.TwoLetterISOLanguageName;
+    }
 
     public static void ShareTextData(string body, string subject) => Debug.Log("[GCM stand-in] share \"" + subject + "\": " + body);
 }
