@@ -65,10 +65,10 @@ namespace UnityEngine
         {
             string ext = Path.GetExtension(file).ToLowerInvariant();
             Object asset = null;
-            if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) || typeof(ScriptableObject).IsAssignableFrom(type))
+            if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
                 if (ext != ".json") return null;
-                asset = PlainAsset.LoadPrefab(File.ReadAllText(file), type);
+                asset = PlainAsset.LoadPrefab(File.ReadAllText(file), type, name);
             }
             else if (type.IsAssignableFrom(typeof(TextAsset)) && (ext == ".json" || ext == ".txt" || ext == ".bytes"))
                 asset = new TextAsset(File.ReadAllBytes(file));
@@ -82,7 +82,7 @@ namespace UnityEngine
             }
             else if (type.IsAssignableFrom(typeof(AudioClip)) && ext == ".wav")
                 asset = WavFile.Decode(File.ReadAllBytes(file), name);
-            if (asset != null) asset.name = name;
+            if (asset != null && !(asset is Component)) asset.name = name;
             return asset;
         }
     }

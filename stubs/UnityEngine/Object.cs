@@ -159,6 +159,8 @@ namespace UnityEngine
                 if (!(transformRef is RectTransform)) ReplaceTransform(new RectTransform());
                 return transformRef;
             }
+            foreach (RequireComponent required in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+                if (required.m_Type0 != null && GetComponent(required.m_Type0) == null) AddComponent(required.m_Type0);
             var component = (Component)Activator.CreateInstance(componentType, true);
             component.go = this;
             components.Add(component);
