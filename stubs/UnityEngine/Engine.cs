@@ -517,6 +517,8 @@ namespace UnityEngine
             destroyQueue.Clear();
             delayedDestroys.Clear();
             focusSent = false;
+            Tick = null;
+            SceneManagement.SceneManager.Reset();
             Time.Reset();
             Input.Reset();
             Application.targetFrameRate = -1;

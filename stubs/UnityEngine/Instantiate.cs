@@ -43,8 +43,9 @@ namespace UnityEngine
 
         internal static bool IsList(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
 
-        // Types the game's serialization carries: primitives, strings, enums, engine objects and values,
-        // arrays and lists of them, and [Serializable] classes/structs of the game.
+        // Types the game's serialization carries: primitives, strings, enums, engine objects, values and classes
+        // (a UnityEvent is copied, its runtime listeners are not), arrays and lists of them, and [Serializable]
+        // classes/structs of the game.
         internal static bool IsSerializable(Type t)
         {
             if (t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal)) return true;
@@ -52,6 +53,7 @@ namespace UnityEngine
             if (t.IsArray) return t.GetArrayRank() == 1 && IsSerializable(t.GetElementType());
             if (IsList(t)) return IsSerializable(t.GetGenericArguments()[0]);
             if (typeof(Delegate).IsAssignableFrom(t) || t.IsAbstract || t.IsInterface) return false;
+            if (IsEngineType(t)) return true;
             if (t.Assembly == typeof(object).Assembly || t.IsGenericType && !IsEngineType(t)) return false;
             return t.IsSerializable;
         }

@@ -16,7 +16,7 @@ namespace UnityEngine
             if (routine == null) throw new NullReferenceException("routine is null");
             if (go != null && !go.activeInHierarchy)
             {
-                Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+                Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
                 return null;
             }
             return Engine.StartCoroutine(this, routine);

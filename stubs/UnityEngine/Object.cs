@@ -407,6 +407,9 @@ namespace UnityEngine
         {
             get
             {
+                // A root canvas covers the screen.
+                if (!(parentRef is RectTransform) && go.GetComponent<Canvas>() != null)
+                    return new Rect(-Screen.width / 2f, -Screen.height / 2f, Screen.width, Screen.height);
                 Vector2 ps = ParentSize;
                 float w = sizeDelta.x + ps.x * (anchorMax.x - anchorMin.x);
                 float h = sizeDelta.y + ps.y * (anchorMax.y - anchorMin.y);

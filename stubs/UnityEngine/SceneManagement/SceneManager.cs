@@ -16,6 +16,8 @@ namespace UnityEngine.SceneManagement
 
         public static Scene GetActiveScene() => new Scene { sceneName = active };
 
+        internal static void Reset() => active = "";
+
         public static void LoadScene(string sceneName)
         {
             Engine.UnloadScene();
