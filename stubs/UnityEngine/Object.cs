@@ -159,6 +159,8 @@ namespace UnityEngine
                 if (!(transformRef is RectTransform)) ReplaceTransform(new RectTransform());
                 return transformRef;
             }
+            foreach (RequireComponent required in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+                if (required.m_Type0 != null && GetComponent(required.m_Type0) == null) AddComponent(required.m_Type0);
             var component = (Component)Activator.CreateInstance(componentType, true);
             component.go = this;
             components.Add(component);
@@ -405,6 +407,9 @@ namespace UnityEngine
         {
             get
             {
+                // A root canvas covers the screen.
+                if (!(parentRef is RectTransform) && go.GetComponent<Canvas>() != null)
+                    return new Rect(-Screen.width / 2f, -Screen.height / 2f, Screen.width, Screen.height);
                 Vector2 ps = ParentSize;
                 float w = sizeDelta.x + ps.x * (anchorMax.x - anchorMin.x);
                 float h = sizeDelta.y + ps.y * (anchorMax.y - anchorMin.y);
