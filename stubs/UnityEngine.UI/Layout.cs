@@ -5,6 +5,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    [RequireComponent(typeof(RectTransform))]
     public class ScrollRect : UIBehaviour
     {
         [SerializeField] RectTransform m_Content;
@@ -24,6 +25,7 @@ namespace UnityEngine.UI
         public float verticalNormalizedPosition { get => m_VerticalNormalizedPosition; set => m_VerticalNormalizedPosition = value; }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class AspectRatioFitter : UIBehaviour
     {
         public enum AspectMode { None, WidthControlsHeight, HeightControlsWidth, FitInParent, EnvelopeParent }
@@ -35,6 +37,7 @@ namespace UnityEngine.UI
         public float aspectRatio { get => m_AspectRatio; set => m_AspectRatio = value; }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public abstract class LayoutGroup : UIBehaviour
     {
         public abstract void SetLayoutHorizontal();
@@ -88,6 +91,7 @@ namespace UnityEngine.UI
         public override void SetLayoutVertical() => Place(1);
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class ContentSizeFitter : UIBehaviour
     {
         public enum FitMode { Unconstrained, MinSize, PreferredSize }

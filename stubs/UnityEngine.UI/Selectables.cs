@@ -32,6 +32,7 @@ namespace UnityEngine.UI
         }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class Toggle : Selectable, IPointerClickHandler
     {
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
@@ -58,6 +59,7 @@ namespace UnityEngine.UI
         }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class Slider : Selectable
     {
         [Serializable] public class SliderEvent : UnityEvent<float> { }
@@ -89,6 +91,7 @@ namespace UnityEngine.UI
         }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class Dropdown : Selectable
     {
         [Serializable]
