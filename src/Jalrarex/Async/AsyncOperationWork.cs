@@ -1,0 +1,4 @@
+namespace Jalrarex.Async
+{
+	public delegate void AsyncOperationWork(IAsyncOperationHandle handle);
+}

@@ -1,0 +1,7 @@
+namespace Jalrarex.Async
+{
+	public interface IResultAsyncOperation : IAsyncOperation
+	{
+		object Result { get; }
+	}
+}

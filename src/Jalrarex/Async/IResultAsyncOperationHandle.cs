@@ -1,0 +1,7 @@
+namespace Jalrarex.Async
+{
+	public interface IResultAsyncOperationHandle : IAsyncOperationHandle
+	{
+		void Complete(object result);
+	}
+}

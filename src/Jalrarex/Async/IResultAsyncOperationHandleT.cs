@@ -1,0 +1,7 @@
+namespace Jalrarex.Async
+{
+	public interface IResultAsyncOperationHandle<T> : IResultAsyncOperationHandle
+	{
+		void Complete(T result);
+	}
+}

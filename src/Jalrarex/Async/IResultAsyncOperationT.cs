@@ -1,0 +1,7 @@
+namespace Jalrarex.Async
+{
+	public interface IResultAsyncOperation<T> : IResultAsyncOperation
+	{
+		new T Result { get; }
+	}
+}

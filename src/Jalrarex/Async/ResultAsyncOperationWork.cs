@@ -1,0 +1,4 @@
+namespace Jalrarex.Async
+{
+	public delegate void ResultAsyncOperationWork(IResultAsyncOperationHandle handle);
+}

@@ -1,0 +1,7 @@
+namespace Jalrarex.Media.Images.Png
+{
+    public interface IChunkReader
+    {
+        string ChunkName { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Jalrarex.Media.Images.Png
+{
+    public interface IChunkWriter
+    {
+        string ChunkName { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Jalrarex.Media.Images.Png
+{
+    public interface IScanlineFilterSelector
+    {
+        IScanlineFilter Select(byte type);
+    }
+}

@@ -1,0 +1,7 @@
+using System.Collections;
+using Jalrarex.Async;
+
+namespace Jalrarex.Unity
+{
+    public delegate IEnumerator ResultAsyncOperationRoutine<T>(IResultAsyncOperationHandle<T> handle);
+}

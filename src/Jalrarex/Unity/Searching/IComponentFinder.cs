@@ -1,0 +1,7 @@
+namespace Jalrarex.Unity.Searching
+{
+    public interface IComponentFinder<T> : IFinder
+    {
+        new T Current { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Jalrarex.Unity.Searching
+{
+    public interface IFinder
+    {
+        object Current { get; }
+
+        bool Next();
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Jalrarex.Unity.Searching
+{
+    public interface IObjectFinder : IFinder
+    {
+        new Transform Current { get; }
+    }
+}
