@@ -67,7 +67,7 @@ public static AesEncrypter Aes256(byte[] key) {
 		KeySize = Aes256KeySize,
 		BlockSize = Aes256BlockSize,
 		Mode = CipherMode.CBC,
-		Padding = PaddingMode.Zeros,
+		Padding = PaddingMode.PKCS7,
 		IV = Aes256EmptyInitializationVector,
 		Key = key
 	};
