@@ -118,7 +118,7 @@ stopwatchMainWhile.Start();
 	while (errorException == null) {
 
 stopwatch0.Start();
-		var readAsyncOperation = Async.AsyncOperation.ExecuteThreaded<int>(__handle => ReadSamples(reader, buffer, 0, buffer.Length, __handle));
+		var readAsyncOperation = Async.AsyncOperation.ExecuteThreaded<int>(__handle => ReadSamples(reader, buffer, 0, buffer.Length, __handle), null, null);
 		var pendingAbort = false;
 stopwatch0.Stop();
 stopwatch1.Start();
@@ -256,7 +256,7 @@ private static IEnumerator WriteAudioClip(AudioClip audioClip, Stream stream, us
 			continue;
 		}
 
-		var writeAsyncOperation = Async.AsyncOperation.ExecuteThreaded(__handle => WriteSamples(writer, buffer, 0, samplesToWrite, __handle));
+		var writeAsyncOperation = Async.AsyncOperation.ExecuteThreaded(new Async.AsyncOperationWork(__handle => WriteSamples(writer, buffer, 0, samplesToWrite, __handle)), null, null);
 		var pendingAbort = false;
 		
 		while (!writeAsyncOperation.IsCompleted) {
@@ -308,7 +308,7 @@ public static Async.IAsyncOperation WriteWavAsync(AudioClip audioClip, Stream st
 		throw new InvalidOperationException();
 
 	return coroutineHost.ExecuteAsync(
-		handle => WriteAudioClip(audioClip, stream, bitsPerSample, handle),
+		new Unity.AsyncOperationRoutine(handle => WriteAudioClip(audioClip, stream, bitsPerSample, handle)),
 		asyncState
 	);
 }
