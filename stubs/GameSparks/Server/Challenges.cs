@@ -1,0 +1,210 @@
+// Part of the in-process stand-in for the game's GameSparks server (not vendor code): head-to-head
+// challenges ("h2h"), one file each, and the real-time room data. The server stores what the
+// clients send; the outcome is only the comparison of the two scores they sent. Each change is
+// raised to the other player as a Challenge*Message.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using GameSparks.Core;
+
+namespace GameSparks.StandIn
+{
+    using Doc = Dictionary<string, object>;
+
+    internal partial class Server
+    {
+        static Doc Who(Doc p) => new Doc { { "id", Str(p, "userId") }, { "name", Str(p, "displayName") } };
+        static string ChallengerId(Doc c) => Str(Obj(c, "challenger"), "id");
+        static string ChallengedId(Doc c) => List(c, "challenged").OfType<Doc>().Select(x => Str(x, "id")).FirstOrDefault();
+
+        void Raise(string toId, string messageClass, Doc challenge, string message = null) =>
+            _store.Post(toId, new Doc
+            {
+                { "@class", messageClass }, { "challenge", challenge }, { "message", message },
+                { "title", messageClass }, { "summary", messageClass }, { "who", ChallengerId(challenge) },
+            });
+
+        Doc CreateChallenge(GSRequest r, Doc me)
+        {
+            var opponent = Player(r.GetString("uid"));
+            if (opponent == null || Str(opponent, "userId") == Str(me, "userId")) return Error("uid", "INVALID");
+            var id = Guid.NewGuid().ToString("N");
+            var challenge = new Doc
+            {
+                { "challengeId", id }, { "shortCode", "h2h" }, { "state", "ISSUED" }, { "created", Now() },
+                { "challenger", Who(me) }, { "challenged", new List<object> { Who(opponent) } },
+                { "scriptData", new Doc
+                    {
+                        { "gameData", r.GetString("gameData") }, { "bundleId", r.GetString("bundleId") }, { "level", r.GetNumber("level") ?? 0 },
+                        { "playerOneScores", r.GetNumber("playerOneScores") ?? 0 }, { "customMatchState", r.GetString("customMatchState") },
+                        { "skippedUids", new List<object>() },
+                    } },
+            };
+            _store.Write("challenges", id, challenge);
+            Raise(Str(opponent, "userId"), "ChallengeIssuedMessage", challenge);
+            return Ok(new Doc { { "challengeInstanceId", id } });
+        }
+
+        Doc ListChallenges(GSRequest r, Doc me)
+        {
+            var myId = Str(me, "userId");
+            var states = r.GetStringList("states") ?? new List<string>();
+            var list = _store.All("challenges")
+                .Where(c => Str(c, "shortCode") == (r.GetString("shortCode") ?? "h2h"))
+                .Where(c => ChallengerId(c) == myId || ChallengedId(c) == myId)
+                .Where(c => !List(Obj(c, "scriptData"), "skippedUids").Contains(myId))
+                .Where(c => states.Count == 0 || states.Contains(Str(c, "state"))
+                            || (states.Contains("RECEIVED") && Str(c, "state") == "ISSUED" && ChallengedId(c) == myId))
+                .OrderByDescending(c => Num(c, "created"))
+                .Take((int)(r.GetNumber("entryCount") ?? 50))
+                .Cast<object>().ToList();
+            return new Doc { { "challengeInstances", list }, { "scriptData", new Doc() } };
+        }
+
+        Doc Challenge(string id, Doc me, out Doc challenge)
+        {
+            challenge = id == null ? null : _store.Read("challenges", id);
+            var myId = Str(me, "userId");
+            if (challenge == null || (ChallengerId(challenge) != myId && ChallengedId(challenge) != myId))
+                return Error("challengeInstanceId", "INVALID");
+            return null;
+        }
+
+        string Other(Doc challenge, Doc me) => ChallengerId(challenge) == Str(me, "userId") ? ChallengedId(challenge) : ChallengerId(challenge);
+
+        Doc AcceptChallenge(GSRequest r, Doc me)
+        {
+            var error = Challenge(r.GetString("challengeInstanceId"), me, out var c);
+            if (error != null) return error;
+            if (Str(c, "state") != "ISSUED" || ChallengedId(c) != Str(me, "userId")) return Error("challengeInstanceId", "NOT_ISSUED");
+            c["state"] = "RUNNING";
+            _store.Write("challenges", Str(c, "challengeId"), c);
+            Raise(ChallengerId(c), "ChallengeAcceptedMessage", c);
+            Raise(ChallengerId(c), "ChallengeStartedMessage", c);
+            return Ok();
+        }
+
+        Doc ChatOnChallenge(GSRequest r, Doc me)
+        {
+            var error = Challenge(r.GetString("challengeInstanceId"), me, out var c);
+            if (error != null) return error;
+            Raise(Other(c, me), "ChallengeChatMessage", c, r.GetString("message"));
+            return Ok();
+        }
+
+        /// <summary>The challenged player's scores: the challenge completes, and each side is told the outcome of
+        /// comparing the two scores the clients sent.</summary>
+        Doc SetScores(GSRequest r, Doc me)
+        {
+            var error = Challenge(r.GetString("challengeInstanceId"), me, out var c);
+            if (error != null) return error;
+            var sd = Obj(c, "scriptData");
+            sd["playerTwoScores"] = r.GetNumber("playerTwoScores") ?? 0;
+            if (r.GetString("gameData") != null) sd["gameData"] = r.GetString("gameData");
+            sd["customMatchState"] = "P2_PLAYED";
+            c["state"] = "COMPLETE";
+            _store.Write("challenges", Str(c, "challengeId"), c);
+            long one = Num(sd, "playerOneScores"), two = Num(sd, "playerTwoScores");
+            string challenger = ChallengerId(c), challenged = ChallengedId(c);
+            if (one == two) { Raise(challenger, "ChallengeDrawnMessage", c); Raise(challenged, "ChallengeDrawnMessage", c); }
+            else
+            {
+                Raise(one > two ? challenger : challenged, "ChallengeWonMessage", c);
+                Raise(one > two ? challenged : challenger, "ChallengeLostMessage", c);
+            }
+            return Ok();
+        }
+
+        Doc ChallengeEvent(string eventKey, GSRequest r, Doc me)
+        {
+            var error = Challenge(r.GetString("challengeInstanceId") ?? r.GetString("challengeId"), me, out var c);
+            if (error != null) return error;
+            var sd = Obj(c, "scriptData");
+            var myId = Str(me, "userId");
+            switch (eventKey)
+            {
+                case "seenChallengeResult":
+                case "declineAcknowledge":
+                    var seen = List(sd, "seenBy");
+                    if (!seen.Contains(myId)) seen.Add(myId);
+                    break;
+                case "hideChallenge":
+                    var skipped = List(sd, "skippedUids");
+                    if (!skipped.Contains(myId)) skipped.Add(myId);
+                    break;
+                case "setCustomMatchState": sd["customMatchState"] = r.GetString("customMatchState"); break;
+                case "updateChallenge": sd["gameData"] = r.GetString("gameData"); break;
+                case "declineChallenge":
+                    c["state"] = "DECLINED";
+                    sd["customMatchState"] = "P2_DECLINE";
+                    Raise(ChallengerId(c), "ChallengeDeclinedMessage", c);
+                    break;
+            }
+            _store.Write("challenges", Str(c, "challengeId"), c);
+            return Ok();
+        }
+
+        // ---- real-time rooms ("pokerRoom"): the stand-in plays the invited side -------------
+
+        Doc PokerRoom(string eventKey, GSRequest r, Doc me)
+        {
+            var myId = Str(me, "userId");
+            switch (eventKey)
+            {
+                case "pokerRoomSendInvite":
+                    me["invited"] = r.GetString("uid");
+                    Script(r.GetString("uid"), "pokerRoomInvitation", new Doc { { "inviter", myId }, { "bundleId", r.GetString("bundleId") } });
+                    return Ok();
+                case "pokerRoomDeclineInvite":
+                    if (r.GetString("uid") != null) Script(r.GetString("uid"), "pokerRoomInviteDeclined", new Doc { { "inviter", r.GetString("uid") }, { "uid", myId } });
+                    return Ok();
+                case "pokerRoomSetData":
+                {
+                    var data = Attr(r, "data") as Doc;
+                    var name = r.GetString("name");
+                    if (data == null || name == null) return Error("data", "INVALID");
+                    // The valid track's short code of each round, which the clients load.
+                    data["downloadableCodes"] = List(data, "quiz").OfType<Doc>().Select(q =>
+                    {
+                        var tracks = List(q, "tracks").OfType<Doc>().ToList();
+                        var valid = (int)Num(q, "validTrack");
+                        return (object)(valid >= 0 && valid < tracks.Count ? Str(tracks[valid], "shortCode") : null);
+                    }).ToList();
+                    _store.Write("rooms", name, data);
+                    Script(myId, "pokerRoomDataInited", new Doc { { "name", name } });
+                    return Ok();
+                }
+                case "pokerRoomGetData":
+                {
+                    var data = _store.Read("rooms", r.GetString("name") ?? "");
+                    return data == null ? Error("name", "INVALID") : Ok(data);
+                }
+            }
+            return Error("eventKey", "INVALID");
+        }
+
+        public Doc Room(string name) => _store.Locked(() => _store.Read("rooms", name ?? ""));
+
+        /// <summary>Matchmaking in the inviter's group: matched at once with the other side (the invited player when
+        /// this one invited, else the inviter), which the stand-in plays.</summary>
+        Doc Matchmaking(GSRequest r, Doc me)
+        {
+            if (r.GetString("action") == "cancel") return Ok();
+            var myId = Str(me, "userId");
+            var group = r.GetString("matchGroup");
+            var other = group == myId ? Str(me, "invited") : group;
+            if (Player(other) == null)
+            {
+                _store.Post(myId, new Doc { { "@class", "MatchNotFoundMessage" }, { "matchGroup", group }, { "title", "" }, { "summary", "" } });
+                return Ok();
+            }
+            _store.Post(myId, new Doc
+            {
+                { "@class", "MatchFoundMessage" }, { "matchId", Guid.NewGuid().ToString("N") }, { "matchGroup", group },
+                { "matchShortCode", r.GetString("matchShortCode") }, { "title", "" }, { "summary", "" },
+                { "participants", new List<object> { new Doc { { "id", myId }, { "peerId", 1L } }, new Doc { { "id", other }, { "peerId", 2L } } } },
+            });
+            return Ok();
+        }
+    }
+}
