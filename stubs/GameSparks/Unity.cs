@@ -1,2 +1,0 @@
-// The GameSparks client SDK's Unity namespace, which the game names in using lines.
-namespace GameSparks.Unity { }
