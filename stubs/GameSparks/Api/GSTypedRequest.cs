@@ -48,6 +48,5 @@ namespace GameSparks.Api.Requests
         public GSData Errors => response.GetGSData("error");
         public bool HasErrors => response.ContainsKey("error");
         public GSData ScriptData => response.GetGSData("scriptData");
-        public GSData BaseData => response;
     }
 }

@@ -15,7 +15,6 @@ namespace GameSparks.Api.Messages
         public string JSONString => data.JSON;
         public string Title => data.GetString("title");
         public string Summary => data.GetString("summary");
-        public string MessageId => data.GetString("messageId");
 
         static readonly Dictionary<string, Action<GSData>> Raisers = new Dictionary<string, Action<GSData>>
         {
@@ -51,7 +50,6 @@ namespace GameSparks.Api.Messages
         protected GSChallengeMessage(GSData d) : base(d) { }
         public ListChallengeResponse._Challenge Challenge => new ListChallengeResponse._Challenge(data.GetGSData("challenge"));
         public string Message => data.GetString("message");
-        public string Who => data.GetString("who");
     }
 
     public class ChallengeAcceptedMessage : GSChallengeMessage { public static Action<ChallengeAcceptedMessage> Listener; public ChallengeAcceptedMessage(GSData d) : base(d) { } }
@@ -68,8 +66,7 @@ namespace GameSparks.Api.Messages
         public static Action<MatchFoundMessage> Listener;
         public MatchFoundMessage(GSData d) : base(d) { }
         public string MatchId => data.GetString("matchId");
-        public string MatchGroup => data.GetString("matchGroup");
-        public List<GSData> Participants => data.GetGSDataList("participants");
+        internal List<GSData> Participants => data.GetGSDataList("participants");
     }
 
     public class MatchNotFoundMessage : GSMessage

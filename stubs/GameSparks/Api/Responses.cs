@@ -21,14 +21,12 @@ namespace GameSparks.Api.Responses
         public AuthenticationResponse(GSData d) : base(d) { }
         public string UserId => response.GetString("userId");
         public bool? NewPlayer => response.GetBoolean("newPlayer");
-        public string DisplayName => response.GetString("displayName");
     }
 
     public class AccountDetailsResponse : GSTypedResponse
     {
         public AccountDetailsResponse(GSData d) : base(d) { }
         public string UserId => response.GetString("userId");
-        public string DisplayName => response.GetString("displayName");
         public GSData ExternalIds => response.GetGSData("externalIds");
         public _Location Location => new _Location(response.GetGSData("location") ?? new GSData());
 
@@ -58,7 +56,6 @@ namespace GameSparks.Api.Responses
     {
         public GetDownloadableResponse(GSData d) : base(d) { }
         public string Url => response.GetString("url");
-        public string ShortCode => response.GetString("shortCode");
     }
 
     /// <summary>One leaderboard row: the fixed fields, and the rest read by name.</summary>
@@ -107,18 +104,15 @@ namespace GameSparks.Api.Responses
             readonly GSData _d;
             public _Challenge(GSData d) { _d = d ?? new GSData(); }
             public string ChallengeId => _d.GetString("challengeId");
-            public string ShortCode => _d.GetString("shortCode");
             public string State => _d.GetString("state");
             public GSData ScriptData => _d.GetGSData("scriptData");
             public _PlayerDetail Challenger => new _PlayerDetail(_d.GetGSData("challenger") ?? new GSData());
-            public string JSONString => _d.JSON;
 
             public class _PlayerDetail
             {
                 readonly GSData _p;
                 public _PlayerDetail(GSData p) { _p = p; }
                 public string Id => _p.GetString("id");
-                public string Name => _p.GetString("name");
             }
         }
     }

@@ -30,7 +30,6 @@ namespace GameSparks.RT
         public RTPacket(int opCode, RTData data) { OpCode = opCode; Data = data; }
         public int OpCode { get; }
         public RTData Data { get; }
-        public int Sender { get; set; }
     }
 
     public class GameSparksRTUnity

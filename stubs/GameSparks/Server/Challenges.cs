@@ -21,7 +21,7 @@ namespace GameSparks.StandIn
             _store.Post(toId, new Doc
             {
                 { "@class", messageClass }, { "challenge", challenge }, { "message", message },
-                { "title", messageClass }, { "summary", messageClass }, { "who", ChallengerId(challenge) },
+                { "title", messageClass }, { "summary", messageClass },
             });
 
         Doc CreateChallenge(GSRequest r, Doc me)

@@ -47,7 +47,7 @@ namespace GameSparks.StandIn
         {
             var data = RTData.Get();
             fill?.Invoke(data);
-            Later(0, () => _onPacket?.Invoke(new RTPacket(opCode, data) { Sender = 0 }));
+            Later(0, () => _onPacket?.Invoke(new RTPacket(opCode, data)));
         }
 
         Dictionary<string, object> Room() => Server.Shared.Room(_room ?? _match?.MatchId);
