@@ -81,7 +81,7 @@ namespace UnityEngine
 
     public sealed class Camera : Behaviour
     {
-        public static Camera main => Array.Find(FindObjectsOfType<Camera>(), c => c.CompareTag("MainCamera") && c.enabled);
+        public static Camera main => Array.Find(FindObjectsOfType<Camera>(), c => c.gameObject.CompareTag("MainCamera") && c.enabled);
 
         public Vector3 WorldToScreenPoint(Vector3 position) =>
             new Vector3(position.x + Screen.width / 2f, position.y + Screen.height / 2f, position.z);

@@ -59,7 +59,6 @@ namespace UnityEngine
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
         static readonly List<Object> destroyQueue = new List<Object>();
-        static readonly List<KeyValuePair<Object, float>> delayedDestroys = new List<KeyValuePair<Object, float>>();
         static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
         static bool atEndOfFrame;
         static bool focusSent;
@@ -391,20 +390,8 @@ namespace UnityEngine
             destroyQueue.Add(obj);
         }
 
-        internal static void Destroy(Object obj, float t)
-        {
-            if (t <= 0f) Destroy(obj);
-            else if (obj != null) delayedDestroys.Add(new KeyValuePair<Object, float>(obj, Time.time + t));
-        }
-
         static void RunDestroys()
         {
-            foreach (var pair in delayedDestroys.ToList())
-            {
-                if (Time.time < pair.Value) continue;
-                delayedDestroys.Remove(pair);
-                Destroy(pair.Key);
-            }
             while (destroyQueue.Count > 0)
             {
                 Object obj = destroyQueue[0];
@@ -515,7 +502,6 @@ namespace UnityEngine
             coroutines.Clear();
             invokes.Clear();
             destroyQueue.Clear();
-            delayedDestroys.Clear();
             focusSent = false;
             Tick = null;
             SceneManagement.SceneManager.Reset();

@@ -90,7 +90,6 @@ namespace UnityEngine
             map[source] = clone;
             clone.activeSelfFlag = source.activeSelfFlag;
             clone.tag = source.tag;
-            clone.layer = source.layer;
             map[source.transform] = clone.transform;
             pairs.Add(new KeyValuePair<Component, Component>(source.transform, clone.transform));
             foreach (Component c in source.components)

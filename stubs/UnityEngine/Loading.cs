@@ -183,7 +183,7 @@ namespace UnityEngine
         public string error => failure;
         public override bool keepWaiting => !isDone;
         public byte[] bytes => content ?? new byte[0];
-        public string text => content == null ? "" : Encoding.UTF8.GetString(content);
+        public string text => content == null ? "" : TextAsset.Utf8(content);
 
         public Texture2D texture
         {
@@ -207,7 +207,7 @@ namespace UnityEngine
                 if (bundle != null || content == null) return bundle;
                 try
                 {
-                    bundle = AssetBundle.FromText(Encoding.UTF8.GetString(content));
+                    bundle = AssetBundle.FromText(TextAsset.Utf8(content));
                 }
                 catch (Exception e)
                 {

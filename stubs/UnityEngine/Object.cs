@@ -45,7 +45,6 @@ namespace UnityEngine
         }
 
         public static void Destroy(Object obj) => Engine.Destroy(obj);
-        public static void Destroy(Object obj, float t) => Engine.Destroy(obj, t);
         public static void DontDestroyOnLoad(Object target) => Engine.DontDestroyOnLoad(target);
 
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Instantiate(original, null);
@@ -53,8 +52,6 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object => Engine.FindObjectsOfType(typeof(T)).OfType<T>().FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => Engine.FindObjectsOfType(typeof(T)).OfType<T>().ToArray();
-        public static Object FindObjectOfType(Type type) => Engine.FindObjectsOfType(type).FirstOrDefault();
-        public static Object[] FindObjectsOfType(Type type) => Engine.FindObjectsOfType(type).ToArray();
     }
 
     public class Component : Object
@@ -63,21 +60,17 @@ namespace UnityEngine
 
         public GameObject gameObject => go;
         public Transform transform => go?.transform;
-        public string tag { get => go.tag; set => go.tag = value; }
 
         internal override string GetName() => go != null ? go.name : base.GetName();
         internal override void SetName(string value) { if (go != null) go.name = value; else base.SetName(value); }
 
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
         public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => go.GetComponentsInParent<T>(includeInactive);
-        public bool CompareTag(string tag) => go.CompareTag(tag);
     }
 
     public class Behaviour : Component
@@ -122,7 +115,6 @@ namespace UnityEngine
 
         public Transform transform => transformRef;
         public string tag { get; set; } = "Untagged";
-        public int layer { get; set; }
         public GameObject gameObject => this;
         public bool activeSelf => activeSelfFlag;
 
@@ -224,14 +216,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            var list = new List<T>();
-            for (Transform t = transformRef; t != null; t = t.parentRef)
-                if (includeInactive || t.go.activeInHierarchy) list.AddRange(t.go.Live.OfType<T>());
-            return list.ToArray();
-        }
-
         // This object and its descendants, depth first; inactive branches only when asked.
         internal IEnumerable<GameObject> Subtree(bool includeInactive)
         {
@@ -331,8 +315,6 @@ namespace UnityEngine
 
         public Transform GetChild(int index) => children[index];
 
-        public int GetSiblingIndex() => parentRef == null ? 0 : parentRef.children.IndexOf(this);
-
         public void SetSiblingIndex(int index)
         {
             if (parentRef == null) return;
@@ -340,9 +322,6 @@ namespace UnityEngine
             list.Remove(this);
             list.Insert(Mathf.Clamp(index, 0, list.Count), this);
         }
-
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
 
         // A name, or a '/'-separated path of names, below this transform (direct children first).
         public Transform Find(string n)
@@ -355,13 +334,6 @@ namespace UnityEngine
                 if (current == null) return null;
             }
             return current;
-        }
-
-        public bool IsChildOf(Transform parent)
-        {
-            for (Transform t = this; t != null; t = t.parentRef)
-                if (t == parent) return true;
-            return false;
         }
 
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
