@@ -56,10 +56,13 @@ namespace UnityEngine
 
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+        static readonly List<MonoBehaviour> unstarted = new List<MonoBehaviour>();
+        static readonly Dictionary<Type, MethodInfo[]> loopMethods = new Dictionary<Type, MethodInfo[]>();
+        const int FixedUpdate = 0, Update = 1, LateUpdate = 2;
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
         static readonly List<Object> destroyQueue = new List<Object>();
-        static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
+        static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
         static bool atEndOfFrame;
         static bool focusSent;
 
@@ -71,7 +74,7 @@ namespace UnityEngine
 
         static MethodInfo FindMethod(Type type, string name, Type[] args)
         {
-            string key = type.AssemblyQualifiedName + ":" + name + ":" + args.Length;
+            var key = (type, name, args.Length);
             if (methods.TryGetValue(key, out MethodInfo found)) return found;
             for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
             {
@@ -116,6 +119,7 @@ namespace UnityEngine
         {
             if (!(c is MonoBehaviour mb)) return;
             behaviours.Add(mb);
+            unstarted.Add(mb);
             if (!mb.go.activeInHierarchy) return;
             Awake(mb);
             if (mb.enabledFlag && !mb.enabledState && mb.go.activeInHierarchy && !mb.destroyed) Enable(mb);
@@ -124,7 +128,9 @@ namespace UnityEngine
         // A component made by Instantiate: it joins the loop before its object is switched on.
         internal static void Adopt(Component c)
         {
-            if (c is MonoBehaviour mb) behaviours.Add(mb);
+            if (!(c is MonoBehaviour mb)) return;
+            behaviours.Add(mb);
+            unstarted.Add(mb);
         }
 
         static void Awake(MonoBehaviour mb)
@@ -214,13 +220,13 @@ namespace UnityEngine
                 foreach (MonoBehaviour mb in Alive()) { CallWithFlag(mb, "OnApplicationPause", false); }
                 foreach (MonoBehaviour mb in Alive()) { CallWithFlag(mb, "OnApplicationFocus", true); }
             }
-            foreach (MonoBehaviour mb in Running()) Call(mb, "FixedUpdate");
-            foreach (MonoBehaviour mb in Running()) Call(mb, "Update");
+            RunLoop(FixedUpdate);
+            RunLoop(Update);
             RunInvokes();
             RunCoroutines(false);
             try { Tick?.Invoke(Time.deltaTime); }
             catch (Exception e) { Debug.LogException(e); }
-            foreach (MonoBehaviour mb in Running()) Call(mb, "LateUpdate");
+            RunLoop(LateUpdate);
             atEndOfFrame = true;
             RunCoroutines(true);
             atEndOfFrame = false;
@@ -230,14 +236,26 @@ namespace UnityEngine
         static IEnumerable<MonoBehaviour> Alive() =>
             behaviours.ToList().Where(mb => !mb.destroyed && mb.go != null && mb.go.activeInHierarchy && mb.enabledState);
 
-        static IEnumerable<MonoBehaviour> Running() =>
-            behaviours.ToList().Where(mb => mb.started && !mb.destroyed && mb.enabledState && mb.go.activeInHierarchy);
+        static void RunLoop(int which)
+        {
+            foreach (MonoBehaviour mb in behaviours.ToArray())
+            {
+                if (!loopMethods.TryGetValue(mb.GetType(), out MethodInfo[] found))
+                {
+                    Type t = mb.GetType();
+                    loopMethods[t] = found = new[] { FindMethod(t, "FixedUpdate", Type.EmptyTypes), FindMethod(t, "Update", Type.EmptyTypes), FindMethod(t, "LateUpdate", Type.EmptyTypes) };
+                }
+                if (found[which] != null && mb.started && !mb.destroyed && mb.enabledState && mb.go.activeInHierarchy)
+                    Invoke(mb, found[which], null);
+            }
+        }
 
         static void RunStarts()
         {
             for (int pass = 0; pass < 16; pass++)
             {
-                var pending = behaviours.Where(mb => !mb.started && !mb.destroyed && mb.enabledState && mb.go.activeInHierarchy).ToList();
+                unstarted.RemoveAll(mb => mb.started || mb.destroyed);
+                var pending = unstarted.Where(mb => mb.enabledState && mb.go.activeInHierarchy).ToList();
                 if (pending.Count == 0) return;
                 foreach (MonoBehaviour mb in pending)
                 {
@@ -455,6 +473,7 @@ namespace UnityEngine
             {
                 StopAllCoroutines(mb);
                 behaviours.Remove(mb);
+                unstarted.Remove(mb);
                 invokes.RemoveAll(i => i.owner == mb);
             }
         }
@@ -499,6 +518,7 @@ namespace UnityEngine
             foreach (GameObject g in objects) g.destroyed = true;
             objects.Clear();
             behaviours.Clear();
+            unstarted.Clear();
             coroutines.Clear();
             invokes.Clear();
             destroyQueue.Clear();
