@@ -76,7 +76,7 @@ public class AddFriendsPopupView : GuiBaseView
         PlayerNotFound.Hide();
 
         // Reset the user input field
-        InputField.SetInputText();
+        InputField.SetInputText("");
 
         // Only the presence of "Success" matters, not its value, and it starts the three-second
         // "request sent" banner.

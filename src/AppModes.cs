@@ -1,5 +1,4 @@
 using UnityEngine;
-using MELLENIA.Controllers;
 using GameSparks.Core;
 using MELLENIA.Utils;
 

@@ -202,9 +202,7 @@ public class BattleCarouselController : GuiBaseController
 
     private void OnBattleTabBattlePressed( string uid )
     {
-        // This is a Contains call on a List<PlayerGame> that is given a Predicate object. It tests
-        // list membership of that delegate, not the predicate condition.
-        bool battleExists = playerGames.Contains(new System.Predicate<PlayerGame>(g => g.IsActiveBattle( ) && (g.playerOne.uid == uid || g.playerTwo.uid == uid)));
+        bool battleExists = playerGames.Exists(g => g.IsActiveBattle( ) && (g.playerOne.uid == uid || g.playerTwo.uid == uid));
 
         if (battleExists)
         {

@@ -7,8 +7,7 @@ using MELLENIA.GUI;
 using MELLENIA.Gameplay;
 using MELLENIA.PlayerProfile;
 using MELLENIA.Cache;
-using MELLENIA.Store.ItemActions;
-using MELLENIA.Gameplay.VGui;
+using MELLENIA.Utils;
 using TMPro;
 
 public class BattleCarouselView : GuiBaseView

@@ -82,7 +82,7 @@ public class BuyCoinsPopupController : GuiBaseController
     private void OnCoinButtonPressed(int Amount, string cost, string shortCode)
     {
         Dictionary<string, object> param = new Dictionary<string, object>();
-        param.Add("PurchaseType", PurchaseType.COINS);
+        param.Add("PurchaseType", PurchaseConfirmView.PurchaseType.Coin);
         param.Add("CoinVal", Amount);
         param.Add("coinCurrencyVal", cost);
         param.Add("ShortCode", shortCode);

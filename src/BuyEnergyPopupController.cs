@@ -60,7 +60,7 @@ public class BuyEnergyPopupController : GuiBaseController
     private void OnEnergyButtonPressed(int index)
     {
         Dictionary<string, object> param = new Dictionary<string, object>();
-        param.Add("PurchaseType", PurchaseType.ENERGY);
+        param.Add("PurchaseType", PurchaseConfirmView.PurchaseType.Energy);
         param.Add("index", index);
         
         // Any index above zero selects the large pack; zero or below selects the little one.

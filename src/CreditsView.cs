@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using MELLENIA.Hub.Helpers;
 
 /// <summary>
 /// Credits screen with no data to fill; it only plays the default open and close animations.

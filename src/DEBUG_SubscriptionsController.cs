@@ -1,7 +1,6 @@
 using MELLENIA.Callbacks;
 using MELLENIA.GUI;
 using MELLENIA.Purchases;
-using MELLENIA.Singletons;
 using MELLENIA.Utils;
 using System.Collections.Generic;
 

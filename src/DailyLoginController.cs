@@ -114,7 +114,7 @@ public class DailyLoginController : GuiBaseController
         {
             Dictionary<string, object> param = new Dictionary<string, object>();
             param.Add("bundleId", postTutorialBundleID);
-            GUISystem.Instance.NavigateAnim(ViewsList.PackStats, param, isReplaceBackStack: true);
+            GUISystem.Instance.NavigateAnim(ViewsList.PackStats, param, clearBackStack: true);
             postTutorialBundleID = null;
         }
         else

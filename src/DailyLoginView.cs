@@ -210,7 +210,7 @@ public class DailyLoginView : MELLENIA.GUI.GuiBaseView
             // days part.
             TimerText.SetText(string.Format("{0:00}:{1:00}:{2:00}", timeEllapsed.Hours, timeEllapsed.Minutes, timeEllapsed.Seconds));
         }
-        else if (Singleton<DailyBonusesModule>.Instance.CurrentState == DailBonusState.BonusAvailable)
+        else if (Singleton<DailyBonusesModule>.Instance.CurrentState == DailBonusState.HaveBonus)
         {
             if (!AnimPlaying)
             {

@@ -5,7 +5,6 @@ using MELLENIA.Utils;
 using MELLENIA.BackendConnection;
 using MELLENIA.Purchases;
 
-using MELLENIA.QuizManager;
 using MELLENIA.ABTests;
 using MELLENIA.PlayerProfile;
 

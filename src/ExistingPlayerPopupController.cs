@@ -35,9 +35,9 @@ public class ExistingPlayerPopupController : GuiBaseController {
         Debug.Log("Showing Existing player popup");
         if (param != null)
         {
-            if (param.ContainsKey(ParametersList.callback))
+            if (param.ContainsKey(GUIParams.Callback))
             {
-                _callback = param[ParametersList.callback] as BoolCallback;
+                _callback = param[GUIParams.Callback] as BoolCallback;
             }
             else
             {

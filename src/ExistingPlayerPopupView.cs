@@ -1,5 +1,4 @@
 using MELLENIA;
-using MELLENIA.Hub.Helpers;
 using UnityEngine.Events;
 
 /// <summary>

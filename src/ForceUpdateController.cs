@@ -1,4 +1,3 @@
-using MELLENIA.DataTransferingObjects.Responses;
 using MELLENIA.GUI;
 using System.Collections.Generic;
 using UnityEngine;
@@ -24,9 +23,9 @@ public class ForceUpdateController : GuiBaseController {
     {
         // The app id is kept only when the parameter is given; otherwise the value from an earlier
         // showing stays.
-        if (param != null && param.ContainsKey(ParametersList.appId))
+        if (param != null && param.ContainsKey(GUIParams.AppId))
         {
-            appId = (string)param[ParametersList.appId];
+            appId = (string)param[GUIParams.AppId];
         }
     }
 

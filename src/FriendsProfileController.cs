@@ -1,7 +1,6 @@
 using MELLENIA.BackendConnection;
 using MELLENIA.Cache;
 using MELLENIA.Callbacks;
-using MELLENIA.DataTransferingObjects.Responses;
 using MELLENIA.GUI;
 using MELLENIA.PlayerProfile;
 using MELLENIA.Utils;
@@ -58,7 +57,7 @@ public class FriendsProfileController : GuiBaseController
     public override void OnGuiShown(Dictionary<string, object> param = null)
     {
         // Without a friend parameter the view keeps whatever it showed before.
-        if (param != null && param.ContainsKey(ParametersList.friend))
+        if (param != null && param.ContainsKey(GUIParams.Friend))
         {
             UpdateGui(param);
         }
@@ -70,9 +69,9 @@ public class FriendsProfileController : GuiBaseController
 
     public override void UpdateGui(Dictionary<string, object> param = null)
     {
-        if (param!=null && param.ContainsKey(ParametersList.friend))
+        if (param!=null && param.ContainsKey(GUIParams.Friend))
         {
-            data = param[ParametersList.friend] as PlayerFriend;
+            data = param[GUIParams.Friend] as PlayerFriend;
             // The view is updated only when the answer arrives, in OnDataReceived.
             ServerConnection.Instance.GetOtherPlayerProfile(data.UserId, OnDataReceived);
         }
@@ -81,12 +80,12 @@ public class FriendsProfileController : GuiBaseController
     private void OnDataReceived(bool isSuccess, object loadedData)
     {
         var dict = new Dictionary<string, object>();
-        dict.Add(ParametersList.friend, data);
+        dict.Add(GUIParams.Friend, data);
         // On failure nothing is sent to the view.
         if (isSuccess)
         {
             d = loadedData as OtherPlayerResponseData;
-            dict.Add(ParametersList.playerData, d.profile);
+            dict.Add(GUIParams.PlayerData, d.profile);
             // Keeps only content bundles the friend owns that can also be unlocked, then fetches
             // each full bundle by id.
             var listUnlockedBundles = MELLENIAContentProvider.Instance.GetBundlesWithCategories().FindAll(b => d.bundles.Exists(bb => bb.bundleId == b.bundleId) && b.canBeUnlocked);
@@ -113,7 +112,7 @@ public class FriendsProfileController : GuiBaseController
     private void OnDeleteButtonPressed()
     {
         // The popup gets the whole loaded response, not the friend record.
-        Dictionary<string, object> param = new Dictionary<string, object> { { ParametersList.playerData, d } };
+        Dictionary<string, object> param = new Dictionary<string, object> { { GUIParams.PlayerData, d } };
         GUISystem.Instance.ShowPopup(GuiPopup.DeleteFriendPopup, param);
     }
 
@@ -121,7 +120,7 @@ public class FriendsProfileController : GuiBaseController
     {
         Dictionary<string, object> param = new Dictionary<string, object>();
         // Passes the friend's user id so the pack selection starts a battle against that player.
-        param.Add(ParametersList.otherPlayer, d.profile.UserId);
+        param.Add(GUIParams.OtherPlayer, d.profile.UserId);
         GUISystem.Instance.NavigateAnim(ViewsList.PackSelect, param);
     }
 

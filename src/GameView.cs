@@ -2,9 +2,7 @@ using System;
 using System.Collections;
 using MELLENIA.Cache;
 using MELLENIA.GUI;
-using MELLENIA.GUI.Skins;
 using MELLENIA.Gameplay;
-using MELLENIA.SoundEffectModule;
 using MELLENIA.MusicPlayerModule;
 using MELLENIA.Cache;
 using MELLENIA.Utils;
@@ -354,11 +352,11 @@ public class GameView : GuiBaseView {
 		// write-back.
 		for(int i = 0; i < 3; i++) {
 			answers[i].container = container.GetContainer(string.Format("Button{0}", i+1));
-			var container = answers[i].container;
-			answers[i].buttonAnswer = container.GetElement<UIButton>("AnswerButton");
-			answers[i].textboxArtistName = container.GetElement<UITextbox>("Artist");
-			answers[i].particle = container.GetElement<UIElement>("Particle");
-			answers[i].textboxSongName = container.GetElement<UITextbox>("SongName");
+			var answerContainer = answers[i].container;
+			answers[i].buttonAnswer = answerContainer.GetElement<UIButton>("AnswerButton");
+			answers[i].textboxArtistName = answerContainer.GetElement<UITextbox>("Artist");
+			answers[i].particle = answerContainer.GetElement<UIElement>("Particle");
+			answers[i].textboxSongName = answerContainer.GetElement<UITextbox>("SongName");
 			// The loop variable is copied so each listener captures its own button index (0, 1 or
 			// 2) rather than the final value of i.
 			int index = i;

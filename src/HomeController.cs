@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using MELLENIA.GUI;
-using MELLENIA.SocialPopUp;
 using MELLENIA.Cache;
 using MELLENIA.Gameplay;
 using MELLENIA.PlayerProfile;

@@ -1,4 +1,3 @@
-using MELLENIA.Analytics.CrashLogging;
 using UnityEngine;
 
 

@@ -5,8 +5,6 @@ using MELLENIA.Constants;
 using MELLENIA.Utils;
 using MELLENIA.PlayerProfile;
 using MELLENIA.Analytics;
-using MELLENIA.Analytics.SSO;
-using MELLENIA.Analytics.Util;
 
 /// <summary>
 /// This singleton declares no members of its own.

@@ -18,14 +18,14 @@ public class MyMusicView : GuiBaseView
 	
 	public event Action EvPlayAllButtonPressed;
 	public event Action<string> EvMusicStopped;
-	public event Action<Cache.TrackData> EvPlayButtonPressed;
-	public event Action<PlayerProfile.PlayerTrack> EvLoveButtonPressed;
-	public event Action<Cache.TrackData> EvITunesButtonPressed;
-	public event Action<Cache.TrackData> EvAmazonButtonPressed;
-	public event Action<Cache.TrackData> EvSpotifyButtonPressed;
-	public event Action<Cache.TrackData> EvDeleteButtonPressed;
+	public event Action<MELLENIA.Cache.TrackData> EvPlayButtonPressed;
+	public event Action<MELLENIA.PlayerProfile.PlayerTrack> EvLoveButtonPressed;
+	public event Action<MELLENIA.Cache.TrackData> EvITunesButtonPressed;
+	public event Action<MELLENIA.Cache.TrackData> EvAmazonButtonPressed;
+	public event Action<MELLENIA.Cache.TrackData> EvSpotifyButtonPressed;
+	public event Action<MELLENIA.Cache.TrackData> EvDeleteButtonPressed;
 
-	private List<PlayerProfile.PlayerTrack> trackData;
+	private List<MELLENIA.PlayerProfile.PlayerTrack> trackData;
 
 	private Vector2 MusicListDefaultPos;
 
@@ -37,7 +37,7 @@ public class MyMusicView : GuiBaseView
     private const string TrackNameFormat = "MyMusicTrack{0}";
 
     private string trackToLoad;
-    private PlayerProfile.PlayerTrack trackToLoadTD;
+    private MELLENIA.PlayerProfile.PlayerTrack trackToLoadTD;
 
     // Track Views
     private UIButton buttonAdd;
@@ -145,7 +145,7 @@ public class MyMusicView : GuiBaseView
         }
 		if (param != null && param.ContainsKey("data"))
         {
-			trackData = param["data"] as List<PlayerProfile.PlayerTrack>;
+			trackData = param["data"] as List<MELLENIA.PlayerProfile.PlayerTrack>;
 			// Example: 200 saved tracks show rows 0 to 127 and the rest are dropped.
 			var numTracks = Mathf.Min(trackData.Count, MaxNumOfTracks);
 			currentNumberofTracks = numTracks;
@@ -195,12 +195,12 @@ public class MyMusicView : GuiBaseView
 	/// <summary>
 	/// Ignored while a load is in progress, so only one track loads at a time.
 	/// </summary>
-	private void OnPlayButtonPressed(int index, Cache.TrackData data)
+	private void OnPlayButtonPressed(int index, MELLENIA.Cache.TrackData data)
 	{
 		if (!LoadingTrack)
 		{
 			ResetPlayButtons();
-			Cache.TrackData currentTrackNew = null;
+			MELLENIA.Cache.TrackData currentTrackNew = null;
 			if(MusicPlayer.Instance.IsPlaying)
 			{
 				// The current track is read before it is stopped and unloaded, so it can be
@@ -235,7 +235,7 @@ public class MyMusicView : GuiBaseView
 		}
 	}
 
-	private void OnLoveButtonPressed(PlayerProfile.PlayerTrack data)
+	private void OnLoveButtonPressed(MELLENIA.PlayerProfile.PlayerTrack data)
 	{
 		if (!LoadingTrack)
 		{
@@ -248,7 +248,7 @@ public class MyMusicView : GuiBaseView
 		}
 	}
 
-	private void OnITunesButtonPressed(Cache.TrackData data)
+	private void OnITunesButtonPressed(MELLENIA.Cache.TrackData data)
 	{
 		if (!LoadingTrack)
 		{
@@ -259,7 +259,7 @@ public class MyMusicView : GuiBaseView
 		}
 	}
 
-	private void OnAmazonButtonPressed(Cache.TrackData data)
+	private void OnAmazonButtonPressed(MELLENIA.Cache.TrackData data)
 	{
 		if (EvAmazonButtonPressed != null)
 		{
@@ -267,7 +267,7 @@ public class MyMusicView : GuiBaseView
 		}
 	}
 
-	private void OnSpotifyButtonPressed(Cache.TrackData data)
+	private void OnSpotifyButtonPressed(MELLENIA.Cache.TrackData data)
 	{
 		if (EvSpotifyButtonPressed != null)
 		{
@@ -275,7 +275,7 @@ public class MyMusicView : GuiBaseView
 		}
 	}
 
-	private void OnBinButtonPressed(Cache.TrackData data)
+	private void OnBinButtonPressed(MELLENIA.Cache.TrackData data)
 	{
 		if (!LoadingTrack)
 		{
@@ -318,18 +318,18 @@ public class MyMusicView : GuiBaseView
 		ResetPlayButtons();
 	}
 
-	void LoadTrack(List<PlayerProfile.PlayerTrack> data, int index, Cache.TrackData trackData)
+	void LoadTrack(List<MELLENIA.PlayerProfile.PlayerTrack> data, int index, MELLENIA.Cache.TrackData trackData)
 	{
 		if (data != null)
 		{
 			if (trackToLoad == null && trackToLoadTD == null)
 			{
 				trackToLoad = string.Empty;
-				trackToLoadTD = new PlayerProfile.PlayerTrack();
+				trackToLoadTD = new MELLENIA.PlayerProfile.PlayerTrack();
 			}
 			// Both fields are reset on every call, so the null check above has no lasting effect.
 			trackToLoad = string.Empty;
-			trackToLoadTD = new PlayerProfile.PlayerTrack();
+			trackToLoadTD = new MELLENIA.PlayerProfile.PlayerTrack();
 			// A non-empty trackToLoad makes HasTrackLoaded wait until OnTrackLoaded clears it; an
 			// already loaded track leaves it empty, so the coroutine finishes on its first frame.
 			if (!MusicPlayer.Instance.IsLoaded(data[index].code))
@@ -358,7 +358,7 @@ public class MyMusicView : GuiBaseView
 	/// Shows a spinning icon on the row until trackToLoad is emptied, then shows pause and raises
 	/// EvPlayButtonPressed.
 	/// </summary>
-	IEnumerator HasTrackLoaded(Cache.TrackData data, int index)
+	IEnumerator HasTrackLoaded(MELLENIA.Cache.TrackData data, int index)
 	{
 		tracks[index].imagePlay.Hide();
 		tracks[index].imagePause.Hide();

@@ -13,13 +13,11 @@ using MELLENIA.Social;
 using MELLENIA.SongOfTheDay;
 using MELLENIA.Utils;
 using MELLENIA.LocalizationModule;
-using MELLENIA.Utils.MelleniaDebug;
 using MELLENIA.RTPVP;
 using UnityEngine;
 
 using GameSparks.Core;
 
-using Behaviours.VSFX;
 
 
 public class NewEntryPoint : UnitySingleton<NewEntryPoint>
@@ -415,7 +413,7 @@ public class NewEntryPoint : UnitySingleton<NewEntryPoint>
 		{
 			//  Delete the stored login credentials
 			//   and run the start up routine
-			AccountLogin.DeleteLoginCredentials(clearSaveData: false);
+			AccountLogin.DeleteLoginCredentials(false);
 			StartCoroutine(StartupRoutine());
 		}
 	}
@@ -504,7 +502,7 @@ public class NewEntryPoint : UnitySingleton<NewEntryPoint>
     /// The result is stored for PlayerProfile.Init later in startup. The flag is set after the
     /// data, so the wait loop never sees it set with the data unassigned.
     /// </summary>
-    void OnProfileSetup(IOperationResult<PlayerProfileData> result)
+    public void OnProfileSetup(IOperationResult<PlayerProfileData> result)
     {
         _initialProfileData = result.Result;
         _profileSetup = true;

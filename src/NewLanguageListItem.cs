@@ -1,7 +1,6 @@
 using System;
 using MELLENIA.GUI;
 using MELLENIA.Utils;
-using Mobile.PlayerPrefsUtil;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -140,7 +140,7 @@ public class NewProfileController : GuiBaseController
         newName = DisplayNameValidator.Process(newName);
         DisplayNameValidator.ValidationResult result = DisplayNameValidator.Validate(newName);
 
-        if (result == DisplayNameValidator.ValidationResult.Success)
+        if (result == DisplayNameValidator.ValidationResult.OK)
         {
             (_view as NewProfileView).UpdateName(newName);
             PlayerProfile.Instance.UpdateDisplayName(newName);

@@ -8,7 +8,6 @@ using MELLENIA.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using MELLENIA.Custom.UI;
 using MELLENIA.Gameplay;
 using MELLENIA.PlayerProfile;
 using MELLENIA.SingleAccountLogin;

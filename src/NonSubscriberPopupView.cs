@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using MELLENIA.GUI;
-using MELLENIA.Leaderboard;
 using MELLENIA.LocalizationModule;
 using MELLENIA.Utils;
 using DG.Tweening;

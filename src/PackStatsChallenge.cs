@@ -1,3 +1,4 @@
+using MELLENIA.Cache;
 using MELLENIA.GUI;
 using MELLENIA.PlayerProfile;
 using System;

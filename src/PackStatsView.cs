@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using MELLENIA;
 using MELLENIA.Analytics;
-using MELLENIA.Audio;
 using MELLENIA.Cache;
 using MELLENIA.GUI;
 using MELLENIA.PlayerProfile;

@@ -4,7 +4,6 @@ using DG.Tweening;
 using MELLENIA.GUI;
 using MELLENIA.Utils;
 using MELLENIA.Callbacks;
-using MELLENIA.ContentDownloader;
 using MELLENIA.Analytics;
 using MELLENIA.Advertisement;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using MELLENIA.GUI;
-using MELLENIA.ContentDownloader;
 using MELLENIA.Callbacks;
 using MELLENIA.Analytics;
 using MELLENIA.Advertisement;

@@ -1,5 +1,4 @@
 using MELLENIA;
-using MELLENIA.Audio;
 using MELLENIA.Cache;
 using MELLENIA.GUI;
 using DG.Tweening;

@@ -9,7 +9,6 @@ using MELLENIA.MusicPlayerModule;
 using MELLENIA.Gameplay;
 using MELLENIA.Callbacks;
 using MELLENIA.PlayerProfile;
-using MELLENIA.TutorialGame;
 using MELLENIA.Utils;
 
 /// <summary>

@@ -5,15 +5,11 @@ using MELLENIA.RTPVP;
 using MELLENIA.Constants;
 using MELLENIA.Cache;
 using MELLENIA.PlayerProfile;
-using MELLENIA.ServicesModule;
 using MELLENIA.SingleAccountLogin;
 using MELLENIA.MusicPlayerModule;
-using MELLENIA.GameAnalyticsModule;
 using MELLENIA.Utils;
 using MELLENIA.GUI;
-using MELLENIA.GiftingModule;
 using MELLENIA.LocalizationModule;
-using MELLENIA.RTPVP.AchievementsModule;
 
 /// <summary>
 /// Controller for a live head-to-head round screen. It relays gameplay module events to the view

@@ -132,8 +132,8 @@ public class ResultsAnswersController : GuiBaseController
             this.tutorialFinishedHere = false;
             Singleton<DailyBonusesModule>.Instance.CheckBonus();
 
-            DailyBonusState result = Singleton<DailyBonusesModule>.Instance.CurrentState;
-            if (result == DailyBonusState.Unclaimed)
+            DailBonusState result = Singleton<DailyBonusesModule>.Instance.CurrentState;
+            if (result == DailBonusState.HaveBonus)
             {
                 Dictionary<string, object> param = new Dictionary<string, object>();
                 param.Add("bundleId", this.resultsData.BundleId);

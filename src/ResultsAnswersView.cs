@@ -10,7 +10,6 @@ using MELLENIA.Gameplay;
 using MELLENIA.PlayerProfile;
 using MELLENIA.BackendConnection;
 using MELLENIA.Utils;
-using MELLENIA.Audio;
 
 /// <summary>
 /// Post-round results screen: pack summary with stars, ten answer rows with playback and My Music

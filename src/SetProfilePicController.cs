@@ -4,10 +4,8 @@ using UnityEngine.UI;
 using MELLENIA.Constants;
 using MELLENIA.Cache;
 using MELLENIA.PlayerProfile;
-using MELLENIA.ServicesModule;
 using MELLENIA.SingleAccountLogin;
 using MELLENIA.MusicPlayerModule;
-using MELLENIA.GameAnalyticsModule;
 using MELLENIA.Utils;
 using MELLENIA.GUI;
 

@@ -7,14 +7,11 @@ using GameSparks.Api.Responses;
 using MELLENIA.Constants;
 using MELLENIA.Social;
 using MELLENIA.Cache;
-using MELLENIA.GameAnalyticsModule;
 using MELLENIA.SingleAccountLogin;
 using MELLENIA.PlayerProfile;
-using MELLENIA.ServicesModule;
 using MELLENIA.MusicPlayerModule;
 using MELLENIA.Utils;
 using MELLENIA.GUI;
-using MELLENIA.GiftingModule;
 
 /// <summary>
 /// Confirmation popup for Facebook sign-out.

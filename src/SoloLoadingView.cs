@@ -183,7 +183,7 @@ public class SoloLoadingView : MELLENIA.GUI.GuiBaseView
             param.Add("quizCount", Singleton<GameplayModule>.Instance.CurrentGame.Quizes.Count);
             GUISystem.Instance.Navigate("GameView", param);
             
-            GameplayModule.Instance.EnablePlaytrackFromGUI();
+            GameplayModule.Instance.EnablePlaytrackFromGUI(true);
 
             // Restores the loading layout so the view is ready for its next showing.
             LoadingBarContainer.Show();

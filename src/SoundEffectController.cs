@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using MELLENIA.Utils;
-using BelraRio.Data;
 using DG.Tweening;
 
 /// <summary>

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using MELLENIA.GUI;
 using MELLENIA.Purchases;
-using MELLENIA.EditorWindows;
 using MELLENIA.Callbacks;
 using MELLENIA.Advertisement;
 using MELLENIA.Analytics;

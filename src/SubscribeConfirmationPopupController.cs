@@ -5,6 +5,7 @@ using MELLENIA.Purchases;
 using MELLENIA.Callbacks;
 using MELLENIA.Analytics;
 using MELLENIA.PlayerProfile;
+using MELLENIA.Utils;
 using DG.Tweening;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using MELLENIA.Frameworks.PerformanceTest;
 using MELLENIA.Utils;
 using UnityEngine;
 using UnityEngine.UI;

@@ -5,21 +5,13 @@ using GameSparks.Api.Requests;
 using GameSparks.Api.Responses;
 using GameSparks.Core;
 using UnityEngine;
-using MELLENIA.BackendConnection.Model;
-using MELLENIA.BackendConnection.Query;
 using MELLENIA.PlayerProfile;
 using MELLENIA.Cache;
-using MELLENIA.Leaderboards;
 using UnityEngine.iOS;
 using MELLENIA.Utils;
 using MELLENIA.GUI;
-using I2.Loc;
-using MELLENIA.Cheats;
-using MELLENIA.Events;
 using MELLENIA.DailyBonuses;
-using MELLENIA.BackendConnection.Models;
 using MELLENIA;
-using MELLENIA.QuestSystem;
 
 namespace MELLENIA.BackendConnection
 {

@@ -250,7 +250,7 @@ namespace MELLENIA.BackendConnection
         /// row plus the last |itemsCount| rows, e.g. -5 gives 1 entry and the bottom 5.
         /// </summary>
         public ILeaderboardRequest LoadLeaderBoardData(long startAt, long itemsCount, bool isSocial, string bundleId,
-            ResultCallback callback, bool isWeekly)
+            ResultCallback callback, bool isWeekly = false)
         {
             QueuedLeaderboardRequest leaderboardRequest = new QueuedLeaderboardRequest(bundleId, callback)
             {

@@ -80,7 +80,7 @@ namespace MELLENIA.BackendConnection
 		}
 
 		//update player name
-		public void SendUpdatePlayerName(string name, SimpleCallback callback)
+		public void SendUpdatePlayerName(string name, SimpleCallback callback = null)
 		{
 			_updateNameCallback = callback;
 			_updateNameRequest = new ChangeUserDetailsRequest();
@@ -113,7 +113,7 @@ namespace MELLENIA.BackendConnection
 		}
 
 		//Request Player data
-		public void SendProfileRequest(OperationCallback<IOperationResult<PlayerProfileData>> callback)
+		public void SendProfileRequest(OperationCallback<IOperationResult<PlayerProfileData>> callback = null)
 		{
 			_profileRequestCallback = callback;
 			_accountDetailsRequest = new AccountDetailsRequest();
@@ -327,7 +327,7 @@ namespace MELLENIA.BackendConnection
 			}
 		}
 
-		public void SendProfileData(ClientData data, ActionCallback callback)
+		public void SendProfileData(ClientData data, ActionCallback callback = null)
 		{
 			if (data.UserId != GamesparkUserId)
 			{

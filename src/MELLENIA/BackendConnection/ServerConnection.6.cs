@@ -12,7 +12,6 @@ using MELLENIA.Gameplay;
 using MELLENIA.PlayerProfile;
 using MELLENIA.Constants;
 using MELLENIA.Utils;
-using MELLENIA.MelleniaTime;
 using UnityEngine.UI;
 using GameSparks.RT;
 using Newtonsoft.Json;

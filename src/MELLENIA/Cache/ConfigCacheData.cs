@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using SimpleJson2;
 using MELLENIA.PreRoll;
 using MELLENIA.LocalizationModule;
+using MELLENIA.Utils;
 using Jalrarex.Async;
 using Jalrarex.Unity.Caching;
 using Jalrarex.Unity.Content;

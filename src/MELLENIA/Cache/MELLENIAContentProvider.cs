@@ -862,13 +862,13 @@ namespace MELLENIA.Cache
             {
                 if (!_failedToLaodProfile)
                 {
-                    EntryPoint.Instance.OnProfileSettedUp(new OperationResult<PlayerProfileData>(new Exception("Unknown error caused on loading of the player profile.")));
+                    UnitySingleton<NewEntryPoint>.Instance.OnProfileSetup(new OperationResult<PlayerProfileData>(new Exception("Unknown error caused on loading of the player profile.")));
                     _failedToLaodProfile = true;
                 }
             }
             else if (_loadProfile)
             {
-                EntryPoint.Instance.OnProfileSettedUp(new OperationResult<PlayerProfileData>(_profileData));
+                UnitySingleton<NewEntryPoint>.Instance.OnProfileSetup(new OperationResult<PlayerProfileData>(_profileData));
                 _profileData = null;
             }
         }

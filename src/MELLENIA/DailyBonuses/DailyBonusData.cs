@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using MELLENIA.LoadingSystem;
 using MELLENIA.BackendConnection;
 
 namespace MELLENIA.DailyBonuses

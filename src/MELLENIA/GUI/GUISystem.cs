@@ -3,16 +3,8 @@ using MELLENIA.Advertisement;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using XLib.Services.Localisation;
 using MELLENIA.DailyBonuses;
 using MELLENIA;
-using MELLENIA.Game.Mechanics;
-using MELLENIA.GUI.RTGameViews;
-using MELLENIA.Highrollers;
-using MELLENIA.InventorySystem;
-using MELLENIA.MissionsSystem;
-using MELLENIA.NewMap;
-using MELLENIA.ObjectiveSystem;
 using MELLENIA.PlayerProfile;
 using MELLENIA.Utils;
 using MELLENIA.MusicPlayerModule;
@@ -26,6 +18,14 @@ namespace MELLENIA.GUI
 	/// </summary>
 	public class GUISystem : MonoBehaviour
 	{
+		/// <summary>
+		/// Carousel pages that other views open the battle carousel on ("BattleCarouselTarget").
+		/// </summary>
+		public enum SimulationState
+		{
+			CHALLENGES = 1
+		}
+
 		/// <summary>
 		/// Registry for a controller by its view identifier.
 		/// </summary>
@@ -206,7 +206,7 @@ namespace MELLENIA.GUI
 
 				switch (DailyBonusesModule.Instance.CurrentState)
 				{
-					case AvailabilityState.Available:
+					case DailBonusState.HaveBonus:
 						Navigate("DailyLoginView", null, true);
 						break;
 					default:

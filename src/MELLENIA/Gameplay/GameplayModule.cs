@@ -794,14 +794,14 @@ namespace MELLENIA.Gameplay
                 // Slot 4 is always set in RT mode. In H2H mode it is set only when playerOne is
                 // the challenge master. Slot 5 marks a win, judged from the local player's side by
                 // comparing the two disc totals. A tie never counts as a win.
-                if(_currentGame.GetGameMode() == GameMode.H2H)
+                if(_currentGame.GetGameMode() == GameMode.Multiplayer)
                 {
                     if(_currentGame.playerOne.uid == _currentGame.challengeMasterId)
                     {
                         LocalPlayerData.challengeValues[4] = 1;
                     }
                 }
-                else if(_currentGame.GetGameMode() == GameMode.RT)
+                else if(_currentGame.GetGameMode() == GameMode.Realtime)
                 {
                     LocalPlayerData.challengeValues[4] = 1;
                     if (_currentGame.playerOne.uid == _currentGame.challengeMasterId)
@@ -866,7 +866,7 @@ namespace MELLENIA.Gameplay
             wasBought = PlayerProfile.PlayerProfile.Instance.SetStars(_currentGame.bundleId, _currentGame.level, LocalPlayerData.totalStars);
 
             // Head-to-head games never set high scores and never post to the leaderboard.
-            if (_currentGame.GetGameMode() != GameMode.H2H)
+            if (_currentGame.GetGameMode() != GameMode.Multiplayer)
             {
                 LocalPlayerData.isHighScore = PlayerProfile.PlayerProfile.Instance.SetHighScore(_currentGame.bundleId, _currentGame.level, LocalPlayerData.totalDiscs);
             }
@@ -880,7 +880,7 @@ namespace MELLENIA.Gameplay
             if (EvGameOver != null) {
                 EvGameOver();
             }
-            if (_currentGame.GetGameMode() != GameMode.H2H)
+            if (_currentGame.GetGameMode() != GameMode.Multiplayer)
             {
                 ServerConnection.Instance.PostLeaderBoardData(LocalPlayerData.totalDiscs, _currentGame.bundleId, OnLeaderBoardPosted);
             }

@@ -23,6 +23,15 @@ namespace MELLENIA.Gameplay
 			MAX
 		}
 
+		public enum GameState
+		{
+			ISSUED,
+			RECEIVED,
+			RUNNING,
+			COMPLETE,
+			DECLINED
+		}
+
 		/// <summary>
 		/// Kept out of serialisation, so these reset to their defaults whenever a game is restored.
 		/// </summary>

@@ -1,6 +1,5 @@
 using MELLENIA.BackendConnection;
 using MELLENIA.Cache;
-using MELLENIA.Dev;
 using MELLENIA.Gameplay;
 using MELLENIA.GUI;
 using MELLENIA.Utils;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using MELLENIA.Utils;
-using MELLENIA.Dev;
-using Unity.Linq;
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;

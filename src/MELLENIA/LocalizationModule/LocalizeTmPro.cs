@@ -1,4 +1,3 @@
-using MELLENIA.Dev;
 using TMPro;
 using UnityEngine;
 using MELLENIA.Utils;

@@ -2,7 +2,6 @@ using RenderHeads.Media.AVProVideo;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using MELLENIA.Dev;
 
 namespace MELLENIA.Media
 {

@@ -8,7 +8,6 @@ using MELLENIA.Utils;
 using UnityEngine;
 using MELLENIA.Gameplay;
 using MELLENIA.Constants;
-using MELLENIA.UI;
 
 namespace MELLENIA.MusicPlayerModule
 {

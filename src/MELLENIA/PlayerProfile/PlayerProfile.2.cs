@@ -5,13 +5,11 @@ using System.Linq;
 using MELLENIA.BackendConnection;
 using MELLENIA.Cache;
 using MELLENIA.Constants;
-using MELLENIA.Entitlement;
 using MELLENIA.GUI;
 using MELLENIA.Gameplay;
 using MELLENIA.LocalizationModule;
 using MELLENIA.RTPVP;
 using MELLENIA.SingleAccountLogin;
-using MELLENIA.StatefullEvents;
 using MELLENIA.Utils;
 using MELLENIA.Callbacks;
 using MELLENIA.Analytics;
@@ -551,8 +549,8 @@ namespace MELLENIA.PlayerProfile
                 LastRequestedRating = default(DateTime);
             }
 
-			// make sure Lorvovan is there
-			_friends = new List<PlayerFriend>{PlayerFriend.Lorvovan};
+			// make sure Moozzo is there
+			_friends = new List<PlayerFriend>{PlayerFriend.Moozzo};
 
             // Captured before InitRestoreEnergy overwrites EnergyValue; EndOfflineCalculations
             // compares it with _startOnlineCount.
@@ -883,7 +881,7 @@ namespace MELLENIA.PlayerProfile
             SaveProfileJson();
         }
 
-        public void AdjustXP(int count, bool CheckforLevel)
+        public void AdjustXP(int count, bool CheckforLevel = true)
         {
             if (count <= 0)
                 return;
@@ -1288,11 +1286,11 @@ namespace MELLENIA.PlayerProfile
 
 		#region friends
 		/// <summary>
-		/// Lorvovan is left out of online friends.
+		/// Moozzo is left out of online friends.
 		/// </summary>
 		public List<PlayerFriend> GetOnlineFriends()
 		{
-			return Friends.Where(x => x.online && !x.IsLorvovan).ToList();
+			return Friends.Where(x => x.online && !x.IsMoozzo).ToList();
 		}
 
         public List<PlayerFriend> GetFriendsOnlineBeforeOffline()
@@ -1303,12 +1301,12 @@ namespace MELLENIA.PlayerProfile
 
 		public void UpdatePlayerFriends(List<PlayerFriend> friendlist)
 		{
-			// Lorvovan is put first when missing, so the friend list is never empty.
+			// Moozzo is put first when missing, so the friend list is never empty.
 			_friends = friendlist ?? new List<PlayerFriend>();
 
-			// make sure Lorvovan is there
-			if (!_friends.Exists(x => x.IsLorvovan))
-				_friends.Insert(0, PlayerFriend.Lorvovan);
+			// make sure Moozzo is there
+			if (!_friends.Exists(x => x.IsMoozzo))
+				_friends.Insert(0, PlayerFriend.Moozzo);
 
             FireUpdateFriendsRequests();
 

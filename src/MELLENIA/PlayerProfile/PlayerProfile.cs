@@ -9,7 +9,7 @@ using GameSparks.Api.Messages;
 using GameSparks.Core;
 using UnityEngine;
 using UnityEngine.UI;
-using MELLENIA.UI.Views;
+using MELLENIA.Cache;
 
 namespace MELLENIA.PlayerProfile
 {

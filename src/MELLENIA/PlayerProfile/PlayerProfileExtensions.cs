@@ -9,7 +9,6 @@ using MELLENIA.Callbacks;
 using MELLENIA.Utils;
 using MELLENIA.GUI;
 using MELLENIA.Gameplay;
-using MELLENIA.PlayerMovements;
 using MELLENIA.Analytics;
 using GameSparks.Core;
 using GameSparks.RT;

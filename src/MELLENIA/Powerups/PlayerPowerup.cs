@@ -1,6 +1,4 @@
 using MELLENIA.Gameplay;
-using MELLENIA.PlayerMovements;
-using MELLENIA.ObstaclesRegestring;
 using System;
 
 namespace MELLENIA.Powerups

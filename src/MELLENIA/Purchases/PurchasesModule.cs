@@ -7,7 +7,6 @@ using MELLENIA.BackendConnection;
 using MELLENIA.Analytics;
 using MELLENIA.PlayerProfile;
 using MELLENIA.GUI;
-using MELLENIA.UI;
 
 namespace MELLENIA.Purchases
 {

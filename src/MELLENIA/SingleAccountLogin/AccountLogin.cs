@@ -11,7 +11,6 @@ using MELLENIA.BackendConnection;
 using MELLENIA.Social;
 
 
-using NLog;
 
 namespace MELLENIA.SingleAccountLogin
 {

@@ -1,0 +1,7 @@
+public enum DailyBonusDayViewState
+{
+    nongathered,
+    gathered,
+    active,
+    missed
+}

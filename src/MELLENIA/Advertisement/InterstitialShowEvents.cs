@@ -1,0 +1,11 @@
+namespace MELLENIA.Advertisement
+{
+    /// <summary>
+    /// The screen events an interstitial rule can name (InterstitialShowConfig.eventId).
+    /// </summary>
+    public enum InterstitialShowEvents
+    {
+        ScreenShown,
+        ScreenHidden
+    }
+}

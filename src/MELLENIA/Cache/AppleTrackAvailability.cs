@@ -1,0 +1,9 @@
+namespace MELLENIA.Cache
+{
+    public enum AppleTrackAvailability
+    {
+        UNKNOWN,
+        AVAILABLE,
+        UNAVAILABLE
+    }
+}

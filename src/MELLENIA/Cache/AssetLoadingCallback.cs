@@ -1,0 +1,4 @@
+namespace MELLENIA.Cache
+{
+    public delegate void AssetLoadingCallback<T>(string key, T asset);
+}

@@ -1,0 +1,10 @@
+namespace MELLENIA.GUI
+{
+    public enum GuiViewState
+    {
+        Hidden,
+        Showing,
+        Shown,
+        Hiding
+    }
+}

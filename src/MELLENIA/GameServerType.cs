@@ -1,0 +1,9 @@
+namespace MELLENIA
+{
+    public enum GameServerType
+    {
+        Development,
+        Stage,
+        Live
+    }
+}

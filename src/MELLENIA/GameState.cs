@@ -1,0 +1,7 @@
+namespace MELLENIA
+{
+    public enum GameState
+    {
+        Normal
+    }
+}

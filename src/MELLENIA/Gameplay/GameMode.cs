@@ -1,0 +1,9 @@
+namespace MELLENIA.Gameplay
+{
+    public enum GameMode
+    {
+        Bundle,
+        Multiplayer,
+        Realtime
+    }
+}

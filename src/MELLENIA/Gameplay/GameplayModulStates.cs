@@ -1,0 +1,12 @@
+namespace MELLENIA.Gameplay
+{
+    public enum GameplayModulStates
+    {
+        none,
+        loading,
+        intro,
+        playing,
+        answered,
+        suspended
+    }
+}
