@@ -266,7 +266,7 @@ public class NewGameplayView : GuiBaseView
         gameplayContainer.Hide();
         TEMP_results.container.Hide();
 
-        ShowAnimated(transform, animate: false);
+        ShowAnimated(transform);
 
         loadingScreen.container.Show();
         loadingScreen.textLoading.SetText(string.Format(LoadingTextFormat, 0));
@@ -274,7 +274,7 @@ public class NewGameplayView : GuiBaseView
 
     public override void HideGui()
     {
-        HideAnimated(transform, animate: false);
+        HideAnimated(transform);
     }
 
     /// <summary>

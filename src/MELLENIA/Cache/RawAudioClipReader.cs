@@ -4,6 +4,7 @@ using Jalrarex.Unity.Caching;
 using Jalrarex.Async;
 using System.Threading;
 using UnityEngine;
+using AsyncOperation = Jalrarex.Async.AsyncOperation;
 
 namespace MELLENIA.Cache
 {

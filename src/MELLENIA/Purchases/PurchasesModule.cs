@@ -49,7 +49,7 @@ namespace MELLENIA.Purchases
 			// module.
 			if (_currentProvider!=null)
 			{
-				Destroy(_currentProvider.gameObject);
+				UnityEngine.Object.Destroy(_currentProvider.gameObject);
 				_currentProvider.EvPurchaseFailed-=OnFailPurchasingItem;
 				_currentProvider.EvPurchaseSuccessfull-=OnFinishPurchasingItem;
 				_currentProvider.EvUpdateProductDetails-=OnUpdateProductDetails;
