@@ -40,7 +40,7 @@ namespace GameSparks.StandIn
                 case "FacebookConnectRequest":
                 case "TwitterConnectRequest":
                     var network = cls == "FacebookConnectRequest" ? "FB" : "TW";
-                    var id = r.GetString("accessToken");
+                    var id = NetworkUserId(network, r.GetString("accessToken"));
                     if (string.IsNullOrEmpty(id)) return Error("accessToken", "NOTAUTHORIZED");
                     player = _store.All("players").FirstOrDefault(p => p.TryGetValue("externalIds", out var e) && e is Doc x && Str(x, network) == id);
                     var current = Player(userId);
@@ -59,6 +59,17 @@ namespace GameSparks.StandIn
                 { "userId", userId }, { "newPlayer", created }, { "displayName", Str(player, "displayName") },
                 { "authToken", "standin-" + userId }, { "scriptData", new Doc() },
             };
+        }
+
+        /// <summary>The social network's user id behind an access token. The Facebook stand-in's token is
+        /// "standin-fb:<account>" and its user id a number made from the account (as that stand-in makes it).</summary>
+        static string NetworkUserId(string network, string token)
+        {
+            const string fb = "standin-fb:";
+            if (network != "FB" || token == null || !token.StartsWith(fb)) return token;
+            ulong hash = 14695981039346656037UL;
+            foreach (var c in token.Substring(fb.Length)) hash = (hash ^ c) * 1099511628211UL;
+            return (100000000000000UL + hash % 900000000000000UL).ToString();
         }
 
         /// <summary>The account's player file; a new account gets what a fresh account holds on the server.</summary>

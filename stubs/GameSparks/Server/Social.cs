@@ -105,11 +105,17 @@ namespace GameSparks.StandIn
             });
         }
 
-        /// <summary>Any other account on this machine, picked at random; none when this is the only one.</summary>
+        /// <summary>Any other account on this machine, picked at random. When this is the only one, an account
+        /// "opponent" is made: a player that never signs in (its challenges wait, as with a player who doesn't play).</summary>
         Doc RandomUser(Doc me)
         {
             var others = _store.All("players").Where(p => Str(p, "userId") != Str(me, "userId")).ToList();
-            if (others.Count == 0) return Error("uid", "NO_PLAYER");
+            if (others.Count == 0)
+            {
+                var opponent = Account("opponent", "Opponent", out _);
+                _store.Write("players", Str(opponent, "userId"), opponent);
+                others.Add(opponent);
+            }
             var p = others[new Random().Next(others.Count)];
             return Ok(new Doc { { "uid", Str(p, "userId") }, { "displayName", Str(p, "displayName") }, { "fbId", FbId(p) }, { "avatar", Avatar(p) } });
         }
