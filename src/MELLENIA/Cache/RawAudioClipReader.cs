@@ -153,7 +153,7 @@ namespace MELLENIA.Cache
                                 handle.Complete(result);
                                         });
 
-                        var read = wait.ExecuteThreaded(asyncState, SynchronizationContext.Current);
+                        var read = AsyncOperation.ExecuteThreaded(wait, asyncState, SynchronizationContext.Current);
                         return read.Then(asyncOperation =>
                                 {
                                         var error = asyncOperation.ErrorException;
@@ -226,7 +226,7 @@ namespace MELLENIA.Cache
                                 handle.Complete();
                                         });
 
-                        return write.ExecuteThreaded(asyncState, SynchronizationContext.Current);
+                        return AsyncOperation.ExecuteThreaded(write, asyncState, SynchronizationContext.Current);
                 }
         }
 }

@@ -74,7 +74,7 @@ namespace MELLENIA.Cache
                                 handle.Complete(result);
                         });
 
-                        return wait.ExecuteThreaded(asyncState, SynchronizationContext.Current);
+                        return AsyncOperation.ExecuteThreaded(wait, asyncState, SynchronizationContext.Current);
                 }
 
                 public IAsyncOperation WriteAsync(Stream stream, object value, object asyncState)
@@ -112,7 +112,7 @@ namespace MELLENIA.Cache
                                 handle.Complete();
                         });
 
-                        return wait.ExecuteThreaded(asyncState, SynchronizationContext.Current);
+                        return AsyncOperation.ExecuteThreaded(wait, asyncState, SynchronizationContext.Current);
                 }
      }
 }
