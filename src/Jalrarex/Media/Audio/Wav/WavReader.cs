@@ -14,6 +14,7 @@ private WavHeader? _header;
 private bool _isFirstPass = true;
 private ushort _bytesPerSample;
 private int _maxValue;
+private uint _dataBytesLeft;
 
 public WavReader(Stream stream) {
 	
@@ -147,6 +148,7 @@ public int Read(float[] samples, int offset, int count) {
 
 		this._bytesPerSample = WavUtility.BytesPerSample(bitsPerSample);
 		this._maxValue = (int)(Math.Floor(Math.Pow(2d, bitsPerSample) / 2d) - 1);
+		this._dataBytesLeft = header.data.subchunkSize;
 
 		this._isFirstPass = false;
 	}
@@ -159,11 +161,12 @@ public int Read(float[] samples, int offset, int count) {
 
 	while (readedCount < count) {
 
-		var countToRead = Math.Min(count - readedCount, arrayLength);
+		var countToRead = (int)Math.Min(Math.Min(count - readedCount, arrayLength), this._dataBytesLeft / this._bytesPerSample);
 		var readed = this._stream.Read(this._buffer, 0, countToRead * this._bytesPerSample);
 
 		if (readed <= 0)
 			break;
+		this._dataBytesLeft -= (uint)readed;
 		
 		if ((readed % this._bytesPerSample) != 0)
 			throw new InvalidOperationException($"Readed bytes ({readed}) are not multiples of {this._bytesPerSample}");
