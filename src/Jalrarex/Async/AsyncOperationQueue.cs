@@ -51,6 +51,7 @@ namespace Jalrarex.Async
 				while (_active.Count < _count && _queue.Count > 0)
 				{
 					var asyncOperation = _queue.Dequeue();
+					if (asyncOperation.IsCompleted) continue;
 					_active.Add(asyncOperation);
 					needInvoke.Add(asyncOperation);
 				}
@@ -66,7 +67,7 @@ namespace Jalrarex.Async
 			var queuedAsyncOperation = new QueuedAsyncOperation(func, asyncState);
 
 			// Enqueued before Completed is attached; an abort while the operation is still queued
-			// completes it, frees no slot, and leaves it in the queue until dequeued.
+			// completes it, and it is skipped when dequeued, so it never starts nor takes a slot.
 			AddToQueue(queuedAsyncOperation);
 
 			// Attached before TryInvokeNext so that an operation finishing synchronously on start
