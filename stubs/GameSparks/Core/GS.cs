@@ -75,7 +75,13 @@ namespace GameSparks.Core
                     if (!Instance.DurableQueueRunning || (UserId == null && !Server.IsAuthentication(request))) continue;
                 }
                 _outbox.Remove(request);
-                var answer = Server.Shared.Handle(request, ref UserId);
+                GSData answer;
+                try { answer = Server.Shared.Handle(request, ref UserId); }
+                catch (Exception e)
+                {
+                    Pump.LogException(e);
+                    answer = new GSData(new Dictionary<string, object> { { "error", new Dictionary<string, object> { { "server", e.Message } } } });
+                }
                 if (request.Durable) Instance.DurableQueueEntries.Remove(request);
                 try { request.Callback?.Invoke(answer); }
                 catch (Exception e) { Pump.LogException(e); }
