@@ -1222,6 +1222,7 @@ namespace MELLENIA.Cache
             // This count is what the progress bar divides by. For example, 3 of 8 responses gives
             // floor(3 / 8 * 100) = 37 percent.
             requestedBundles = bundlesToRequest.Count;
+            respondedBundles = 0;
 
             if (requestedBundles > 0)
             {
@@ -1268,7 +1269,6 @@ namespace MELLENIA.Cache
             }
 
             // GUI setup starts only when the response count reaches the request count.
-            // respondedBundles is never reset here, so it keeps counting across calls.
             if (requestedBundles > respondedBundles)
             {
                 //Not all bundles are responded yet
