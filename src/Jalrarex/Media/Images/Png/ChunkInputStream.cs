@@ -61,8 +61,8 @@ namespace Jalrarex.Media.Images.Png
             if (count <= 0)
                 return count;
 
-            int read = _stream.Read(buffer, offset, count);
-            // A short read from the underlying stream is treated as truncation and throws, rather
+            int read = ReadFully(_stream, buffer, offset, count);
+            // A short read (the underlying stream ended) is treated as truncation and throws, rather
             // than being passed on to the caller.
             if (read != count)
                 throw new PngInvalidChunkException("Unexpected EOF");
@@ -89,12 +89,24 @@ namespace Jalrarex.Media.Images.Png
         private void EndRead()
         {
             var bytes = new byte[4];
-            if (_stream.Read(bytes, 0, 4) != 4)
+            if (ReadFully(_stream, bytes, 0, 4) != 4)
                 throw new PngInvalidChunkException("Unexpected EOF");
 
             var cs = _bitConverter.ToUInt32(bytes, 0);
             if (cs != _checksum.Value)
                 throw new PngInvalidChecksumException(ChunkName);
+        }
+
+        /// <summary>
+        /// Reads until count bytes are in or the stream ends: a stream such as CryptoStream may
+        /// return fewer bytes than asked before its end.
+        /// </summary>
+        internal static int ReadFully(Stream stream, byte[] buffer, int offset, int count)
+        {
+            int total = 0, read;
+            while (total < count && (read = stream.Read(buffer, offset + total, count - total)) > 0)
+                total += read;
+            return total;
         }
 
         public override void Write(byte[] buffer, int offset, int count)

@@ -146,14 +146,14 @@ namespace Jalrarex.Media.Images.Png
                 _isFirstPass = false;
             }
 
-            if (_stream.Read(_buffer, 0, 4) != 4)
+            if (ChunkInputStream.ReadFully(_stream, _buffer, 0, 4) != 4)
             {
                 throw (new PngInvalidChunkException("Unexpected EOF: chunk length"));
             }
             // Chunk lengths are stored big-endian by default; the converter passed in decides the
             // byte order.
             var chunkLength = _bitConverter.ToUInt32(_buffer, 0);
-            if (_stream.Read(_buffer, 0, 4) != 4)
+            if (ChunkInputStream.ReadFully(_stream, _buffer, 0, 4) != 4)
             {
                 throw (new PngInvalidChunkException("Unexpected EOF: chunk name"));
             }
