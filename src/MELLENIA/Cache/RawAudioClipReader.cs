@@ -4,6 +4,7 @@ using Jalrarex.Unity.Caching;
 using Jalrarex.Async;
 using System.Threading;
 using UnityEngine;
+using AsyncOperation = Jalrarex.Async.AsyncOperation;
 
 namespace MELLENIA.Cache
 {
@@ -152,7 +153,7 @@ namespace MELLENIA.Cache
                                 handle.Complete(result);
                                         });
 
-                        var read = wait.ExecuteThreaded(asyncState, SynchronizationContext.Current);
+                        var read = AsyncOperation.ExecuteThreaded(wait, asyncState, SynchronizationContext.Current);
                         return read.Then(asyncOperation =>
                                 {
                                         var error = asyncOperation.ErrorException;
@@ -225,7 +226,7 @@ namespace MELLENIA.Cache
                                 handle.Complete();
                                         });
 
-                        return write.ExecuteThreaded(asyncState, SynchronizationContext.Current);
+                        return AsyncOperation.ExecuteThreaded(write, asyncState, SynchronizationContext.Current);
                 }
         }
 }
