@@ -216,10 +216,10 @@ namespace UnityEngine
             return default(T);
         }
 
-        // This object and its descendants, depth first; inactive branches only when asked.
+        // This object and its descendants, depth first; inactive branches only when asked (this object itself always).
         internal IEnumerable<GameObject> Subtree(bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy && !isAsset) yield break;
+            if (!includeInactive && !activeInHierarchy && !isAsset) { if (!destroyed) yield return this; yield break; }
             var stack = new Stack<Transform>();
             stack.Push(transformRef);
             while (stack.Count > 0)
