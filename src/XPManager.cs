@@ -150,7 +150,7 @@ public class XPManager
 
             if (playerLevelData[MiddleIndex].xp == XP)
             {
-                return playerLevelData[MiddleIndex].level;
+                return MiddleIndex;
             }
         }
         while (FirstIndex <= LastIndex);
