@@ -25,7 +25,34 @@ namespace UnityEngine
         public static object FromJson(string json, Type type)
         {
             if (string.IsNullOrEmpty(json)) return null;
-            return JsonConvert.DeserializeObject(json, type, Settings);
+            object result = JsonConvert.DeserializeObject(json, type, Settings);
+            FillNulls(result, 0);
+            return result;
+        }
+
+        // Unity's serializer never leaves a serialized class, array or list field null: what the JSON lacks is a new
+        // empty instance (down to Unity's depth limit of 10).
+        static void FillNulls(object obj, int depth)
+        {
+            if (obj == null || depth > 10 || obj is string || obj.GetType().IsPrimitive || obj is Object) return;
+            if (obj is System.Collections.IList list)
+            {
+                foreach (object item in list) FillNulls(item, depth + 1);
+                return;
+            }
+            if (SerializedFields.IsEngineType(obj.GetType()) || obj.GetType().IsValueType) return;
+            foreach (FieldInfo field in SerializedFields.Of(obj.GetType()))
+            {
+                Type t = field.FieldType;
+                if (!SerializedFields.IsSerializable(t) || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) continue;
+                object value = field.GetValue(obj);
+                if (value == null && !t.IsValueType)
+                {
+                    value = t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : Activator.CreateInstance(t, true);
+                    field.SetValue(obj, value);
+                }
+                FillNulls(value, depth + 1);
+            }
         }
 
         public static string ToJson(object obj) => ToJson(obj, false);
