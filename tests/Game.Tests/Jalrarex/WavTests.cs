@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Jalrarex.Media.Audio.Wav;
+using Jalrarex.Unity;
 using UnityEngine;
 using Xunit;
 
@@ -37,6 +38,35 @@ namespace Game.Tests.Jalrarex
             }
             for (int i = 0; i < samples.Length; i++)
                 Assert.InRange(read[i] - samples[i], -1f / 32767, 1f / 32767);
+        }
+
+        [Fact]
+        public void AudioClipWrittenAndReadByWavUtilityKeepsItsSamples()
+        {
+            // The cache's AudioClip path: coroutines over worker threads, 8192-sample blocks.
+            using var temp = new TempFolder();
+            EngineHost.Reset();
+            new GameObject("CoroutineHost").AddComponent<CoroutineHost>();
+            var samples = Enumerable.Range(0, 2 * 5000).Select(i => (float)Math.Cos(i * 0.003)).ToArray();
+            var clip = AudioClip.Create("clip", 5000, 2, 44100, false);
+            clip.SetData(samples, 0);
+
+            using (var stream = File.Create(temp.File("a.wav")))
+            {
+                var write = WavUtility.WriteWavAsync(clip, stream);
+                Assert.True(EngineHost.RunUntil(() => write.IsCompleted, 1000000));
+                Assert.Null(write.ErrorException);
+            }
+            using (var stream = File.OpenRead(temp.File("a.wav")))
+            {
+                var read = WavUtility.ReadWavAsync(stream);
+                Assert.True(EngineHost.RunUntil(() => read.IsCompleted, 1000000));
+                Assert.Null(read.ErrorException);
+                var readData = new float[samples.Length];
+                ((AudioClip)read.Result).GetData(readData, 0);
+                for (int i = 0; i < samples.Length; i++)
+                    Assert.InRange(readData[i] - samples[i], -1f / 32767, 1f / 32767);
+            }
         }
     }
 }

@@ -153,6 +153,7 @@ stopwatch2.Start();
 stopwatch2.Stop();
 stopwatch3.Start();
 
+		if (readed < buffer.Length) Array.Resize(ref buffer, readed);
 		if (!audioClip.SetData(buffer, totalReaded / header.format.numChannels))
 			throw new InvalidOperationException();
 		totalReaded += readed;
