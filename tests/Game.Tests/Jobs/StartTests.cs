@@ -1,0 +1,25 @@
+using Xunit;
+
+// The start (issue 6): the player program reaches the first screen of a new player, or the lost-connection popup
+// when there is no network.
+public class StartTests
+{
+    [Fact]
+    public void NewPlayerPassesLoadingIntoTheTutorialGame()
+    {
+        using var run = new PlayerRun();
+        var output = run.Run("wait 30", "screen");
+        Assert.Contains("Progress: 50%", output);
+        Assert.Contains("Progress: 100%", output);
+        Assert.Contains("[GameView]", output);
+    }
+
+    [Fact]
+    public void OfflineStartShowsLostConnection()
+    {
+        using var run = new PlayerRun { HttpProxy = "http://127.0.0.1:1" };
+        var output = run.Run("wait 10", "screen");
+        Assert.Contains("[NewLostConnection]", output);
+        Assert.Contains("RetryOnly/RetryButton", output);
+    }
+}
