@@ -862,13 +862,13 @@ namespace MELLENIA.Cache
             {
                 if (!_failedToLaodProfile)
                 {
-                    EntryPoint.Instance.OnProfileSettedUp(new OperationResult<PlayerProfileData>(new Exception("Unknown error caused on loading of the player profile.")));
+                    UnitySingleton<NewEntryPoint>.Instance.OnProfileSetup(new OperationResult<PlayerProfileData>(new Exception("Unknown error caused on loading of the player profile.")));
                     _failedToLaodProfile = true;
                 }
             }
             else if (_loadProfile)
             {
-                EntryPoint.Instance.OnProfileSettedUp(new OperationResult<PlayerProfileData>(_profileData));
+                UnitySingleton<NewEntryPoint>.Instance.OnProfileSetup(new OperationResult<PlayerProfileData>(_profileData));
                 _profileData = null;
             }
         }
@@ -1222,6 +1222,7 @@ namespace MELLENIA.Cache
             // This count is what the progress bar divides by. For example, 3 of 8 responses gives
             // floor(3 / 8 * 100) = 37 percent.
             requestedBundles = bundlesToRequest.Count;
+            respondedBundles = 0;
 
             if (requestedBundles > 0)
             {
@@ -1268,7 +1269,6 @@ namespace MELLENIA.Cache
             }
 
             // GUI setup starts only when the response count reaches the request count.
-            // respondedBundles is never reset here, so it keeps counting across calls.
             if (requestedBundles > respondedBundles)
             {
                 //Not all bundles are responded yet

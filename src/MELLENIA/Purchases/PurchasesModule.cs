@@ -7,7 +7,6 @@ using MELLENIA.BackendConnection;
 using MELLENIA.Analytics;
 using MELLENIA.PlayerProfile;
 using MELLENIA.GUI;
-using MELLENIA.UI;
 
 namespace MELLENIA.Purchases
 {
@@ -50,7 +49,7 @@ namespace MELLENIA.Purchases
 			// module.
 			if (_currentProvider!=null)
 			{
-				Destroy(_currentProvider.gameObject);
+				UnityEngine.Object.Destroy(_currentProvider.gameObject);
 				_currentProvider.EvPurchaseFailed-=OnFailPurchasingItem;
 				_currentProvider.EvPurchaseSuccessfull-=OnFinishPurchasingItem;
 				_currentProvider.EvUpdateProductDetails-=OnUpdateProductDetails;
