@@ -17,7 +17,9 @@ namespace UnityEngine
             ContractResolver = new UnityFieldResolver(),
             ObjectCreationHandling = ObjectCreationHandling.Replace,
             MissingMemberHandling = MissingMemberHandling.Ignore,
-            ReferenceLoopHandling = ReferenceLoopHandling.Ignore
+            ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
+            // As in Unity, a value of the wrong kind for a field (a string where an object is declared) is skipped.
+            Error = (sender, e) => { if (e.ErrorContext.Error is JsonSerializationException && e.ErrorContext.Member != null) e.ErrorContext.Handled = true; }
         };
 
         public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
@@ -35,6 +37,23 @@ namespace UnityEngine
             if (obj == null) return "";
             return JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, Settings);
         }
+
+        // As in Unity, a read object's fields of [Serializable] class, list and array types are never null.
+        internal static void FillNulls(object o, int depth)
+        {
+            if (depth > 7) return;
+            foreach (FieldInfo f in SerializedFields.Of(o.GetType()))
+            {
+                Type t = f.FieldType;
+                if (t.IsValueType || t == typeof(string) || SerializedFields.IsEngineType(t) || typeof(Object).IsAssignableFrom(t)
+                    || !SerializedFields.IsSerializable(t) || f.GetValue(o) != null) continue;
+                object value = t.IsArray ? Array.CreateInstance(t.GetElementType(), 0)
+                    : t.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(t) : null;
+                if (value == null) continue;
+                f.SetValue(o, value);
+                if (!t.IsArray && !SerializedFields.IsList(t)) FillNulls(value, depth + 1);
+            }
+        }
     }
 
     internal sealed class UnityFieldResolver : DefaultContractResolver
@@ -45,6 +64,13 @@ namespace UnityEngine
             return SerializedFields.Of(objectType)
                 .Where(f => SerializedFields.IsSerializable(f.FieldType) && !typeof(Object).IsAssignableFrom(f.FieldType))
                 .Cast<MemberInfo>().ToList();
+        }
+
+        protected override JsonObjectContract CreateObjectContract(Type objectType)
+        {
+            JsonObjectContract contract = base.CreateObjectContract(objectType);
+            if (!SerializedFields.IsEngineType(objectType)) contract.OnDeserializedCallbacks.Add((o, context) => JsonUtility.FillNulls(o, 0));
+            return contract;
         }
 
         protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
