@@ -1,5 +1,5 @@
 // Stands in for the GameSparks client SDK's settings holder: plain values the game sets; the
-// in-process server stand-in needs none of them. Written from the game's callers.
+// in-process server stand-in needs none of them. Written from the game's callers, not from any vendor code.
 public class GameSparksSettings
 {
     public static GameSparksSettings Instance { get; } = new GameSparksSettings();

@@ -70,7 +70,7 @@ namespace GameSparks.StandIn
                 case "AroundMeLeaderboardRequest": answer = Leaderboard(request, me, true); break;
                 case "LeaderboardDataRequest": answer = Leaderboard(request, me, false); break;
                 case "MatchmakingRequest": answer = Matchmaking(request, me); break;
-                case "ListVirtualGoodsRequest": answer = DataAnswer("virtualGoods", null); break;
+                case "ListVirtualGoodsRequest": answer = DataAnswer("virtualGoods"); break;
                 case "GooglePlayBuyGoodsRequest":
                 case "IOSBuyGoodsRequest":
                     // No store can be asked here, so no receipt is ever verified.
@@ -119,11 +119,13 @@ namespace GameSparks.StandIn
         void Script(string toUserId, string extCode, Doc data) =>
             _store.Post(toUserId, new Doc { { "@class", "ScriptMessage" }, { "extCode", extCode }, { "data", data }, { "title", extCode }, { "summary", extCode } });
 
-        Doc DataAnswer(string source, string scriptKey)
+        /// <summary>A data file as the whole answer.</summary>
+        Doc DataAnswer(string source)
         {
             var doc = ServerData.Load(source, out var error);
             if (doc == null) return Error("data", error);
-            return scriptKey == null ? doc : Ok(new Doc { { scriptKey, doc } });
+            doc["scriptData"] = new Doc();
+            return doc;
         }
 
         Doc Downloadable(string shortCode)
