@@ -64,23 +64,6 @@ namespace UnityEngine
             if (obj == null) return "";
             return JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, Settings);
         }
-
-        // As in Unity, a read object's fields of [Serializable] class, list and array types are never null.
-        internal static void FillNulls(object o, int depth)
-        {
-            if (depth > 7) return;
-            foreach (FieldInfo f in SerializedFields.Of(o.GetType()))
-            {
-                Type t = f.FieldType;
-                if (t.IsValueType || t == typeof(string) || SerializedFields.IsEngineType(t) || typeof(Object).IsAssignableFrom(t)
-                    || !SerializedFields.IsSerializable(t) || f.GetValue(o) != null) continue;
-                object value = t.IsArray ? Array.CreateInstance(t.GetElementType(), 0)
-                    : t.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(t) : null;
-                if (value == null) continue;
-                f.SetValue(o, value);
-                if (!t.IsArray && !SerializedFields.IsList(t)) FillNulls(value, depth + 1);
-            }
-        }
     }
 
     internal sealed class UnityFieldResolver : DefaultContractResolver
@@ -91,13 +74,6 @@ namespace UnityEngine
             return SerializedFields.Of(objectType)
                 .Where(f => SerializedFields.IsSerializable(f.FieldType) && !typeof(Object).IsAssignableFrom(f.FieldType))
                 .Cast<MemberInfo>().ToList();
-        }
-
-        protected override JsonObjectContract CreateObjectContract(Type objectType)
-        {
-            JsonObjectContract contract = base.CreateObjectContract(objectType);
-            if (!SerializedFields.IsEngineType(objectType)) contract.OnDeserializedCallbacks.Add((o, context) => JsonUtility.FillNulls(o, 0));
-            return contract;
         }
 
         protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
