@@ -216,16 +216,17 @@ namespace UnityEngine
             return default(T);
         }
 
-        // This object and its descendants, depth first; inactive branches only when asked (this object itself always).
+        // This object and its descendants, depth first; children switched off (and their branches) only when asked.
+        // As in Unity, the object itself is always searched, and an inactive parent does not hide its active children
+        // (views look their widgets up while still hidden).
         internal IEnumerable<GameObject> Subtree(bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy && !isAsset) { if (!destroyed) yield return this; yield break; }
             var stack = new Stack<Transform>();
             stack.Push(transformRef);
             while (stack.Count > 0)
             {
                 Transform t = stack.Pop();
-                if (t.go.destroyed || (!includeInactive && !t.go.activeSelfFlag)) continue;
+                if (t.go.destroyed || (!includeInactive && t != transformRef && !t.go.activeSelfFlag)) continue;
                 yield return t.go;
                 for (int i = t.children.Count - 1; i >= 0; i--) stack.Push(t.children[i]);
             }
