@@ -55,8 +55,10 @@ namespace UnityEngine
         }
 
         static readonly List<GameObject> objects = new List<GameObject>();
-        static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+        static readonly HashSet<MonoBehaviour> behaviours = new HashSet<MonoBehaviour>();
+        // Behaviours switched on and not started yet; and, per loop method, the behaviours whose class has it.
         static readonly List<MonoBehaviour> unstarted = new List<MonoBehaviour>();
+        static readonly List<MonoBehaviour>[] loopers = { new List<MonoBehaviour>(), new List<MonoBehaviour>(), new List<MonoBehaviour>() };
         static readonly Dictionary<Type, MethodInfo[]> loopMethods = new Dictionary<Type, MethodInfo[]>();
         const int FixedUpdate = 0, Update = 1, LateUpdate = 2;
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
@@ -118,8 +120,7 @@ namespace UnityEngine
         internal static void ComponentAdded(Component c)
         {
             if (!(c is MonoBehaviour mb)) return;
-            behaviours.Add(mb);
-            unstarted.Add(mb);
+            Join(mb);
             if (!mb.go.activeInHierarchy) return;
             Awake(mb);
             if (mb.enabledFlag && !mb.enabledState && mb.go.activeInHierarchy && !mb.destroyed) Enable(mb);
@@ -128,9 +129,22 @@ namespace UnityEngine
         // A component made by Instantiate: it joins the loop before its object is switched on.
         internal static void Adopt(Component c)
         {
-            if (!(c is MonoBehaviour mb)) return;
+            if (c is MonoBehaviour mb) Join(mb);
+        }
+
+        static void Join(MonoBehaviour mb)
+        {
             behaviours.Add(mb);
-            unstarted.Add(mb);
+            MethodInfo[] found = LoopMethods(mb.GetType());
+            for (int i = 0; i < found.Length; i++)
+                if (found[i] != null) loopers[i].Add(mb);
+        }
+
+        static MethodInfo[] LoopMethods(Type t)
+        {
+            if (!loopMethods.TryGetValue(t, out MethodInfo[] found))
+                loopMethods[t] = found = new[] { FindMethod(t, "FixedUpdate", Type.EmptyTypes), FindMethod(t, "Update", Type.EmptyTypes), FindMethod(t, "LateUpdate", Type.EmptyTypes) };
+            return found;
         }
 
         static void Awake(MonoBehaviour mb)
@@ -143,6 +157,7 @@ namespace UnityEngine
         static void Enable(MonoBehaviour mb)
         {
             mb.enabledState = true;
+            if (!mb.started) unstarted.Add(mb);
             Call(mb, "OnEnable");
         }
 
@@ -238,24 +253,17 @@ namespace UnityEngine
 
         static void RunLoop(int which)
         {
-            foreach (MonoBehaviour mb in behaviours.ToArray())
-            {
-                if (!loopMethods.TryGetValue(mb.GetType(), out MethodInfo[] found))
-                {
-                    Type t = mb.GetType();
-                    loopMethods[t] = found = new[] { FindMethod(t, "FixedUpdate", Type.EmptyTypes), FindMethod(t, "Update", Type.EmptyTypes), FindMethod(t, "LateUpdate", Type.EmptyTypes) };
-                }
-                if (found[which] != null && mb.started && !mb.destroyed && mb.enabledState && mb.go.activeInHierarchy)
-                    Invoke(mb, found[which], null);
-            }
+            foreach (MonoBehaviour mb in loopers[which].ToArray())
+                if (mb.started && !mb.destroyed && mb.enabledState && mb.go.activeInHierarchy)
+                    Invoke(mb, LoopMethods(mb.GetType())[which], null);
         }
 
         static void RunStarts()
         {
             for (int pass = 0; pass < 16; pass++)
             {
-                unstarted.RemoveAll(mb => mb.started || mb.destroyed);
-                var pending = unstarted.Where(mb => mb.enabledState && mb.go.activeInHierarchy).ToList();
+                var pending = unstarted.ToList();
+                unstarted.Clear();
                 if (pending.Count == 0) return;
                 foreach (MonoBehaviour mb in pending)
                 {
@@ -473,7 +481,9 @@ namespace UnityEngine
             {
                 StopAllCoroutines(mb);
                 behaviours.Remove(mb);
-                unstarted.Remove(mb);
+                MethodInfo[] found = LoopMethods(mb.GetType());
+                for (int i = 0; i < found.Length; i++)
+                    if (found[i] != null) loopers[i].Remove(mb);
                 invokes.RemoveAll(i => i.owner == mb);
             }
         }
@@ -519,6 +529,7 @@ namespace UnityEngine
             objects.Clear();
             behaviours.Clear();
             unstarted.Clear();
+            foreach (List<MonoBehaviour> list in loopers) list.Clear();
             coroutines.Clear();
             invokes.Clear();
             destroyQueue.Clear();
