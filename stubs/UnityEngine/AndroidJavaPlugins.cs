@@ -6,6 +6,8 @@
 // Billing: connects, lists the products asked for (one price tier per requested id, in request order: 0.99, 1.99 ...
 // USD), and answers every purchase as not paid (responseCode 1, user cancelled). Only a test may set
 // BillingPlugin.PurchasesPaid = true; purchases then answer paid (responseCode 0, one purchase of the id asked for).
+// The store's receipt check (what the game server asks of the store) is BillingPlugin.Issued: true only for a paid
+// purchase this stand-in issued in this process, so no other receipt passes.
 // Games service: connect signs in as $GOOGLE_ACCOUNT. ADM: nothing registers.
 using System;
 using System.Collections.Generic;
@@ -60,6 +62,14 @@ namespace AndroidPlugins
     {
         // Test switch: false (the default) answers every purchase as not paid; only a test's own code sets it.
         public static bool PurchasesPaid;
+        static readonly Dictionary<string, string> IssuedReceipts = new Dictionary<string, string>();
+
+        /// <summary>The store's receipt check: whether this signature was issued by this stand-in for this purchase data.</summary>
+        public static bool Issued(string signedData, string signature)
+        {
+            lock (IssuedReceipts)
+                return signature != null && IssuedReceipts.TryGetValue(signature, out var data) && data == signedData;
+        }
 
         const int OK = 0, UserCanceled = 1;
         string _listener;
@@ -128,8 +138,11 @@ namespace AndroidPlugins
                 ["purchaseState"] = 0,
                 ["purchaseToken"] = token
             };
+            var data = purchase.ToString(Formatting.None);
+            var signature = "standin-signature-" + Guid.NewGuid().ToString("N");
+            lock (IssuedReceipts) IssuedReceipts[signature] = data;
             var answer = Answer(OK);
-            answer["purchases"] = new JArray { new JObject { ["data"] = purchase.ToString(Formatting.None), ["signature"] = "standin-unsigned" } };
+            answer["purchases"] = new JArray { new JObject { ["data"] = data, ["signature"] = signature } };
             SendMessage(_listener, "OnPurchasesUpdated", answer.ToString(Formatting.None));
             return OK;
         }

@@ -24,6 +24,10 @@ namespace MELLENIA.Purchases
 
 		VirtualGood _boughtGood;
 
+		DateTime _boughtTime;
+
+		DateTime subEndDate;
+
 		GoogleBillingService _billingService;
 		
 		/// <summary>
@@ -136,6 +140,7 @@ namespace MELLENIA.Purchases
 		public void DidFinishPurchasingItem(GooglePurchase purchase)
 		{
 			UnityEngine.Debug.Log("Android callback - did finish purchasing item callback : " + purchase);
+			_boughtTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(purchase.PurchaseTime);
 			string signature = purchase.Signature;
 			string data = purchase.Data;
 			Debug.Log ("sign = " + signature);
@@ -251,7 +256,13 @@ namespace MELLENIA.Purchases
 		/// </summary>
 		private void OnGSValidatationCompleted(bool isSuccess, object loadedData)
 		{
-			if (isSuccess)
+			if (isSuccess && _boughtGood != null && _boughtGood.googlePlayProductId.Contains("subs"))
+			{
+				// A weekly subscription runs seven days from its purchase time.
+				subEndDate = _boughtTime + TimeSpan.FromDays(7);
+				FireEvSubscriptionSuccess(true, subEndDate);
+			}
+			else if (isSuccess)
 			{
 				FireEvPurchaseSuccessfull(_boughtGood);
 			}
@@ -267,12 +278,32 @@ namespace MELLENIA.Purchases
 		{
 		}
 
+		/// <summary>
+		/// Buys the good whose Google Play id is queried as a subscription ("subs"), through the same
+		/// billing flow and server validation as other goods.
+		/// </summary>
 		public override void BuySubscription ()
 		{
+			foreach (VirtualGood good in purchaseItems.Values)
+			{
+				if (good.googlePlayProductId.Contains("subs"))
+				{
+					BuyProduct(good);
+					return;
+				}
+			}
 		}
 
+		/// <summary>
+		/// Reports the subscription validated in this session while it still runs; justPurchased is
+		/// false here.
+		/// </summary>
 		public override void CheckActiveSubscriptions ()
 		{
+			if (subEndDate > DateTime.UtcNow)
+			{
+				FireEvSubscriptionSuccess(false, subEndDate);
+			}
 		}
 	}
 }

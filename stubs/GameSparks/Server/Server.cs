@@ -71,7 +71,7 @@ namespace GameSparks.StandIn
                 case "LeaderboardDataRequest": answer = Leaderboard(request, me, false); break;
                 case "MatchmakingRequest": answer = Matchmaking(request, me); break;
                 case "ListVirtualGoodsRequest": answer = DataAnswer("virtualGoods", null); break;
-                case "GooglePlayBuyGoodsRequest":
+                case "GooglePlayBuyGoodsRequest": answer = GooglePlayBuyGoods(request.GetString("signedData"), request.GetString("signature")); break;
                 case "IOSBuyGoodsRequest":
                     // No store can be asked here, so no receipt is ever verified.
                     answer = Error("verificationError", "UNVERIFIED_RECEIPT"); break;
@@ -124,6 +124,21 @@ namespace GameSparks.StandIn
             var doc = ServerData.Load(source, out var error);
             if (doc == null) return Error("data", error);
             return scriptKey == null ? doc : Ok(new Doc { { scriptKey, doc } });
+        }
+
+        /// <summary>A Google Play receipt passes only when the billing stand-in (the store) issued it for a paid purchase;
+        /// the answer names the good bought. No currency is added here: the client credits it.</summary>
+        static Doc GooglePlayBuyGoods(string signedData, string signature)
+        {
+            if (!AndroidPlugins.BillingPlugin.Issued(signedData, signature)) return Error("verificationError", "UNVERIFIED_RECEIPT");
+            var productId = Str((Doc)GSData.Parse(signedData), "productId");
+            var goods = ServerData.Load("virtualGoods", out _);
+            var good = goods == null ? null : List(goods, "virtualGoods").OfType<Doc>().FirstOrDefault(g => Str(g, "googlePlayProductId") == productId);
+            if (good == null) return Error("verificationError", "UNKNOWN_PRODUCT");
+            var answer = Ok();
+            answer["boughtItems"] = new List<object> { new Doc { { "shortCode", Str(good, "shortCode") }, { "quantity", 1 } } };
+            answer["currency1Added"] = 0;
+            return answer;
         }
 
         Doc Downloadable(string shortCode)
