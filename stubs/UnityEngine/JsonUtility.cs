@@ -17,7 +17,9 @@ namespace UnityEngine
             ContractResolver = new UnityFieldResolver(),
             ObjectCreationHandling = ObjectCreationHandling.Replace,
             MissingMemberHandling = MissingMemberHandling.Ignore,
-            ReferenceLoopHandling = ReferenceLoopHandling.Ignore
+            ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
+            // As in Unity, a value of the wrong kind for a field (a string where an object is declared) is skipped.
+            Error = (sender, e) => { if (e.ErrorContext.Error is JsonSerializationException && e.ErrorContext.Member != null) e.ErrorContext.Handled = true; }
         };
 
         public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
