@@ -38,7 +38,7 @@ namespace GameSparks.StandIn
         {
             switch (eventKey)
             {
-                case "isUpdateRequired": return Ok(new Doc { { "isUpdateRequired", false } });
+                case "isUpdateRequired": return Ok(LiveData("appUpdate"));
                 case "getEnabledFeatures": return Ok(new Doc { { "flag", 0L } });
                 case "getSyncDates": return SyncDates();
                 case "getConfig": return Config(r.GetString("name"));
@@ -94,6 +94,10 @@ namespace GameSparks.StandIn
             }
             return Error("eventKey", "INVALID");
         }
+
+        /// <summary>A data file as the server's operator has it now: a copy in the state folder's data/ (edited on
+        /// the live server) before the one shipped beside the game; empty when there is neither.</summary>
+        Doc LiveData(string name) => _store.Read("data", name) ?? ServerData.Load(name, out _) ?? new Doc();
 
         Doc Config(string name)
         {
