@@ -41,7 +41,7 @@ namespace GameSparks.StandIn
                 case "isUpdateRequired": return Ok(LiveData("appUpdate"));
                 case "getEnabledFeatures": return Ok(new Doc { { "flag", 0L } });
                 case "getSyncDates": return SyncDates();
-                case "getConfig": return Config(r.GetString("name"));
+                case "getConfig": return Config(r.GetString("name"), r.GetGSData("params")?.GetString("lang"));
                 case "getMusicBundle":
                 {
                     var bundle = ServerData.Bundles(out var error).FirstOrDefault(b => Str(b, "bundleId") == r.GetString("bundleId"));
@@ -99,15 +99,29 @@ namespace GameSparks.StandIn
         /// the live server) before the one shipped beside the game; empty when there is neither.</summary>
         Doc LiveData(string name) => _store.Read("data", name) ?? ServerData.Load(name, out _) ?? new Doc();
 
-        Doc Config(string name)
+        Doc Config(string name, string lang = null)
         {
             if (name == null || !Configs.TryGetValue(name, out var config)) return Error("name", "INVALID");
             var doc = ServerData.Load(config.source, out var error);
             if (doc == null) return Error("name", error);
+            if (name == "localizations" && lang != null && lang != "eng" && !Localize(doc, lang)) return Error("lang", "INVALID");
             if (!config.whole) return Ok(doc);
             doc.Remove("requestId");
             if (!(doc.TryGetValue("scriptData", out var sd) && sd is Doc)) doc["scriptData"] = new Doc();
             return doc;
+        }
+
+        /// <summary>The localizations config in another language: the English texts (the game's default) with those of
+        /// the language's own data file (localization_{lang}) in their place; false when there is no such file.</summary>
+        static bool Localize(Doc english, string lang)
+        {
+            var own = ServerData.Load("localization_" + lang, out _);
+            if (own == null) return false;
+            var texts = ((List<object>)((Doc)own["scriptData"])["localizations"]).Cast<Doc>().ToDictionary(t => Str(t, "key"), t => t["value"]);
+            foreach (var text in ((List<object>)((Doc)english["scriptData"])["localizations"]).Cast<Doc>())
+                if (texts.TryGetValue(Str(text, "key"), out var value)) text["value"] = value;
+            english["localizationKey"] = lang;
+            return true;
         }
 
         Doc SyncDates()
