@@ -53,7 +53,7 @@ public class UIButton : UIElement
         if (Image != null)
             Image.Init();
 
-        Textbox = GetComponentInChildren<UITextbox>(true);
+        Textbox = GetComponentInChildren<UITextbox>();
         if (Textbox != null)
             Textbox.Init();
     }
