@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (the player loop: lifecycle, coroutines, invokes, destroy, simulated time),
 // written from the game's callers. EngineHost is the public entry for the host program and the tests.
 using System;
+using System.Threading;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,6 +43,44 @@ namespace UnityEngine
         public static int FrameCount => Time.frameCount;
     }
 
+    internal sealed class MainThreadContext : System.Threading.SynchronizationContext
+    {
+        readonly System.Collections.Concurrent.ConcurrentQueue<(System.Threading.SendOrPostCallback, object)> posted =
+            new System.Collections.Concurrent.ConcurrentQueue<(System.Threading.SendOrPostCallback, object)>();
+        readonly int mainThread = System.Threading.Thread.CurrentThread.ManagedThreadId;
+
+        // Installed on the thread that first runs the engine, unless that thread has a context already (a test runner's).
+        internal static MainThreadContext Install()
+        {
+            if (Current != null) return null;
+            var context = new MainThreadContext();
+            SetSynchronizationContext(context);
+            return context;
+        }
+
+        public override void Post(System.Threading.SendOrPostCallback d, object state) => posted.Enqueue((d, state));
+
+        public override void Send(System.Threading.SendOrPostCallback d, object state)
+        {
+            if (System.Threading.Thread.CurrentThread.ManagedThreadId == mainThread) { d(state); return; }
+            using (var done = new System.Threading.ManualResetEventSlim())
+            {
+                Post(_ => { try { d(state); } finally { done.Set(); } }, null);
+                done.Wait();
+            }
+        }
+
+        internal void RunPosted()
+        {
+            int count = posted.Count;
+            while (count-- > 0 && posted.TryDequeue(out var item))
+            {
+                try { item.Item1(item.Item2); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
+        }
+    }
+
     internal static class Engine
     {
         internal enum Wait { NextFrame, Seconds, EndOfFrame, Coroutine, Operation }
@@ -69,6 +108,10 @@ namespace UnityEngine
         static bool focusSent;
 
         internal static event Action<float> Tick;
+
+        // Unity's main-thread synchronization context: what other threads post to it runs on the main thread, in the
+        // frame loop after Update.
+        static readonly MainThreadContext mainContext = MainThreadContext.Install();
 
         internal static void Register(GameObject go) => objects.Add(go);
 
@@ -225,6 +268,7 @@ namespace UnityEngine
         internal static void RunFrame()
         {
             int rate = Application.targetFrameRate > 0 ? Application.targetFrameRate : 30;
+            WaitForBackgroundWork();
             Time.Advance(1f / rate);
             Input.BeginFrame();
 
@@ -237,6 +281,7 @@ namespace UnityEngine
             }
             RunLoop(FixedUpdate);
             RunLoop(Update);
+            mainContext?.RunPosted();
             RunInvokes();
             RunCoroutines(false);
             try { Tick?.Invoke(Time.deltaTime); }
@@ -247,6 +292,25 @@ namespace UnityEngine
             atEndOfFrame = false;
             RunDestroys();
         }
+
+        // A Unity frame takes real time, so work that the game runs on other threads finishes within a few frames. The
+        // simulated frames take almost none: each waits (up to 50 ms) while thread-pool work is running or queued.
+        static void WaitForBackgroundWork()
+        {
+            ThreadPool.GetMaxThreads(out int maxWorkers, out _);
+            int own = Thread.CurrentThread.IsThreadPoolThread ? 1 : 0;
+            var waited = System.Diagnostics.Stopwatch.StartNew();
+            while (waited.ElapsedMilliseconds < 50)
+            {
+                ThreadPool.GetAvailableThreads(out int available, out _);
+                if (maxWorkers - available <= own && Pending() == 0) return;
+                Thread.Sleep(1);
+            }
+        }
+
+        // ThreadPool.PendingWorkItemCount: not in .NET Standard 2.0, there in the runtime that runs the game.
+        static readonly Func<long> Pending = (Func<long>)typeof(ThreadPool).GetProperty("PendingWorkItemCount")?.GetGetMethod()
+            .CreateDelegate(typeof(Func<long>)) ?? (() => 0);
 
         static IEnumerable<MonoBehaviour> Alive() =>
             behaviours.ToList().Where(mb => !mb.destroyed && mb.go != null && mb.go.activeInHierarchy && mb.enabledState);
