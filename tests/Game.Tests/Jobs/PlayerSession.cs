@@ -49,14 +49,20 @@ public sealed class PlayerSession : IDisposable
 
     // ---- what a listener knows: the song that plays, and the answers the screen shows -----------------------
 
+    static JObject content;
     static Dictionary<string, string> songs;
+
+    /// <summary>A pack as the game ships it (the server stand-in serves the same).</summary>
+    public static JToken Pack(string bundleId) =>
+        (content ??= JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "DefaultConfigs", "defaultContentData.json"))))
+            .SelectToken("scriptData.bundles").First(b => (string)b["bundleId"] == bundleId);
 
     /// <summary>Song name of each track code, from the packs the game ships (the server stand-in serves the same).</summary>
     public static string SongOf(string code)
     {
         if (songs == null)
         {
-            var content = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "DefaultConfigs", "defaultContentData.json")));
+            Pack("01_starter_pack");
             songs = content.SelectTokens("scriptData.bundles[*]..tracks[*]").Concat(content.SelectTokens("scriptData.bundles[*].wrongTracks[*]"))
                 .GroupBy(t => (string)t["code"]).ToDictionary(g => g.Key, g => (string)g.First()["name"]);
         }
