@@ -81,7 +81,7 @@ public static class Program
     {
         var view = UnityEngine.Object.FindObjectsOfType<GuiBaseView>().FirstOrDefault(v => v.ViewKey == viewKey)
             ?? throw new ArgumentException("no open view " + viewKey);
-        var found = view.GetComponentsInChildren<T>().FirstOrDefault(c => c.gameObject.name == nameOrPath || PathIn(view.transform, c.transform) == nameOrPath);
+        var found = view.GetComponentsInChildren<T>().FirstOrDefault(c => c.gameObject.name.Trim() == nameOrPath || PathIn(view.transform, c.transform) == nameOrPath);
         return found != null ? found : throw new ArgumentException("no " + typeof(T).Name + " " + nameOrPath + " on " + viewKey);
     }
 
