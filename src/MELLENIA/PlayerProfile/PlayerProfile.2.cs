@@ -1959,7 +1959,9 @@ namespace MELLENIA.PlayerProfile
                     DateTime nextEnergyGain = new DateTime(1970, 1, 1, 0, 0, 0).AddSeconds(energy.nextRegenerationTime);
 
                     double deltaSeconds = (DateTime.UtcNow - nextEnergyGain).TotalSeconds;
-                    int energyPoints = (int)Math.Floor(deltaSeconds / AppConstants.Instance.EnergyRestoreDeltaTime);
+                    // The stamp is when the first point came due, so one point is added on top of
+                    // the whole intervals past it, as RestoreEnergy does.
+                    int energyPoints = (int)Math.Floor(deltaSeconds / AppConstants.Instance.EnergyRestoreDeltaTime) + 1;
                     int clampedEnergyPoints = Math.Min(energyPoints, AppConstants.Instance.EnergyMaxValue - EnergyValue);
                     if (clampedEnergyPoints > 0)
                     {
@@ -1970,10 +1972,10 @@ namespace MELLENIA.PlayerProfile
                         }
                         else
                         {
-                            // After crediting n offline points, the next gain is n+1 intervals
+                            // After crediting n offline points, the next gain is n intervals
                             // after the first stamp. Example: stamp T, 300 s intervals, 2 points
-                            // credited gives T+900.
-                            EnergyRestoreStamp = nextEnergyGain.AddSeconds(AppConstants.Instance.EnergyRestoreDeltaTime * (clampedEnergyPoints + 1));
+                            // credited gives T+600.
+                            EnergyRestoreStamp = nextEnergyGain.AddSeconds(AppConstants.Instance.EnergyRestoreDeltaTime * clampedEnergyPoints);
                         }
                     }
                     else

@@ -19,7 +19,7 @@ namespace GameSparks.StandIn
             { "musicBundles", ("res:defaultContentData", true) },
             { "setting", ("res:defaultSettingsData", true) },
             { "localizations", ("res:defaultLocalization", true) },
-            { "ads", ("res:defaultAdsData", false) },
+            { "ads", ("ads", false) },
             { "dailyRewards", ("res:defaultEdbData", false) },
             { "avatars", ("res:dafaultAvatarsData", false) },
             { "brandEvents", ("brandEvents", false) },
