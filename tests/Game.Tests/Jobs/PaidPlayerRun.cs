@@ -1,12 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Runtime.Loader;
 
-// The player program run inside this test process, for the part of a test where the billing stand-in answers paid:
-// the test's own call sets AndroidPlugins.BillingPlugin.PurchasesPaid, which no setting of the player can. The game
-// keeps its singletons in statics, so the player, the game and the stand-ins are loaded into an assembly load
-// context of their own (fresh statics, nothing shared with other tests); console and data folders as in PlayerRun.
+// The player program run inside this test process, for tests that need what no setting of the player gives: the
+// billing stand-in answering paid (AndroidPlugins.BillingPlugin.PurchasesPaid, set here by the test's own call), and
+// "show <popup key>", which opens a popup that no button of this version opens (the VIP offer). The game keeps its
+// singletons in statics, so each run loads the player, the game and the stand-ins into an assembly load context of
+// its own (fresh statics, nothing shared with other tests); folders as in PlayerRun, kept across runs.
 public sealed class PaidPlayerRun : IDisposable
 {
     readonly PlayerRun folders = new PlayerRun();
@@ -14,19 +16,41 @@ public sealed class PaidPlayerRun : IDisposable
 
     sealed class PlayerContext : AssemblyLoadContext
     {
-        protected override Assembly Load(AssemblyName name)
+        protected override Assembly Load(AssemblyName name) =>
+            name.Name == "Player" || name.Name == "Game" || name.Name == "Stubs"
+                ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
+    }
+
+    // The console's lines; "show <key>" opens that popup through the game's GUISystem between two commands.
+    sealed class Commands : TextReader
+    {
+        readonly Queue<string> lines;
+        readonly Action<string> show;
+        public Commands(IEnumerable<string> lines, Action<string> show) { this.lines = new Queue<string>(lines); this.show = show; }
+
+        public override string ReadLine()
         {
-            var path = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
-            return name.Name == "Player" || name.Name == "Game" || name.Name == "Stubs" ? LoadFromAssemblyPath(path) : null;
+            if (lines.Count == 0) return null;
+            var line = lines.Dequeue();
+            if (!line.StartsWith("show ")) return line;
+            show(line.Substring(5));
+            return "wait 0.5";
         }
     }
 
-    public string Run(params string[] commands)
+    public string Run(bool paid, params string[] commands)
     {
         var context = new PlayerContext();
         var player = context.LoadFromAssemblyName(new AssemblyName("Player"));
+        var game = context.LoadFromAssemblyName(new AssemblyName("Game"));
         var stubs = context.LoadFromAssemblyName(new AssemblyName("Stubs"));
-        stubs.GetType("AndroidPlugins.BillingPlugin", true).GetField("PurchasesPaid").SetValue(null, true);
+        stubs.GetType("AndroidPlugins.BillingPlugin", true).GetField("PurchasesPaid").SetValue(null, paid);
+        var gui = game.GetType("MELLENIA.GUI.GUISystem", true);
+        void Show(string key)
+        {
+            var instance = gui.GetProperty("Instance").GetValue(null);
+            gui.GetMethod("ShowPopup").Invoke(instance, new object[] { key, null });
+        }
 
         var (oldIn, oldOut) = (Console.In, Console.Out);
         var output = new StringWriter();
@@ -34,7 +58,7 @@ public sealed class PaidPlayerRun : IDisposable
         Environment.SetEnvironmentVariable("GAMESPARKS_STANDIN_DIR", folders.ServerDir);
         try
         {
-            Console.SetIn(new StringReader(string.Join("\n", commands) + "\nquit\n"));
+            Console.SetIn(new Commands(new List<string>(commands) { "quit" }, Show));
             Console.SetOut(output);
             player.GetType("Program", true).GetMethod("Main").Invoke(null, null);
         }
