@@ -557,6 +557,7 @@ namespace MELLENIA.PlayerProfile
             int startCount = EnergyValue;
 			InitRestoreEnergy (data.scriptData.GetEnergy ());
             EndOfflineCalculations(startCount);
+            InitOfflineEnergyCalculations();
 
 			appleMusicPlaylistUUID = string.Empty;
 
