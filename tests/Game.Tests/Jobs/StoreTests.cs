@@ -121,5 +121,46 @@ namespace Game.Tests.Jobs
             output = run.Run("wait 30", "screen");
             Assert.Equal("3", Last(output, "EnergyNumber"));
         }
+
+        [Fact]
+        public void RewardedVideoTriplesTheCoinsOfASoloGame()
+        {
+            using var run = AfterTutorial(400);
+            var answers = Enumerable.Repeat(new[] { "press GameView Button1/AnswerButton", "wait 6" }, 5).SelectMany(c => c);
+            var output = run.Run(new[] { "wait 30", Continue, "wait 3", AllPacks, "wait 3", StarterPack, "wait 3", PlayLevel1, "wait 10" }
+                .Concat(answers).Concat(new[] { "wait 10", "screen", "press PostGameSolo RewardAnim/Buttons/DoubleButton", "wait 5", "screen" }).ToArray());
+            var results = Regex.Matches(output, @"^\[PostGameSolo\]\n  ScoreText: \d+\n  TextValue: \d+\n  TextValue: (\d+)", RegexOptions.Multiline);
+            int coins = int.Parse(results[0].Groups[1].Value);
+            Assert.True(coins > 0);
+            Assert.Equal(3 * coins, int.Parse(results[1].Groups[1].Value));
+            Assert.Contains("Rewarded video completed, reward given", output);
+            Assert.Equal(400 + 3 * coins, (int)ReadPlayer(run.ServerDir)["currency1"]);
+        }
+
+        [Fact]
+        public void DailyBonusPaysTheDaysCoinsAndXPDoublesWithAVideoAndIsRefusedAgainTheSameDay()
+        {
+            using var run = AfterTutorial(400);
+            var output = run.Run("wait 30", "press DailyLoginView Button", "wait 8", "screen",
+                "press DailyLoginView RewardAnim/Buttons/DoubleButton", "wait 8", "screen", Continue, "wait 3", "screen");
+            Assert.Matches(@"\[DailyLoginView\]\n  TimerText: \d\d:\d\d:\d\d\n  TextValue: 10\n  TextValue: 25", output);
+            Assert.Contains("TextValue: 50", output);
+            Assert.Equal("450", Last(output, "CoinNumber"));
+            Assert.Equal(450, (int)ReadPlayer(run.ServerDir)["currency1"]);
+
+            output = run.Run("wait 30", "screen");
+            Assert.Contains("[Home]", output);
+            Assert.DoesNotContain("[DailyLoginView]", output);
+        }
+
+        [Fact]
+        public void InterstitialShowsWhenHomeIsShownTheSecondTime()
+        {
+            using var run = AfterTutorial(400);
+            var output = run.Run("wait 30", Continue, "wait 3", AllPacks, "wait 3", "back", "wait 3", AllPacks, "wait 3", "back", "wait 3");
+            var shown = Regex.Matches(output, Regex.Escape("[IronSource stand-in] showing an interstitial")).Count;
+            Assert.Equal(1, shown);
+            Assert.True(output.IndexOf("showing an interstitial") > output.IndexOf("Navigating to PackSelect"));
+        }
     }
 }
