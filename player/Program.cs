@@ -71,7 +71,11 @@ public static class Program
 
     public static void Type(string viewKey, string fieldAndText)
     {
-        var words = fieldAndText.Split(new[] { ' ' }, 2);
+        // A field's name may hold spaces ("TextMeshPro - InputField"): the longest name or path that starts the line wins.
+        var name = UnityEngine.Object.FindObjectsOfType<GuiBaseView>().Where(v => v.ViewKey == viewKey)
+            .SelectMany(v => v.GetComponentsInChildren<TMP_InputField>().SelectMany(c => new[] { c.gameObject.name, PathIn(v.transform, c.transform) }))
+            .Where(n => fieldAndText == n || fieldAndText.StartsWith(n + " ")).OrderByDescending(n => n.Length).FirstOrDefault();
+        var words = name != null ? new[] { name, fieldAndText.Substring(Math.Min(fieldAndText.Length, name.Length + 1)) } : fieldAndText.Split(new[] { ' ' }, 2);
         var field = Find<TMP_InputField>(viewKey, words[0]);
         field.text = words.Length > 1 ? words[1] : "";
         field.onEndEdit.Invoke(field.text);
