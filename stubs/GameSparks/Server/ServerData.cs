@@ -72,6 +72,7 @@ namespace GameSparks.StandIn
             var avatars = Load("res:dafaultAvatarsData", out _);
             if (avatars != null && avatars.TryGetValue("avatars", out var a) && a is List<object> list)
                 foreach (var avatar in list.OfType<Doc>()) Add(Str(avatar, "shortCode"), "png");
+            Add("moozzo_avatar", "png"); // the picture of the game's own bot friend (PlayerGame.MoozzoProfilePicture)
             return codes;
         }
 
