@@ -192,9 +192,6 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>(bool includeInactive)
         {
-            // The object it is called on is searched whether active or not (Unity's rule); its children only while active.
-            T own = GetComponent<T>();
-            if (own != null) return own;
             foreach (GameObject g in Subtree(includeInactive))
             {
                 T t = g.GetComponent<T>();
