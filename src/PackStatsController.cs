@@ -204,8 +204,8 @@ public class PackStatsController : GuiBaseController
             }
         }
 
-        packStats.ChartPosition = leaderboardData[1].Rank.ToString();
-        packStats.HighScore = leaderboardData[1].Score.ToString();
+        packStats.ChartPosition = leaderboardData[0].Rank.ToString();
+        packStats.HighScore = leaderboardData[0].Score.ToString();
 
         data.Add("BundleStats", packStats);
         _view.UpdateGui(data);

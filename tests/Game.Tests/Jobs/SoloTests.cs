@@ -126,6 +126,72 @@ public class SoloTests
     }
 
     [Fact]
+    public void MedalsCrossedInAGameAddTheirXPAndShowOnTheChallengeScreen()
+    {
+        using var run = new PlayerRun();
+        using var session = new PlayerSession(run);
+        session.Send(TutorialToCheckpoint);
+        // The tutorial's forced game is the first on its pack: every challenge starts at 0, so each metric that
+        // reaches its bronze target earns that medal's XP (difficulty 0 challenges, GameSparksData/challenges.json).
+        session.Send("press UnlockedPackPopup Panel/CloseButton", "wait 3", "press PackStats Content/PlayArea/Level1/PlayButton");
+        var results = PlayUntil(session, "[PostGameSolo]", q => q % 4 != 3);
+        results = session.Send("wait 10", "screen");
+        Assert.Contains("[ChalllengeBanner]", results);
+        int score = int.Parse(PlayerSession.Value(results, "PostGameSolo", "ScoreText"));
+        int xp = int.Parse(Regex.Match(results.Substring(results.IndexOf("[PostGameSolo]")), @"TextValue: (\d+)").Groups[1].Value);
+
+        var values = ServerPlayer(run)["scriptData"]["bundles"].First(b => (string)b["bundleId"] == "17_00s")["challengeValues"].Select(v => (int)v).ToArray();
+        var challenges = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "GameSparksData", "challenges.json")))["challenges"]
+            .Where(c => (int)c["difficulty"] == 0).ToList();
+        int medals = challenges.Where(c => values[(int)c["type"]] >= (int)c["bronzeMedal"]["target"]).Sum(c => (int)c["bronzeMedal"]["reward"]);
+        Assert.True(medals > 0);
+        var level = PlayerSession.Pack("17_00s")["level1"];
+        int stars = Stars(score, (int)level["starValue1"], (int)level["starValue2"], (int)level["starValue3"]);
+        Assert.Equal(Math.Max(15, (int)Math.Floor(score / 200 * 1.3 + stars * 5)) + medals, xp);
+
+        // The pack's "stars in this pack" challenge (type 3) shows the stored progress and its next medal.
+        session.Send("press PostGameSolo TutorialOverlay/OkButton", "wait 5", "press ResultsAnswers TutorialOverlay/OkButton", "wait 3",
+            "back", "wait 3", "press DailyLoginView Button", "wait 3", "press DailyLoginView RewardAnim/Buttons/Continue", "wait 3");
+        var screen = session.Send("press Top Footer/MyMusicButton", "wait 1", "press Home PlayNowArea/Tabs/Tab3/Button", "wait 3", "screen");
+        screen = session.Send("press PackStats Content/PackChallenges/Challenge3/Button", "wait 3", "screen");
+        Assert.Equal(values[3].ToString(), PlayerSession.Value(screen, "ChallengeScreen", "ProgressText"));
+    }
+
+    [Fact]
+    public void MyChartsShowsTheStoredScoreAtThePlayersRank()
+    {
+        using var run = new PlayerRun();
+        using var session = new PlayerSession(run);
+        NewPlayerAtHome(run, session);
+        var board = JToken.Parse(File.ReadAllText(Path.Combine(run.ServerDir, "leaderboards", "main.bundleId.17_00s.json")));
+        int stored = board.SelectTokens("..score").Select(s => (int)s).Max();
+
+        var charts = session.Send("press Home PlayNowArea/Tabs/Tab2/Button", "wait 3", "press PackStats Content/PackStats/ChartPosition", "wait 3", "screen");
+        var packs = Regex.Matches(charts.Substring(charts.IndexOf("[MyCharts]")), @"TRACK DESCRIPTION: (.*)").Select(m => m.Groups[1].Value.Trim()).ToList();
+        charts = session.Send("press MyCharts Scroll View/Viewport/Playlists/MyChartsPlaylist" + packs.IndexOf("The 2000s") + "/COVER", "wait 3", "screen");
+        Assert.Equal("player1", PlayerSession.Value(charts, "MyCharts", "FriendName"));
+        Assert.Equal(stored.ToString(), PlayerSession.Value(charts, "MyCharts", "score"));
+        Assert.Equal("1", PlayerSession.Value(charts, "MyCharts", "NUMBER"));
+    }
+
+    [Fact]
+    public void SongOfTheDayIsOneQuizWithItsResultsOncePerDay()
+    {
+        using var run = new PlayerRun();
+        using var session = new PlayerSession(run);
+        var home = NewPlayerAtHome(run, session);
+        Assert.Contains("TitleText: Song of the Day", home);
+        session.Send("press Home PlayNowArea/Tabs/Tab1/SOTDButton");
+        var results = PlayUntil(session, "[SOTDResults]", q => true);
+        Assert.Single(Regex.Matches(session.Output.ToString().Substring(session.Output.ToString().LastIndexOf("show view SoloLoading")), "PlayTrack "));
+        Assert.Equal(PlayerSession.SongOf(session.PlayingCode()), PlayerSession.Value(results, "SOTDResults", "SongTitle"));
+        Assert.NotNull((string)ClientData(run)["LastSOTDDate"]);
+
+        session.Send("quit");
+        Assert.DoesNotContain("Song of the Day", run.Run("wait 30", "screen"));
+    }
+
+    [Fact]
     public void TutorialKeepsItsCheckpointAcrossARestartAndCompletes()
     {
         using var run = new PlayerRun();
