@@ -50,8 +50,9 @@ public class SoloTests
 
     static JObject ClientData(PlayerRun run) => JObject.Parse((string)ServerPlayer(run)["scriptData"]["clientData"]);
 
-    // A new player through the tutorial and the first daily bonus to Home; returns the Home screen.
-    static string NewPlayerAtHome(PlayerRun run, PlayerSession session)
+    // A new player through the tutorial and the first daily bonus, which lead to the tutorial pack's info (The
+    // 2000s, 17_00s); returns that screen.
+    static string NewPlayerAfterTutorial(PlayerSession session)
     {
         session.Send(TutorialToCheckpoint);
         FinishTutorial(session);
@@ -65,12 +66,12 @@ public class SoloTests
     {
         using var run = new PlayerRun();
         using var session = new PlayerSession(run);
-        int coinsBefore = int.Parse(PlayerSession.Value(NewPlayerAtHome(run, session), "Top", "CoinNumber"));
+        int coinsBefore = int.Parse(PlayerSession.Value(NewPlayerAfterTutorial(session), "Top", "CoinNumber"));
         var packsBefore = ServerPlayer(run)["scriptData"]["bundles"];
         int highScoreBefore(string id) => (int?)packsBefore.FirstOrDefault(b => (string)b["bundleId"] == id)?["highScoreLevel1"] ?? 0;
 
-        // Level 1 of the pack on Home's "last played" tab: right, wrong, a pause that lets the time run out, then right.
-        session.Send("press Home PlayNowArea/Tabs/Tab2/Button", "wait 3", "press PackStats Content/PlayArea/Level1/PlayButton");
+        // Level 1 of that pack again: right, wrong, a pause that lets the time run out, then right.
+        session.Send("press PackStats Content/PlayArea/Level1/PlayButton");
         int logStart = session.Output.Length;
         var played = new System.Collections.Generic.List<string>();
         var screen = PlayUntil(session, "[PostGameSolo]", question =>
@@ -143,7 +144,8 @@ public class SoloTests
         var values = ServerPlayer(run)["scriptData"]["bundles"].First(b => (string)b["bundleId"] == "17_00s")["challengeValues"].Select(v => (int)v).ToArray();
         var challenges = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "GameSparksData", "challenges.json")))["challenges"]
             .Where(c => (int)c["difficulty"] == 0).ToList();
-        int medals = challenges.Where(c => values[(int)c["type"]] >= (int)c["bronzeMedal"]["target"]).Sum(c => (int)c["bronzeMedal"]["reward"]);
+        // A game fills metrics 0-11 (stars per level, battles, right answers, streaks, fast combos); 12-15 are totals.
+        int medals = challenges.Where(c => (int)c["type"] < 12 && values[(int)c["type"]] >= (int)c["bronzeMedal"]["target"]).Sum(c => (int)c["bronzeMedal"]["reward"]);
         Assert.True(medals > 0);
         var level = PlayerSession.Pack("17_00s")["level1"];
         int stars = Stars(score, (int)level["starValue1"], (int)level["starValue2"], (int)level["starValue3"]);
@@ -152,8 +154,7 @@ public class SoloTests
         // The pack's "stars in this pack" challenge (type 3) shows the stored progress and its next medal.
         session.Send("press PostGameSolo TutorialOverlay/OkButton", "wait 5", "press ResultsAnswers TutorialOverlay/OkButton", "wait 3",
             "back", "wait 3", "press DailyLoginView Button", "wait 3", "press DailyLoginView RewardAnim/Buttons/Continue", "wait 3");
-        var screen = session.Send("press Top Footer/MyMusicButton", "wait 1", "press Home PlayNowArea/Tabs/Tab3/Button", "wait 3", "screen");
-        screen = session.Send("press PackStats Content/PackChallenges/Challenge3/Button", "wait 3", "screen");
+        var screen = session.Send("press PackStats Content/PackChallenges/Challenge3/Button", "wait 3", "screen");
         Assert.Equal(values[3].ToString(), PlayerSession.Value(screen, "ChallengeScreen", "ProgressText"));
     }
 
@@ -162,11 +163,12 @@ public class SoloTests
     {
         using var run = new PlayerRun();
         using var session = new PlayerSession(run);
-        NewPlayerAtHome(run, session);
+        var stats = NewPlayerAfterTutorial(session);
         var board = JToken.Parse(File.ReadAllText(Path.Combine(run.ServerDir, "leaderboards", "main.bundleId.17_00s.json")));
         int stored = board.SelectTokens("..score").Select(s => (int)s).Max();
+        Assert.Contains("  Text: 1\n  Text: " + stored + "\n", stats.Replace("\r", "")); // chart position and high score
 
-        var charts = session.Send("press Home PlayNowArea/Tabs/Tab2/Button", "wait 3", "press PackStats Content/PackStats/ChartPosition", "wait 3", "screen");
+        var charts = session.Send("press PackStats Content/PackStats/ChartPosition", "wait 3", "screen");
         var packs = Regex.Matches(charts.Substring(charts.IndexOf("[MyCharts]")), @"TRACK DESCRIPTION: (.*)").Select(m => m.Groups[1].Value.Trim()).ToList();
         charts = session.Send("press MyCharts Scroll View/Viewport/Playlists/MyChartsPlaylist" + packs.IndexOf("The 2000s") + "/COVER", "wait 3", "screen");
         Assert.Equal("player1", PlayerSession.Value(charts, "MyCharts", "FriendName"));
@@ -179,8 +181,8 @@ public class SoloTests
     {
         using var run = new PlayerRun();
         using var session = new PlayerSession(run);
-        var home = NewPlayerAtHome(run, session);
-        Assert.Contains("TitleText: Song of the Day", home);
+        NewPlayerAfterTutorial(session);
+        Assert.Contains("TitleText: Song of the Day", session.Send("back", "wait 3", "screen"));
         session.Send("press Home PlayNowArea/Tabs/Tab1/SOTDButton");
         var results = PlayUntil(session, "[SOTDResults]", q => true);
         Assert.Single(Regex.Matches(session.Output.ToString().Substring(session.Output.ToString().LastIndexOf("show view SoloLoading")), "PlayTrack "));
