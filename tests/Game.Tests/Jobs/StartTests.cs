@@ -15,6 +15,20 @@ public class StartTests
     }
 
     [Fact]
+    public void PlayerPastTheTutorialReachesHomeWithItsTopBarAndBackStaysThere()
+    {
+        using var run = new PlayerRun();
+        ReturningPlayer.PassTutorial(run);
+        var output = run.Run("wait 30", "press DailyLoginView RewardAnim/Buttons/Continue", "wait 3", "back", "wait 2", "screen");
+        var screen = output.Substring(output.LastIndexOf("[Top]"));
+        Assert.Contains("[Home]", screen);
+        Assert.Contains("CoinNumber: ", screen);
+        Assert.Contains("EnergyNumber: 5", screen);
+        Assert.Contains("StarNumber: 1", screen);
+        Assert.DoesNotContain("[ExistPlayerFound]", output);
+    }
+
+    [Fact]
     public void OfflineStartShowsLostConnection()
     {
         using var run = new PlayerRun { HttpProxy = "http://127.0.0.1:1" };
