@@ -126,7 +126,7 @@ namespace Game.Tests.Jobs
         public void RewardedVideoTriplesTheCoinsOfASoloGame()
         {
             using var run = AfterTutorial(400);
-            var answers = Enumerable.Repeat(new[] { "press GameView Button1/AnswerButton", "wait 6" }, 5).SelectMany(c => c);
+            var answers = Enumerable.Repeat(new[] { "press GameView Button1/AnswerButton", "wait 6" }, 10).SelectMany(c => c);
             var output = run.Run(new[] { "wait 30", Continue, "wait 3", AllPacks, "wait 3", StarterPack, "wait 3", PlayLevel1, "wait 10" }
                 .Concat(answers).Concat(new[] { "wait 10", "screen", "press PostGameSolo RewardAnim/Buttons/DoubleButton", "wait 5", "screen" }).ToArray());
             var results = Regex.Matches(output, @"^\[PostGameSolo\]\n  ScoreText: \d+\n  TextValue: \d+\n  TextValue: (\d+)", RegexOptions.Multiline);
