@@ -210,5 +210,11 @@ public class SoloTests
         Assert.True((bool)tutorial["TutorialCompleted"]);
         Assert.Equal("17_00s", (string)tutorial["ChosenBundle"]);
         Assert.True((int)ServerPlayer(run)["currencies"]["xp"] >= 300); // the tutorial ends at level 3 (levelInfos: 300 XP)
+
+        // Settings' "replay tutorial" starts it again from its first game.
+        var again = session.Send("press DailyLoginView Button", "wait 3", "press DailyLoginView RewardAnim/Buttons/Continue", "wait 3", "back", "wait 3",
+            "press Top Footer/SettingsButton", "wait 3", "press NewSettings Content/Help&Conditions/ResetTutorial", "wait 20", "screen");
+        Assert.Contains("[TutorialMessage]", again);
+        Assert.False((bool)ClientData(run)["TutorialData"]["TutorialCompleted"]);
     }
 }
