@@ -67,7 +67,13 @@ public static class Program
         return text.ToString();
     }
 
-    public static void Press(string viewKey, string button) => Find<Button>(viewKey, button).OnPointerClick(new PointerEventData());
+    // As Unity's event system does, an exception thrown by the button's listeners is logged and the game goes on.
+    public static void Press(string viewKey, string button)
+    {
+        var found = Find<Button>(viewKey, button);
+        try { found.OnPointerClick(new PointerEventData()); }
+        catch (Exception e) { Debug.LogException(e); }
+    }
 
     public static void Type(string viewKey, string fieldAndText)
     {

@@ -111,8 +111,8 @@ public class FriendsProfileController : GuiBaseController
 
     private void OnDeleteButtonPressed()
     {
-        // The popup gets the whole loaded response, not the friend record.
-        Dictionary<string, object> param = new Dictionary<string, object> { { GUIParams.PlayerData, d } };
+        // The popup gets the friend's loaded profile (it reads it as ClientData).
+        Dictionary<string, object> param = new Dictionary<string, object> { { GUIParams.PlayerData, d.profile } };
         GUISystem.Instance.ShowPopup(GuiPopup.DeleteFriendPopup, param);
     }
 

@@ -1,0 +1,41 @@
+using System.Linq;
+using Xunit;
+
+// Friends (issue 9, J23): two accounts on one machine (one server stand-in folder) become friends; one removes the other.
+public class FriendsTests
+{
+    [Fact]
+    public void FoundByNameRequestAcceptedOnHomeThenRemovedFromTheProfile()
+    {
+        using var a = new PlayerRun { Account = "anna" };
+        using var b = new PlayerRun(a.ServerDir) { Account = "bert" };
+        ReturningPlayer.PassTutorial(a);
+        ReturningPlayer.PassTutorial(b);
+
+        var sent = b.Run(ReturningPlayer.ToProfile.Concat(new[]
+        {
+            "press NewProfile AddFriendButton", "wait 2", "type AddFriendPopup TextMeshPro - InputField nobody", "press AddFriendPopup SEARCH-BUTTON",
+            "wait 1", "type AddFriendPopup TextMeshPro - InputField ann", "press AddFriendPopup SEARCH-BUTTON", "wait 1", "screen",
+            "press AddFriendConfirm YES-BUTTON", "wait 1",
+        }).ToArray());
+        Assert.Contains("AddFriendText: Add anna ?", sent);
+
+        var accepted = a.Run("wait 30", "press DailyLoginView RewardAnim/Buttons/Continue", "wait 2", "screen",
+            "press Home BattleArea/Tabs/ChallengeAFriend/AcceptDeclineArea/AcceptButton", "wait 6", "screen");
+        var homes = accepted.Split("[Home]").Skip(1).ToArray();
+        Assert.Contains("PlayNowText: bert wants to be your friend.", homes[0]);
+        Assert.Contains("TitleText: bert is online", homes[1]);
+        Assert.Contains("u-anna", ReturningPlayer.ServerPlayer(b)["friends"].AsArray().Select(f => (string)f));
+
+        var removed = b.Run(ReturningPlayer.ToProfile.Concat(new[]
+        {
+            "press NewProfile FriendsButton", "wait 3", "screen",
+            "press BattleCarouselView BattleView/Tabs/AddFriendsTab/FriendsContainer/Friend2/ProfileButton", "wait 3", "screen",
+            "press FriendsProfile ProfileArea/DeleteButton", "wait 1", "press DeleteFriendPopup YES-BUTTON", "wait 2",
+        }).ToArray());
+        Assert.Contains("FriendName: anna", removed);
+        Assert.Contains("Text-NAME: anna", removed);
+        Assert.Empty(ReturningPlayer.ServerPlayer(a)["friends"].AsArray());
+        Assert.Empty(ReturningPlayer.ServerPlayer(b)["friends"].AsArray());
+    }
+}
