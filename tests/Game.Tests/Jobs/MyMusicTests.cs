@@ -1,0 +1,33 @@
+using System.Linq;
+using System.Text.Json.Nodes;
+using Xunit;
+
+// My Music (issue 9, J24): tracks loved on the results of a game are listed, favourites first, and one is deleted;
+// the list is kept in the client data on the server stand-in.
+public class MyMusicTests
+{
+    [Fact]
+    public void LovedAfterAGameListedFavouriteFirstAndDeleted()
+    {
+        using var run = new PlayerRun();
+        ReturningPlayer.PassTutorial(run);
+        var output = run.Run("wait 30", "press DailyLoginView RewardAnim/Buttons/Continue", "wait 2",
+            "press Home PlayNowArea/Tabs/Tab2/Button", "wait 3", "press PackStats Content/PlayArea/Level1/PlayButton", "wait 200",
+            "press PostGameSolo RewardAnim/Buttons/CloseButton", "wait 3",
+            "press ResultsAnswers AnswersSubview/Content/ResultsTrack1/PlusButton", "wait 1",
+            "press ResultsAnswers AnswersSubview/Content/ResultsTrack2/PlusButton", "wait 1",
+            "press Top Footer/MyMusicButton", "wait 3", "screen",
+            "press MyMusic Content/MyMusicTrack1/FavouriteButton", "wait 1", "screen",
+            "press MyMusic Content/MyMusicTrack1/DeleteButton", "wait 1", "press ConfirmDeleteTrack YES-BUTTON", "wait 2", "screen");
+
+        var lists = output.Split("[MyMusic]").Skip(1)
+            .Select(s => s.Split('[')[0].Split('\n').Where(l => l.StartsWith("  SongTitle: ")).ToArray()).ToArray();
+        Assert.Equal(2, lists[0].Length);
+        Assert.Equal(new[] { lists[0][1], lists[0][0] }, lists[1]);
+        Assert.Equal(new[] { lists[0][1] }, lists[2]);
+        var clientData = JsonNode.Parse((string)ReturningPlayer.ServerPlayer(run)["scriptData"]["clientData"]);
+        var tracks = clientData["myMusicTracks"].AsArray();
+        Assert.Single(tracks);
+        Assert.True((bool)tracks[0]["isFavorite"]);
+    }
+}
