@@ -103,7 +103,7 @@ public class FriendsProfileController : GuiBaseController
     {
         Dictionary<string, object> parameters = new Dictionary<string, object>
         {
-            {"TrackData", d.profile.myMusicTracks},
+            {"data", d.profile.myMusicTracks},
             {"Username", d.profile.DisplayName},
         };
         GUISystem.Instance.NavigateAnim(ViewsList.FriendsMusic, parameters);
