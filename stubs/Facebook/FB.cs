@@ -2,7 +2,8 @@
 // Init succeeds; login succeeds as a stand-in account with no friends, named $FACEBOOK_ACCOUNT, else $GOOGLE_ACCOUNT,
 // else "player1", with access token "standin-fb:<account>"; Graph calls answer plain JSON built from that account
 // (me, friend lists: empty, photo upload and photo info); app requests, shares and invites succeed and are logged.
-// Callbacks come on a later frame.
+// Callbacks come on a later frame. As the SDK keeps its session on the device, a login lasts across restarts (its
+// permissions kept in a file in persistentDataPath) until LogOut.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -93,9 +94,17 @@ namespace Facebook.Unity
 
         static string NextId() => AccountId + "_" + (++_posts);
 
+        static string SessionFile => System.IO.Path.Combine(Application.persistentDataPath, "facebook-standin-session.txt");
+
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null)
         {
             IsInitialized = true;
+            if (System.IO.File.Exists(SessionFile))
+                AccessToken.CurrentAccessToken = new AccessToken
+                {
+                    TokenString = "standin-fb:" + Account, UserId = AccountId,
+                    Permissions = System.IO.File.ReadAllText(SessionFile).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries),
+                };
             ServicePump.Later(1, () => onInitComplete?.Invoke());
         }
 
@@ -110,6 +119,7 @@ namespace Facebook.Unity
             granted.AddRange((permissions ?? Enumerable.Empty<string>()).Where(p => !granted.Contains(p)));
             var token = new AccessToken { TokenString = "standin-fb:" + Account, UserId = AccountId, Permissions = granted };
             AccessToken.CurrentAccessToken = token;
+            System.IO.File.WriteAllText(SessionFile, string.Join(",", granted));
             Debug.Log("[Facebook stand-in] logged in as " + Account + " (" + string.Join(", ", granted) + ")");
             Later(callback, new Result(new JObject
             {
@@ -122,6 +132,7 @@ namespace Facebook.Unity
         public static void LogOut()
         {
             AccessToken.CurrentAccessToken = null;
+            System.IO.File.Delete(SessionFile);
             Debug.Log("[Facebook stand-in] logged out");
         }
 
