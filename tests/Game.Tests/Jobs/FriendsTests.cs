@@ -38,4 +38,26 @@ public class FriendsTests
         Assert.Empty(ReturningPlayer.ServerPlayer(a)["friends"].AsArray());
         Assert.Empty(ReturningPlayer.ServerPlayer(b)["friends"].AsArray());
     }
+
+    [Fact]
+    public void DeclinedOnHomeTheRequestIsGoneAndNobodyIsAFriend()
+    {
+        using var a = new PlayerRun { Account = "cleo" };
+        using var b = new PlayerRun(a.ServerDir) { Account = "dan" };
+        ReturningPlayer.PassTutorial(a);
+        ReturningPlayer.PassTutorial(b);
+        b.Run(ReturningPlayer.ToProfile.Concat(new[]
+        {
+            "press NewProfile AddFriendButton", "wait 2", "type AddFriendPopup TextMeshPro - InputField cleo", "press AddFriendPopup SEARCH-BUTTON",
+            "wait 1", "press AddFriendConfirm YES-BUTTON", "wait 1",
+        }).ToArray());
+
+        var declined = a.Run("wait 30", "press DailyLoginView RewardAnim/Buttons/Continue", "wait 2", "screen",
+            "press Home BattleArea/Tabs/ChallengeAFriend/AcceptDeclineArea/DeclineButton", "wait 6", "screen");
+        Assert.Contains("dan wants to be your friend.", declined);
+        Assert.DoesNotContain("wants to be your friend.", declined.Split("[Home]").Last());
+        Assert.Empty(ReturningPlayer.ServerPlayer(a)["friendRequests"].AsArray());
+        Assert.Empty(ReturningPlayer.ServerPlayer(a)["friends"].AsArray());
+        Assert.Empty(ReturningPlayer.ServerPlayer(b)["friends"].AsArray());
+    }
 }
