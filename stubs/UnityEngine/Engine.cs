@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (the player loop: lifecycle, coroutines, invokes, destroy, simulated time),
 // written from the game's callers. EngineHost is the public entry for the host program and the tests.
 using System;
+using System.Threading;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,6 +43,44 @@ namespace UnityEngine
         public static int FrameCount => Time.frameCount;
     }
 
+    internal sealed class MainThreadContext : System.Threading.SynchronizationContext
+    {
+        readonly System.Collections.Concurrent.ConcurrentQueue<(System.Threading.SendOrPostCallback, object)> posted =
+            new System.Collections.Concurrent.ConcurrentQueue<(System.Threading.SendOrPostCallback, object)>();
+        readonly int mainThread = System.Threading.Thread.CurrentThread.ManagedThreadId;
+
+        // Installed on the thread that first runs the engine, unless that thread has a context already (a test runner's).
+        internal static MainThreadContext Install()
+        {
+            if (Current != null) return null;
+            var context = new MainThreadContext();
+            SetSynchronizationContext(context);
+            return context;
+        }
+
+        public override void Post(System.Threading.SendOrPostCallback d, object state) => posted.Enqueue((d, state));
+
+        public override void Send(System.Threading.SendOrPostCallback d, object state)
+        {
+            if (System.Threading.Thread.CurrentThread.ManagedThreadId == mainThread) { d(state); return; }
+            using (var done = new System.Threading.ManualResetEventSlim())
+            {
+                Post(_ => { try { d(state); } finally { done.Set(); } }, null);
+                done.Wait();
+            }
+        }
+
+        internal void RunPosted()
+        {
+            int count = posted.Count;
+            while (count-- > 0 && posted.TryDequeue(out var item))
+            {
+                try { item.Item1(item.Item2); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
+        }
+    }
+
     internal static class Engine
     {
         internal enum Wait { NextFrame, Seconds, EndOfFrame, Coroutine, Operation }
@@ -55,8 +94,10 @@ namespace UnityEngine
         }
 
         static readonly List<GameObject> objects = new List<GameObject>();
-        static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+        static readonly HashSet<MonoBehaviour> behaviours = new HashSet<MonoBehaviour>();
+        // Behaviours switched on and not started yet; and, per loop method, the behaviours whose class has it.
         static readonly List<MonoBehaviour> unstarted = new List<MonoBehaviour>();
+        static readonly List<MonoBehaviour>[] loopers = { new List<MonoBehaviour>(), new List<MonoBehaviour>(), new List<MonoBehaviour>() };
         static readonly Dictionary<Type, MethodInfo[]> loopMethods = new Dictionary<Type, MethodInfo[]>();
         const int FixedUpdate = 0, Update = 1, LateUpdate = 2;
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
@@ -67,6 +108,10 @@ namespace UnityEngine
         static bool focusSent;
 
         internal static event Action<float> Tick;
+
+        // Unity's main-thread synchronization context: what other threads post to it runs on the main thread, in the
+        // frame loop after Update.
+        static readonly MainThreadContext mainContext = MainThreadContext.Install();
 
         internal static void Register(GameObject go) => objects.Add(go);
 
@@ -118,8 +163,7 @@ namespace UnityEngine
         internal static void ComponentAdded(Component c)
         {
             if (!(c is MonoBehaviour mb)) return;
-            behaviours.Add(mb);
-            unstarted.Add(mb);
+            Join(mb);
             if (!mb.go.activeInHierarchy) return;
             Awake(mb);
             if (mb.enabledFlag && !mb.enabledState && mb.go.activeInHierarchy && !mb.destroyed) Enable(mb);
@@ -128,9 +172,22 @@ namespace UnityEngine
         // A component made by Instantiate: it joins the loop before its object is switched on.
         internal static void Adopt(Component c)
         {
-            if (!(c is MonoBehaviour mb)) return;
+            if (c is MonoBehaviour mb) Join(mb);
+        }
+
+        static void Join(MonoBehaviour mb)
+        {
             behaviours.Add(mb);
-            unstarted.Add(mb);
+            MethodInfo[] found = LoopMethods(mb.GetType());
+            for (int i = 0; i < found.Length; i++)
+                if (found[i] != null) loopers[i].Add(mb);
+        }
+
+        static MethodInfo[] LoopMethods(Type t)
+        {
+            if (!loopMethods.TryGetValue(t, out MethodInfo[] found))
+                loopMethods[t] = found = new[] { FindMethod(t, "FixedUpdate", Type.EmptyTypes), FindMethod(t, "Update", Type.EmptyTypes), FindMethod(t, "LateUpdate", Type.EmptyTypes) };
+            return found;
         }
 
         static void Awake(MonoBehaviour mb)
@@ -143,6 +200,7 @@ namespace UnityEngine
         static void Enable(MonoBehaviour mb)
         {
             mb.enabledState = true;
+            if (!mb.started) unstarted.Add(mb);
             Call(mb, "OnEnable");
         }
 
@@ -210,6 +268,7 @@ namespace UnityEngine
         internal static void RunFrame()
         {
             int rate = Application.targetFrameRate > 0 ? Application.targetFrameRate : 30;
+            WaitForBackgroundWork();
             Time.Advance(1f / rate);
             Input.BeginFrame();
 
@@ -222,6 +281,7 @@ namespace UnityEngine
             }
             RunLoop(FixedUpdate);
             RunLoop(Update);
+            mainContext?.RunPosted();
             RunInvokes();
             RunCoroutines(false);
             try { Tick?.Invoke(Time.deltaTime); }
@@ -233,29 +293,41 @@ namespace UnityEngine
             RunDestroys();
         }
 
+        // A Unity frame takes real time, so work that the game runs on other threads finishes within a few frames. The
+        // simulated frames take almost none: each waits (up to 50 ms) while thread-pool work is running or queued.
+        static void WaitForBackgroundWork()
+        {
+            ThreadPool.GetMaxThreads(out int maxWorkers, out _);
+            int own = Thread.CurrentThread.IsThreadPoolThread ? 1 : 0;
+            var waited = System.Diagnostics.Stopwatch.StartNew();
+            while (waited.ElapsedMilliseconds < 50)
+            {
+                ThreadPool.GetAvailableThreads(out int available, out _);
+                if (maxWorkers - available <= own && Pending() == 0) return;
+                Thread.Sleep(1);
+            }
+        }
+
+        // ThreadPool.PendingWorkItemCount: not in .NET Standard 2.0, there in the runtime that runs the game.
+        static readonly Func<long> Pending = (Func<long>)typeof(ThreadPool).GetProperty("PendingWorkItemCount")?.GetGetMethod()
+            .CreateDelegate(typeof(Func<long>)) ?? (() => 0);
+
         static IEnumerable<MonoBehaviour> Alive() =>
             behaviours.ToList().Where(mb => !mb.destroyed && mb.go != null && mb.go.activeInHierarchy && mb.enabledState);
 
         static void RunLoop(int which)
         {
-            foreach (MonoBehaviour mb in behaviours.ToArray())
-            {
-                if (!loopMethods.TryGetValue(mb.GetType(), out MethodInfo[] found))
-                {
-                    Type t = mb.GetType();
-                    loopMethods[t] = found = new[] { FindMethod(t, "FixedUpdate", Type.EmptyTypes), FindMethod(t, "Update", Type.EmptyTypes), FindMethod(t, "LateUpdate", Type.EmptyTypes) };
-                }
-                if (found[which] != null && mb.started && !mb.destroyed && mb.enabledState && mb.go.activeInHierarchy)
-                    Invoke(mb, found[which], null);
-            }
+            foreach (MonoBehaviour mb in loopers[which].ToArray())
+                if (mb.started && !mb.destroyed && mb.enabledState && mb.go.activeInHierarchy)
+                    Invoke(mb, LoopMethods(mb.GetType())[which], null);
         }
 
         static void RunStarts()
         {
             for (int pass = 0; pass < 16; pass++)
             {
-                unstarted.RemoveAll(mb => mb.started || mb.destroyed);
-                var pending = unstarted.Where(mb => mb.enabledState && mb.go.activeInHierarchy).ToList();
+                var pending = unstarted.ToList();
+                unstarted.Clear();
                 if (pending.Count == 0) return;
                 foreach (MonoBehaviour mb in pending)
                 {
@@ -473,7 +545,9 @@ namespace UnityEngine
             {
                 StopAllCoroutines(mb);
                 behaviours.Remove(mb);
-                unstarted.Remove(mb);
+                MethodInfo[] found = LoopMethods(mb.GetType());
+                for (int i = 0; i < found.Length; i++)
+                    if (found[i] != null) loopers[i].Remove(mb);
                 invokes.RemoveAll(i => i.owner == mb);
             }
         }
@@ -519,6 +593,7 @@ namespace UnityEngine
             objects.Clear();
             behaviours.Clear();
             unstarted.Clear();
+            foreach (List<MonoBehaviour> list in loopers) list.Clear();
             coroutines.Clear();
             invokes.Clear();
             destroyQueue.Clear();
