@@ -127,6 +127,8 @@ namespace GameSparks.StandIn
                 case "declineAcknowledge":
                     var seen = List(sd, "seenBy");
                     if (!seen.Contains(myId)) seen.Add(myId);
+                    // The challenger has seen the decline: the battle lists drop it.
+                    if (eventKey == "declineAcknowledge" && Str(sd, "customMatchState") == "P2_DECLINE") sd["customMatchState"] = "DECLINED";
                     break;
                 case "hideChallenge":
                     var skipped = List(sd, "skippedUids");
@@ -135,7 +137,9 @@ namespace GameSparks.StandIn
                 case "setCustomMatchState": sd["customMatchState"] = r.GetString("customMatchState"); break;
                 case "updateChallenge": sd["gameData"] = r.GetString("gameData"); break;
                 case "declineChallenge":
-                    c["state"] = "DECLINED";
+                    // Over, but still listed (the client lists ISSUED, RECEIVED, RUNNING and COMPLETE): the challenger's
+                    // battle list shows the decline to acknowledge.
+                    c["state"] = "COMPLETE";
                     sd["customMatchState"] = "P2_DECLINE";
                     Raise(ChallengerId(c), "ChallengeDeclinedMessage", c);
                     break;

@@ -1,0 +1,119 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Xunit;
+
+// Battles (issue 10), each through the player program on the stand-ins: two accounts on one machine are two player
+// runs with their own data folders and the same server stand-in folder.
+public class BattleTests
+{
+    static readonly string[] ToHome = { "wait 30", "press DailyLoginView RewardAnim/Buttons/Continue", "wait 3" };
+
+    // Ten answers, one every five seconds of game time, then the results.
+    static IEnumerable<string> Answers(string view, string button) =>
+        Enumerable.Range(0, 10).SelectMany(_ => new[] { "press " + view + " " + button, "wait 5" });
+
+    static string[] Commands(params IEnumerable<string>[] parts) => parts.SelectMany(p => p).ToArray();
+
+    static string LastScreen(string output, string view) => output.Substring(output.LastIndexOf("[" + view + "]"));
+
+    // Alice challenges a random player (Bob, the only other account) on the starter pack and plays; Bob sees the
+    // challenge on Home, accepts, plays the same questions, sees both scores and ends the battle; Alice then sees the
+    // result on Home and opens it. The server stand-in holds both scores; each side counts the battle on its pack.
+    [Fact]
+    public void AsyncBattleBetweenTwoAccounts()
+    {
+        using var bob = new PlayerRun { Account = "bob" };
+        using var alice = new PlayerRun(bob.ServerDir) { Account = "alice" };
+        ReturningPlayer.PassTutorial(bob);
+        ReturningPlayer.PassTutorial(alice);
+
+        var issued = alice.Run(Commands(ToHome, new[]
+        {
+            "press Home BattleArea/Tabs/LatestChallenge/RandomButton", "wait 3",
+            "press PackSelect Rows/PackSelectRow0/Packs/PackSelectItem0/Cover", "wait 3",
+            "press PackStats Content/PlayArea/Level1/PlayButton", "wait 10",
+        }, Answers("GameView", "Button1/AnswerButton"), new[]
+        {
+            "wait 20", "press PostBattleSend RewardAnim/Buttons/CloseButton", "wait 15", "screen",
+        }));
+        var waiting = LastScreen(issued, "BattleResults");
+        Assert.Contains("Name: alice", waiting);
+        Assert.Contains("Name: bob", waiting);
+
+        var played = bob.Run(Commands(ToHome, new[] { "screen", "press Home BattleArea/Tabs/LatestChallenge/AcceptButton", "wait 10" },
+            Answers("GameView", "Button2/AnswerButton"), new[]
+            {
+                "wait 40", "press PostBattleReceive RewardAnim/Buttons/CloseButton", "wait 12", "screen",
+                "back", "wait 2", "press ConfirmPopup YES-BUTTON", "wait 3",
+            }));
+        Assert.Contains("Challenge alice now!", played);
+        var challenge = JsonNode.Parse(File.ReadAllText(Directory.GetFiles(Path.Combine(bob.ServerDir, "challenges")).Single()));
+        var scores = challenge["scriptData"];
+        int aliceScore = (int)scores["playerOneScores"], bobScore = (int)scores["playerTwoScores"];
+        Assert.Equal("COMPLETE", (string)challenge["state"]);
+        Assert.Equal("P2_RESULT_END", (string)scores["customMatchState"]);
+        var results = LastScreen(played, "BattleResults");
+        Assert.Contains("Name: bob\n  Score: " + bobScore, results);
+        Assert.Contains("Name: alice\n  Score: " + aliceScore, results);
+
+        var seen = alice.Run(Commands(ToHome, new[] { "screen", "press Home BattleArea/Tabs/LatestChallenge/ResultButton", "wait 12" }));
+        Assert.Contains("Your battle with bob is over. See who won!", seen);
+
+        // A draw counts as lost on both sides (each sees itself as player one of the result panel).
+        AssertCounted(bob, "bob", won: bobScore > aliceScore);
+        AssertCounted(alice, "alice", won: aliceScore > bobScore);
+    }
+
+    static void AssertCounted(PlayerRun run, string account, bool won)
+    {
+        var pack = ReturningPlayer.ServerPlayer(run, account)["scriptData"]["bundles"].AsArray()
+            .Single(b => (string)b["bundleId"] == "01_starter_pack");
+        Assert.Equal(won ? 1 : 0, (int)pack["wonGamesCount"]);
+        Assert.Equal(won ? 0 : 1, (int)pack["lostGamesCount"]);
+    }
+
+    // Alice starts a live battle with Bob, an online friend; the real-time stand-in plays Bob's side, answering as
+    // Alice answers, through ten rounds to the end and the results of both.
+    [Fact]
+    public void RealTimeBattleAgainstTheStandInOpponent()
+    {
+        using var bob = new PlayerRun { Account = "bob" };
+        using var alice = new PlayerRun(bob.ServerDir) { Account = "alice" };
+        ReturningPlayer.PassTutorial(bob);
+        ReturningPlayer.PassTutorial(alice);
+        BeFriends(bob.ServerDir, "u-alice", "u-bob");
+        bob.Run("wait 5");
+
+        var output = alice.Run(Commands(ToHome, new[]
+        {
+            "press Home BattleArea/Tabs/ChallengeAFriend/Button", "wait 3",
+            "press BattleCarouselView BattleView/Tabs/LiveBattlesTab/FriendsContainer/Friend1/BattleButton", "wait 3",
+            "press PackSelect Rows/PackSelectRow0/Packs/PackSelectItem0/Cover", "wait 3",
+            "press PackStats Content/PlayArea/Level1/PlayButton", "wait 9", "screen",
+        }, Answers("RTGameView", "Button1/AnswerButton"), new[]
+        {
+            "wait 10", "press PostBattleReceive RewardAnim/Buttons/CloseButton", "wait 12", "screen",
+        }));
+        Assert.Contains("[RTGameView]", output);
+        Assert.Equal(10, output.Split("-> RECEIVED: 123").Length - 1);
+        Assert.Contains("-> RECEIVED: 131", output);
+        var results = LastScreen(output, "RTBattleResults");
+        Assert.Contains("Name: alice", results);
+        Assert.Contains("Name: bob", results);
+        Assert.DoesNotContain("[Exception]", output);
+    }
+
+    // Friends, as after a friend request one accepted (the social job's part).
+    static void BeFriends(string serverDir, string one, string other)
+    {
+        foreach (var (id, friend) in new[] { (one, other), (other, one) })
+        {
+            var file = Path.Combine(serverDir, "players", id + ".json");
+            var player = JsonNode.Parse(File.ReadAllText(file));
+            player["friends"] = new JsonArray(friend);
+            File.WriteAllText(file, player.ToJsonString());
+        }
+    }
+}
