@@ -145,6 +145,8 @@ public class BattleCarouselController : GuiBaseController
         (_view as BattleCarouselView).EvActiveBattleTabAcceptPressed -= OnActiveBattleTabAcceptButtonPressed;
         (_view as BattleCarouselView).EvActiveBattleTabDeclinePressed -= OnActiveBattleTabRejectButtonPressed;
         (_view as BattleCarouselView).EvActiveBattleTabPlayResultPressed -= OnActiveBattleTabPlayResultPressed;
+        (_view as BattleCarouselView).EvActiveBattleTabRechallengePressed -= OnActiveBattleTabRechallengePressed;
+        (_view as BattleCarouselView).EvActiveBattleTabEndPressed -= OnActiveBattleTabEndPressed;
         (_view as BattleCarouselView).EvActiveBattleTabDeclineAcknowledgePressed -= OnActiveBattleTabDeclineAcknowledgePressed;
         (_view as BattleCarouselView).EvActiveBattleTabSeeMorePressed -= OnActiveBattleSeeMorePressed;
 
