@@ -66,6 +66,33 @@ public class BattleTests
         AssertCounted(alice, "alice", won: aliceScore > bobScore);
     }
 
+    // Bob stays on Home while Alice, in her own run at the same time, challenges him: the server's
+    // ChallengeIssuedMessage reaches Bob's open game (ServerMessages), the battle lists are reloaded (DataRequester's
+    // polling and the message's reload) and Home offers the challenge without a restart.
+    [Fact]
+    public void ChallengeReachesAnOpenHomeThroughServerMessagesAndPolling()
+    {
+        using var bob = new PlayerRun { Account = "bob" };
+        using var alice = new PlayerRun(bob.ServerDir) { Account = "alice" };
+        ReturningPlayer.PassTutorial(bob);
+        ReturningPlayer.PassTutorial(alice);
+
+        // Much more game time than Alice's whole run takes, so her challenge arrives while Bob is on Home.
+        var onHome = System.Threading.Tasks.Task.Run(() => bob.Run(Commands(ToHome, new[] { "screen", "wait 6000", "screen" })));
+        alice.Run(Commands(ToHome, new[]
+        {
+            "press Home BattleArea/Tabs/LatestChallenge/RandomButton", "wait 3",
+            "press PackSelect Rows/PackSelectRow0/Packs/PackSelectItem0/Cover", "wait 3",
+            "press PackStats Content/PlayArea/Level1/PlayButton", "wait 10",
+        }, Answers("GameView", "Button1/AnswerButton"), new[] { "wait 20" }));
+        var output = onHome.Result;
+
+        var before = output.Substring(output.IndexOf("[Home]"), output.LastIndexOf("[Home]") - output.IndexOf("[Home]"));
+        Assert.DoesNotContain("Challenge alice now!", before);
+        Assert.Contains("MESSAGE:</b></color>ChallengeIssuedMessage", output);
+        Assert.Contains("Challenge alice now!", LastScreen(output, "Home"));
+    }
+
     static void AssertCounted(PlayerRun run, string account, bool won)
     {
         var pack = ReturningPlayer.ServerPlayer(run, account)["scriptData"]["bundles"].AsArray()
