@@ -254,6 +254,7 @@ public class NewEntryPoint : UnitySingleton<NewEntryPoint>
         UpdateLoadingProgress(0.55f, LocalisationKeys.loadingview_requesting_data);
         
 		Debug.Log("NewEntryPoint - Register for push notifications");
+		MELLENIA.PushServices.PushNotificationModule.Instance.RegisterForRemoteNotifications();
 
 		Debug.Log("NewEntryPoint - MELLENIAContentProvider.Instance.Init and wait for completion");
         MELLENIAContentProvider.Instance.Init();

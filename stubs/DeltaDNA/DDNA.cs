@@ -1,5 +1,5 @@
 // Stands in for the DeltaDNA analytics SDK as DeltaDNAAnalytics, AnalyticsManager and PushNotificationModule call it:
-// events are recorded in memory and Upload logs and clears them (no analytics server); an engagement answers an
+// events are recorded in memory and Upload logs them (what the collect server would receive) and clears them; an engagement answers an
 // empty parameter set on the next frame, as when no campaign applies.
 using System;
 using System.Collections.Generic;
@@ -80,7 +80,8 @@ namespace DeltaDNA
 
         public void Upload()
         {
-            foreach (var e in _pending) Log(Logger.Level.INFO, "upload " + e);
+            // What the collect server receives is logged whatever the SDK's own logging level.
+            foreach (var e in _pending) Debug.Log("[DeltaDNA stand-in] upload " + e);
             _pending.Clear();
         }
 

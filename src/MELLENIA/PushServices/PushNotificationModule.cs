@@ -41,8 +41,8 @@ namespace MELLENIA.PushServices
             // Last instance to wake becomes the global one; an earlier instance is replaced, not
             // destroyed.
             Instance = this;
-            // Nothing in this class assigns the provider, so when it is still null here, no
-            // handlers are attached and Init is never called.
+            // The Android build's provider (GCM).
+            _currentProvider = gameObject.AddComponent<PushProviderAndriod>();
             if (_currentProvider != null)
             {
                 _currentProvider.TokenReceived += HandleTokenReceived;

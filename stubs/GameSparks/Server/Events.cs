@@ -51,7 +51,7 @@ namespace GameSparks.StandIn
                 case "getSongOfTheDay": return SongOfTheDay();
                 case "verifyAccount": return Ok(new Doc { { "isVerified", false } });
                 case "getPromoCode": return Error("promoCode", "NOT_AVAILABLE");
-                case "logMultiAnalytics":
+                case "logMultiAnalytics": return Analytics(r, me);
                 case "resendVerificationCode":
                     return Ok();
 
@@ -98,6 +98,15 @@ namespace GameSparks.StandIn
         /// <summary>A data file as the server's operator has it now: a copy in the state folder's data/ (edited on
         /// the live server) before the one shipped beside the game; empty when there is neither.</summary>
         Doc LiveData(string name) => _store.Read("data", name) ?? ServerData.Load(name, out _) ?? new Doc();
+
+        /// <summary>Keeps the batch of analytics events (each {eventId, data}) in the player's analytics file, in arrival order.</summary>
+        Doc Analytics(GSRequest r, Doc me)
+        {
+            var log = _store.Read("analytics", Str(me, "userId")) ?? new Doc();
+            if (Attr(r, "data") is List<object> events) List(log, "events").AddRange(events);
+            _store.Write("analytics", Str(me, "userId"), log);
+            return Ok();
+        }
 
         Doc Config(string name, string lang = null)
         {

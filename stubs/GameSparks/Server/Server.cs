@@ -76,7 +76,15 @@ namespace GameSparks.StandIn
                     // No store can be asked here, so no receipt is ever verified.
                     answer = Error("verificationError", "UNVERIFIED_RECEIPT"); break;
                 case "PushRegistrationRequest":
-                    answer = Ok(); answer["registrationId"] = "reg-" + userId; break;
+                {
+                    // One registration per push id, kept in the player's file with its device OS.
+                    var pushId = request.GetString("pushId");
+                    var registrations = List(me, "pushRegistrations");
+                    var found = registrations.OfType<Doc>().FirstOrDefault(d => Str(d, "pushId") == pushId);
+                    if (found == null) registrations.Add(found = new Doc { { "pushId", pushId }, { "registrationId", "reg-" + userId + "-" + (registrations.Count + 1) } });
+                    found["deviceOS"] = request.GetString("deviceOS");
+                    answer = Ok(); answer["registrationId"] = found["registrationId"]; break;
+                }
                 case "GetDownloadableRequest": answer = Downloadable(request.GetString("shortCode")); break;
                 default: answer = Error("@class", "UNKNOWN_REQUEST"); break;
             }
