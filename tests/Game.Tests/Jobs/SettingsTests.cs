@@ -12,7 +12,7 @@ public class SettingsTests
     static JsonNode Prefs(PlayerRun run) => JsonNode.Parse(File.ReadAllText(Path.Combine(run.DataDir, "PlayerPrefs.json")));
 
     [Fact]
-    public void MuteLinksAndCreditsThenStillMutedAfterARestart()
+    public void MuteLinksCreditsTutorialResetThenStillMutedAfterARestart()
     {
         using var run = new PlayerRun();
         ReturningPlayer.PassTutorial(run);
@@ -20,7 +20,7 @@ public class SettingsTests
         {
             "press NewSettings Content/GameArea/Switch/Button", "press NewSettings Content/GameArea/SwitchSFX/Button",
             "press NewSettings BUTTON-Support", "press NewSettings BUTTON-TERMS", "press NewSettings BUTTON-PRIVACY",
-            "press NewSettings BUTTON-Credits", "wait 2", "screen",
+            "press NewSettings BUTTON-Credits", "wait 2", "screen", "back", "wait 2", "press NewSettings ResetTutorial", "wait 10", "screen",
         }).ToArray());
 
         Assert.Contains("Application.OpenURL: http://support.example/", output);
@@ -28,6 +28,8 @@ public class SettingsTests
         Assert.Contains("Application.OpenURL: https://www.publisher.example/legal/privacy/", output);
         Assert.Contains("[CreditsView]", output);
         Assert.Contains("Title: Credits", output);
+        Assert.Contains("Tutorial version doesnt match, Starting New Version of Tutorial!", output);
+        Assert.Contains("[GameView]", output.Substring(output.LastIndexOf("[CreditsView]")));
 
         run.Run("wait 30");
         Assert.Equal(1, (int)Prefs(run)["MuteMusic"]);
