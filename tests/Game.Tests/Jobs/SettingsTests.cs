@@ -57,12 +57,15 @@ public class SettingsTests
         using var run = new PlayerRun();
         Directory.CreateDirectory(Path.Combine(run.ServerDir, "data"));
         File.WriteAllText(Path.Combine(run.ServerDir, "data", "appUpdate.json"), "{\"isUpdateRequired\":true}");
-        var output = run.Run("wait 20", "screen", "press ForceUpdate DownloadButton", "wait 10", "screen");
+        var output = run.Run("wait 20", "screen", "press ForceUpdate DownloadButton", "back", "wait 10", "screen");
 
         Assert.Contains("[ForceUpdate]", output);
         Assert.Contains("Application.OpenURL: https://play.google.com/store/apps/details?id=", output);
         Assert.DoesNotContain("Progress: 50%", output);
         Assert.DoesNotContain("[Home]", output);
+        // The back key's analytics event is held: no profile is loaded.
+        Assert.DoesNotContain("buttonBackTapped", output);
+        Assert.False(Directory.Exists(Path.Combine(run.ServerDir, "analytics")));
     }
 
     [Fact]
