@@ -127,7 +127,7 @@ public class SoloTests
     }
 
     [Fact]
-    public void MedalsCrossedInAGameAddTheirXPAndShowOnTheChallengeScreen()
+    public void MedalsCrossedInAGameAddTheirXPAndShowOnTheChallengeScreenAndTheLevelUp()
     {
         using var run = new PlayerRun();
         using var session = new PlayerSession(run);
@@ -135,7 +135,7 @@ public class SoloTests
         // The tutorial's forced game is the first on its pack: every challenge starts at 0, so each metric that
         // reaches its bronze target earns that medal's XP (difficulty 0 challenges, GameSparksData/challenges.json).
         session.Send("press UnlockedPackPopup Panel/CloseButton", "wait 3", "press PackStats Content/PlayArea/Level1/PlayButton");
-        var results = PlayUntil(session, "[PostGameSolo]", q => q % 4 != 3);
+        var results = PlayUntil(session, "[PostGameSolo]", q => true); // all right: medals and combos
         results = session.Send("wait 10", "screen");
         Assert.Contains("[ChalllengeBanner]", results);
         int score = int.Parse(PlayerSession.Value(results, "PostGameSolo", "ScoreText"));
@@ -152,7 +152,11 @@ public class SoloTests
         Assert.Equal(Math.Max(15, (int)Math.Floor(score / 200 * 1.3 + stars * 5)) + medals, xp);
 
         // The pack's "stars in this pack" challenge (type 3) shows the stored progress and its next medal.
-        session.Send("press PostGameSolo TutorialOverlay/OkButton", "wait 5", "press ResultsAnswers TutorialOverlay/OkButton", "wait 3",
+        // The game's XP crosses level 2 (levelInfos: 100 XP): the results bring the level-up popup.
+        Assert.True(xp >= 100);
+        var answers = session.Send("press PostGameSolo TutorialOverlay/OkButton", "wait 5", "screen");
+        Assert.Contains("[LevelUpPopup]", answers);
+        session.Send("press ResultsAnswers TutorialOverlay/OkButton", "wait 3",
             "back", "wait 3", "press DailyLoginView Button", "wait 3", "press DailyLoginView RewardAnim/Buttons/Continue", "wait 3");
         var screen = session.Send("press PackStats Content/PackChallenges/Challenge3/Button", "wait 3", "screen");
         Assert.Equal(values[3].ToString(), PlayerSession.Value(screen, "ChallengeScreen", "ProgressText"));
