@@ -1,18 +1,25 @@
 using MELLENIA.Analytics;
 using MELLENIA.Cache;
+using MELLENIA.Constants;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests.Mellenia
 {
     // The rules a solo round rests on, through the game's own classes, with AppConstants' own defaults (right streak
-    // of 3 adds 1%, fast streak of 3 answers within 2 s adds 2%).
+    // of 3 adds 1%, fast streak of 3 answers within 2 s adds 2%), set again in case another test loaded the settings.
     public class ScoringTests
     {
         static ComboController Combo()
         {
             if (AnalyticsManager.Instance == null)
                 new GameObject("AnalyticsManager").AddComponent<AnalyticsManager>().deltaDNAAnalytics = AnalyticsManager.Instance.gameObject.AddComponent<DeltaDNAAnalytics>();
+            var constants = MELLENIA.Utils.Singleton<AppConstants>.Instance;
+            constants.ComboRightMinCount = 3;
+            constants.ComboRightFactor = 0.01f;
+            constants.ComboFastMinCount = 3;
+            constants.ComboFastFactor = 0.02f;
+            constants.ComboFastAnswerTime = 2;
             return new ComboController(1);
         }
 
