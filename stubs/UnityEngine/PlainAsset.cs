@@ -106,6 +106,9 @@ namespace UnityEngine
                 Type[] all;
                 try { all = a.GetTypes(); }
                 catch (ReflectionTypeLoadException e) { all = e.Types.Where(t => t != null).ToArray(); }
+                // Only this engine's components count: a second copy of the game loaded beside it (a test's own load
+                // context) has types of the same names that this engine cannot hold.
+                all = all.Where(x => typeof(Object).IsAssignableFrom(x)).ToArray();
                 Type t = all.FirstOrDefault(x => x.FullName == name) ?? all.FirstOrDefault(x => x.Name == name && !x.IsNested);
                 if (t != null) return t;
             }

@@ -162,5 +162,31 @@ namespace Game.Tests.Jobs
             Assert.Equal(1, shown);
             Assert.True(output.IndexOf("showing an interstitial") > output.IndexOf("Navigating to PackSelect"));
         }
+
+        // No button of this version opens the VIP offer (the Home and Store promo tab raises no event), so the test
+        // opens NonSubscriberMessagePopup itself; the rest is the player's. Unpaid first, then paid by the test's call.
+        [Fact]
+        public void VipSubscriptionIsRefusedUnpaidAndWhenPaidWaivesEnergyUnlocksPacksAndStopsInterstitials()
+        {
+            using var run = new PaidPlayerRun();
+            run.Folders.Run("wait 20");
+            FinishTutorial(run.Folders.ServerDir, 400);
+            var subscribe = new[] { "show NonSubscriberMessagePopup", "press NonSubscriberMessagePopup SubscribeButton", "wait 1",
+                "press SubscriptionConfirmationPopup SubscribeButton", "wait 2", "screen" };
+            var output = run.Run(new[] { "wait 15", Continue, "wait 2" }.Concat(subscribe).Concat(new[] { "pay" }).Concat(subscribe)
+                .Concat(new[] { AllPacks, "wait 2", RockAnthems, "wait 2", "screen", PlayLevel1, "wait 3", "back", "wait 2" }).ToArray());
+            var paid = output.IndexOf("purchase flow for weeklysubscription (subs): paid");
+            Assert.Contains("purchase flow for weeklysubscription (subs): cancelled by the user", output.Substring(0, paid));
+            Assert.Contains("[NewMessage]", output.Substring(0, paid));
+            Assert.DoesNotContain("Subscription state changed to: Active", output.Substring(0, paid));
+            output = output.Substring(paid);
+            Assert.Contains("Subscription state changed to: Active", output);
+            Assert.Contains("[SubscriberMessagePopup]", output);
+            Assert.Contains("Name: Rock Anthems", output);
+            var played = output.Substring(output.IndexOf("Start playing bundle '03_rock_anthems'"));
+            Assert.DoesNotContain("ENERGY UPDATED", played);
+            Assert.DoesNotContain("showing an interstitial", output);
+            Assert.Equal(400, (int)ReadPlayer(run.Folders.ServerDir)["currency1"]);
+        }
     }
 }
