@@ -174,7 +174,7 @@ namespace Game.Tests.Jobs
             var subscribe = new[] { "show NonSubscriberMessagePopup", "press NonSubscriberMessagePopup SubscribeButton", "wait 1",
                 "press SubscriptionConfirmationPopup SubscribeButton", "wait 2", "screen" };
             var output = run.Run(new[] { "wait 15", Continue, "wait 2" }.Concat(subscribe).Concat(new[] { "pay" }).Concat(subscribe)
-                .Concat(new[] { AllPacks, "wait 2", RockAnthems, "wait 2", "screen", PlayLevel1, "wait 3", "back", "wait 2" }).ToArray());
+                .Concat(new[] { AllPacks, "wait 2", "back", "wait 2", AllPacks, "wait 2", RockAnthems, "wait 2", "screen", PlayLevel1, "wait 3" }).ToArray());
             var paid = output.IndexOf("purchase flow for weeklysubscription (subs): paid");
             Assert.Contains("purchase flow for weeklysubscription (subs): cancelled by the user", output.Substring(0, paid));
             Assert.Contains("[NewMessage]", output.Substring(0, paid));
@@ -185,6 +185,7 @@ namespace Game.Tests.Jobs
             Assert.Contains("Name: Rock Anthems", output);
             var played = output.Substring(output.IndexOf("Start playing bundle '03_rock_anthems'"));
             Assert.DoesNotContain("ENERGY UPDATED", played);
+            Assert.Contains("Navigating to Home", output);
             Assert.DoesNotContain("showing an interstitial", output);
             Assert.Equal(400, (int)ReadPlayer(run.Folders.ServerDir)["currency1"]);
         }
