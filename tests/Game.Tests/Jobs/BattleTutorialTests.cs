@@ -18,11 +18,13 @@ public class BattleTutorialTests
         }).ToArray());
 
         var screens = output.Split("[Top]").Skip(1).ToArray();
-        Assert.Contains("[BattleTutorialPopup]\n  buttons: Skip, ConnectToFB", screens[0]);
+        Assert.Contains("[BattleTutorialPopup]\n  FBText: Connect to Facebook to battle your friends.", screens[0]);
+        Assert.Contains("buttons: Skip, ConnectToFB\n", screens[0]);
         Assert.Contains("[BattleCarouselView]", screens[1]);
         Assert.DoesNotContain("[BattleTutorialPopup]", screens[1]);
         Assert.Contains("CoinNumber: 150", screens[1]);
-        Assert.Contains("[BattleTutorialPopup]\n  buttons: AddFriend, Exit", screens[2]);
+        Assert.Contains("[BattleTutorialPopup]\n  ChallengeText: Add friends to challenge them to battles.", screens[2]);
+        Assert.Contains("buttons: AddFriend, Exit\n", screens[2]);
         Assert.Contains("[AddFriendPopup]", screens[3]);
         Assert.DoesNotContain("[BattleTutorialPopup]", screens[3]);
     }

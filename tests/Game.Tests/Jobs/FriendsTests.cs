@@ -15,10 +15,13 @@ public class FriendsTests
         var sent = b.Run(ReturningPlayer.ToProfile.Concat(new[]
         {
             "press NewProfile AddFriendButton", "wait 2", "type AddFriendPopup TextMeshPro - InputField nobody", "press AddFriendPopup SEARCH-BUTTON",
-            "wait 1", "type AddFriendPopup TextMeshPro - InputField ann", "press AddFriendPopup SEARCH-BUTTON", "wait 1", "screen",
-            "press AddFriendConfirm YES-BUTTON", "wait 1",
+            "wait 1", "screen", "type AddFriendPopup TextMeshPro - InputField ann", "press AddFriendPopup SEARCH-BUTTON", "wait 1", "screen",
+            "press AddFriendConfirm YES-BUTTON", "wait 1", "screen",
         }).ToArray());
-        Assert.Contains("AddFriendText: Add anna ?", sent);
+        var popups = sent.Split("[AddFriendPopup]").Skip(1).ToArray();
+        Assert.Contains("Text: Player not found.", popups[0]);
+        Assert.Contains("AddFriendText: Add anna ?", popups[1]);
+        Assert.Contains("Text: Friend request sent!", popups[2]);
 
         var accepted = a.Run("wait 30", "press DailyLoginView RewardAnim/Buttons/Continue", "wait 2", "screen",
             "press Home BattleArea/Tabs/ChallengeAFriend/AcceptDeclineArea/AcceptButton", "wait 6", "screen");
