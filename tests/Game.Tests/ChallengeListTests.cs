@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using GameSparks.Core;
 using MELLENIA.BackendConnection;
 using MELLENIA.Callbacks;
@@ -25,12 +26,20 @@ public class ChallengeListTests : IDisposable
         Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Path.Combine(dir, "data"));
         EngineHost.Reset();
         GS.Reset();
+        NewApplication();
         NewEntryPoint.Instance.StopAllCoroutines();
         Singleton<AppConstants>.Instance.ChallengesCount = 20;
     }
 
+    // The entry point is a singleton that refuses to come back once destroyed (as at the application's quit): each
+    // test in this process is a new application, whose entry point is made again.
+    static void NewApplication() =>
+        typeof(Jalrarex.Unity.MonoBehaviourSingleton<NewEntryPoint>).GetField("applicationIsQuitting", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+
     public void Dispose()
     {
+        EngineHost.Reset();
+        NewApplication();
         Environment.SetEnvironmentVariable("GAMESPARKS_STANDIN_DIR", null);
         Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", null);
         try { Directory.Delete(dir, true); } catch (IOException) { }

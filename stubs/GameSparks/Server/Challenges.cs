@@ -127,8 +127,9 @@ namespace GameSparks.StandIn
                 case "declineAcknowledge":
                     var seen = List(sd, "seenBy");
                     if (!seen.Contains(myId)) seen.Add(myId);
-                    // The challenger has seen the decline: the battle lists drop it.
+                    // The challenger has seen the decline, or the result: the battle lists drop it, or move it to history.
                     if (eventKey == "declineAcknowledge" && Str(sd, "customMatchState") == "P2_DECLINE") sd["customMatchState"] = "DECLINED";
+                    if (eventKey == "seenChallengeResult" && (Str(sd, "customMatchState") ?? "").StartsWith("P2_RESULT")) sd["customMatchState"] = "COMPLETE";
                     break;
                 case "hideChallenge":
                     var skipped = List(sd, "skippedUids");

@@ -58,8 +58,9 @@ public class BattleTests
         Assert.Contains("Name: bob\n  Score: " + bobScore, results);
         Assert.Contains("Name: alice\n  Score: " + aliceScore, results);
 
-        var seen = alice.Run(Commands(ToHome, new[] { "screen", "press Home BattleArea/Tabs/LatestChallenge/ResultButton", "wait 12" }));
+        var seen = alice.Run(Commands(ToHome, new[] { "screen", "press Home BattleArea/Tabs/LatestChallenge/ResultButton", "wait 12", "screen" }));
         Assert.Contains("Your battle with bob is over. See who won!", seen);
+        Assert.DoesNotContain("Your battle with bob is over.", LastScreen(seen, "Home"));
 
         // A draw counts as lost on both sides (each sees itself as player one of the result panel).
         AssertCounted(bob, "bob", won: bobScore > aliceScore);
@@ -70,7 +71,7 @@ public class BattleTests
     // ChallengeIssuedMessage reaches Bob's open game (ServerMessages), the battle lists are reloaded (DataRequester's
     // polling and the message's reload) and Home offers the challenge without a restart.
     [Fact]
-    public void ChallengeReachesAnOpenHomeThroughServerMessagesAndPolling()
+    public async System.Threading.Tasks.Task ChallengeReachesAnOpenHomeThroughServerMessagesAndPolling()
     {
         using var bob = new PlayerRun { Account = "bob" };
         using var alice = new PlayerRun(bob.ServerDir) { Account = "alice" };
@@ -85,7 +86,7 @@ public class BattleTests
             "press PackSelect Rows/PackSelectRow0/Packs/PackSelectItem0/Cover", "wait 3",
             "press PackStats Content/PlayArea/Level1/PlayButton", "wait 10",
         }, Answers("GameView", "Button1/AnswerButton"), new[] { "wait 20" }));
-        var output = onHome.Result;
+        var output = await onHome;
 
         var before = output.Substring(output.IndexOf("[Home]"), output.LastIndexOf("[Home]") - output.IndexOf("[Home]"));
         Assert.DoesNotContain("Challenge alice now!", before);
