@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
 using GameSparks.Core;
 using MELLENIA.BackendConnection;
 using MELLENIA.Callbacks;
@@ -17,39 +15,13 @@ using Xunit;
 // "RECEIVED" for the challenged player, with the game data and the challenge's id.
 public class ChallengeListTests : IDisposable
 {
-    readonly string dir = Path.Combine(Path.GetTempPath(), "game-tests", "challenges-" + Guid.NewGuid().ToString("N"));
+    readonly InProcessGame game = new InProcessGame();
 
-    public ChallengeListTests()
-    {
-        Directory.CreateDirectory(dir);
-        Environment.SetEnvironmentVariable("GAMESPARKS_STANDIN_DIR", Path.Combine(dir, "server"));
-        Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Path.Combine(dir, "data"));
-        EngineHost.Reset();
-        GS.Reset();
-        NewApplication();
-        NewEntryPoint.Instance.StopAllCoroutines();
-        Singleton<AppConstants>.Instance.ChallengesCount = 20;
-    }
+    public ChallengeListTests() => Singleton<AppConstants>.Instance.ChallengesCount = 20;
 
-    // The entry point is a singleton that refuses to come back once destroyed (as at the application's quit): each
-    // test in this process is a new application, whose entry point is made again.
-    static void NewApplication() =>
-        typeof(Jalrarex.Unity.MonoBehaviourSingleton<NewEntryPoint>).GetField("applicationIsQuitting", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+    public void Dispose() => game.Dispose();
 
-    public void Dispose()
-    {
-        EngineHost.Reset();
-        NewApplication();
-        Environment.SetEnvironmentVariable("GAMESPARKS_STANDIN_DIR", null);
-        Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", null);
-        try { Directory.Delete(dir, true); } catch (IOException) { }
-    }
-
-    static T Wait<T>(ref T result) where T : class
-    {
-        for (int i = 0; i < 100 && result == null; i++) EngineHost.RunFrame();
-        return result;
-    }
+    static T Wait<T>(ref T result) where T : class => InProcessGame.Wait(ref result);
 
     static string SignIn(string account)
     {

@@ -1,6 +1,4 @@
 using System;
-using System.IO;
-using GameSparks.Core;
 using MELLENIA.BackendConnection;
 using MELLENIA.Cache;
 using MELLENIA.Callbacks;
@@ -13,31 +11,11 @@ using Xunit;
 // the configs and the player's client data come back in the shapes the game's handlers parse.
 public class ServerConnectionTests : IDisposable
 {
-    readonly string dir = Path.Combine(Path.GetTempPath(), "game-tests", "server-" + Guid.NewGuid().ToString("N"));
+    readonly InProcessGame game = new InProcessGame();
 
-    public ServerConnectionTests()
-    {
-        Directory.CreateDirectory(dir);
-        Environment.SetEnvironmentVariable("GAMESPARKS_STANDIN_DIR", Path.Combine(dir, "server"));
-        Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Path.Combine(dir, "data"));
-        EngineHost.Reset();
-        GS.Reset();
-        // The login hands its update check to the entry point; its own start-up is not part of this test.
-        NewEntryPoint.Instance.StopAllCoroutines();
-    }
+    public void Dispose() => game.Dispose();
 
-    public void Dispose()
-    {
-        Environment.SetEnvironmentVariable("GAMESPARKS_STANDIN_DIR", null);
-        Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", null);
-        try { Directory.Delete(dir, true); } catch (IOException) { }
-    }
-
-    static T Wait<T>(ref T result) where T : class
-    {
-        for (int i = 0; i < 100 && result == null; i++) EngineHost.RunFrame();
-        return result;
-    }
+    static T Wait<T>(ref T result) where T : class => InProcessGame.Wait(ref result);
 
     [Fact]
     public void LoginAndConfigsReturnWhatTheHandlersParse()
