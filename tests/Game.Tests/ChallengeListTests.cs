@@ -33,7 +33,7 @@ public class ChallengeListTests : IDisposable
 
     // The entry point is a singleton that refuses to come back once destroyed (as at the application's quit): each
     // test in this process is a new application, whose entry point is made again.
-    static void NewApplication() =>
+    internal static void NewApplication() =>
         typeof(Jalrarex.Unity.MonoBehaviourSingleton<NewEntryPoint>).GetField("applicationIsQuitting", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 
     public void Dispose()

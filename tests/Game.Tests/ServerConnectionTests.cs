@@ -23,6 +23,7 @@ public class ServerConnectionTests : IDisposable
         EngineHost.Reset();
         GS.Reset();
         // The login hands its update check to the entry point; its own start-up is not part of this test.
+        ChallengeListTests.NewApplication(); // an earlier test's entry point may have been destroyed
         NewEntryPoint.Instance.StopAllCoroutines();
     }
 
