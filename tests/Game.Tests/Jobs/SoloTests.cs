@@ -99,7 +99,21 @@ public class SoloTests
         var answered = Regex.Matches(log, @"answerTime ([\d.]+)[\s\S]*?res (\d+)").Select(m => (time: double.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture), discs: int.Parse(m.Groups[2].Value))).ToList();
         Assert.Equal(10, answered.Count);
         Assert.Equal((int)Math.Round(100 * (1 - answered[0].time / 10)), answered[0].discs);
-        int score = answered.Where((a, i) => i != 1 && i != 2).Sum(a => a.discs);
+        // The rules over the whole round (level 1: multiplier 1; settings: a right streak from 3 and a fast streak from 2
+        // answers within 7 s each add half of every answer's discs in them, banked until the streak is reached).
+        int score = 0, rightRow = 0, fastRow = 0, rightBank = 0, fastBank = 0;
+        for (int i = 0; i < answered.Count; i++)
+        {
+            bool right = i != 1 && i != 2;
+            int discs = (int)Math.Round(100 * (1 - answered[i].time / 10));
+            if (!right) { rightRow = fastRow = rightBank = fastBank = 0; continue; }
+            rightRow++; rightBank += discs / 2;
+            if (answered[i].time <= 7) { fastRow++; fastBank += discs / 2; } else fastRow = fastBank = 0;
+            if (rightRow >= 3) { discs += rightBank; rightBank = 0; }
+            if (fastRow >= 2) { discs += fastBank; fastBank = 0; }
+            Assert.Equal(discs, answered[i].discs);
+            score += discs;
+        }
         int coins = Math.Max(1, score / 10); // floor(discs * gameCoinsPercentage 0.1)
 
         Assert.Equal(score, int.Parse(PlayerSession.Value(screen, "PostGameSolo", "ScoreText")));
