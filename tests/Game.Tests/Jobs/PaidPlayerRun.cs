@@ -56,6 +56,7 @@ public sealed class PaidPlayerRun : IDisposable
         }
 
         var (oldIn, oldOut) = (Console.In, Console.Out);
+        var (oldData, oldServer) = (Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH"), Environment.GetEnvironmentVariable("GAMESPARKS_STANDIN_DIR"));
         var output = new StringWriter();
         Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Folders.DataDir);
         Environment.SetEnvironmentVariable("GAMESPARKS_STANDIN_DIR", Folders.ServerDir);
@@ -69,8 +70,8 @@ public sealed class PaidPlayerRun : IDisposable
         {
             Console.SetIn(oldIn);
             Console.SetOut(oldOut);
-            Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", null);
-            Environment.SetEnvironmentVariable("GAMESPARKS_STANDIN_DIR", null);
+            Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", oldData);
+            Environment.SetEnvironmentVariable("GAMESPARKS_STANDIN_DIR", oldServer);
         }
         return output.ToString();
     }
