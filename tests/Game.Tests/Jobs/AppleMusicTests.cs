@@ -10,13 +10,12 @@ public class AppleMusicTests
     {
         using var run = new PlayerRun();
         ReturningPlayer.PassTutorial(run);
-        var output = run.Run("wait 30", "press DailyLoginView RewardAnim/Buttons/Continue", "wait 2",
-            "press Home PlayNowArea/Tabs/Tab2/Button", "wait 3", "press PackStats Content/PlayArea/Level1/PlayButton", "wait 200",
-            "press PostGameSolo RewardAnim/Buttons/CloseButton", "wait 3",
-            "press ResultsAnswers AnswersSubview/Content/ResultsTrack1/PlusButton", "wait 1",
+        var output = run.Run(ReturningPlayer.LoveATrackAfterAGame.Concat(new[]
+        {
             "press Top Footer/MyMusicButton", "wait 3", "press MyMusic Content/MyMusicTrack0/BuyNowButton/CTAButton", "wait 2",
             "press AppleMusicPopup PlayButton/Button", "press AppleMusicPopup CTAButton2", "press AppleMusicPopup CTAButton3",
-            "press AppleMusicPopup CTAButton4", "wait 1", "screen", "press AppleMusicPopup CloseButton", "wait 1", "screen");
+            "press AppleMusicPopup CTAButton4", "wait 1", "screen", "press AppleMusicPopup CloseButton", "wait 1", "screen",
+        }).ToArray());
 
         var screens = output.Split("[Top]").Skip(1).ToArray();
         var title = screens[0].Split('\n').First(l => l.StartsWith("  SongTitle: ")).Substring("  SongTitle: ".Length);

@@ -11,14 +11,13 @@ public class MyMusicTests
     {
         using var run = new PlayerRun();
         ReturningPlayer.PassTutorial(run);
-        var output = run.Run("wait 30", "press DailyLoginView RewardAnim/Buttons/Continue", "wait 2",
-            "press Home PlayNowArea/Tabs/Tab2/Button", "wait 3", "press PackStats Content/PlayArea/Level1/PlayButton", "wait 200",
-            "press PostGameSolo RewardAnim/Buttons/CloseButton", "wait 3",
-            "press ResultsAnswers AnswersSubview/Content/ResultsTrack1/PlusButton", "wait 1",
+        var output = run.Run(ReturningPlayer.LoveATrackAfterAGame.Concat(new[]
+        {
             "press ResultsAnswers AnswersSubview/Content/ResultsTrack2/PlusButton", "wait 1",
             "press Top Footer/MyMusicButton", "wait 3", "screen",
             "press MyMusic Content/MyMusicTrack1/FavouriteButton", "wait 1", "screen",
-            "press MyMusic Content/MyMusicTrack1/DeleteButton", "wait 1", "press ConfirmDeleteTrack YES-BUTTON", "wait 2", "screen");
+            "press MyMusic Content/MyMusicTrack1/DeleteButton", "wait 1", "press ConfirmDeleteTrack YES-BUTTON", "wait 2", "screen",
+        }).ToArray());
 
         var lists = output.Split("[MyMusic]").Skip(1)
             .Select(s => s.Split('[')[0].Split('\n').Where(l => l.StartsWith("  SongTitle: ")).ToArray()).ToArray();

@@ -21,6 +21,15 @@ public static class ReturningPlayer
     public static JsonNode ServerPlayer(PlayerRun run, string account = null) =>
         JsonNode.Parse(File.ReadAllText(Path.Combine(run.ServerDir, "players", "u-" + (account ?? run.Account) + ".json")));
 
+    // Passes the daily bonus popup, plays the first level of the pack Home offers and loves the first track of its results.
+    public static readonly string[] LoveATrackAfterAGame =
+    {
+        "wait 30", "press DailyLoginView RewardAnim/Buttons/Continue", "wait 2",
+        "press Home PlayNowArea/Tabs/Tab2/Button", "wait 3", "press PackStats Content/PlayArea/Level1/PlayButton", "wait 200",
+        "press PostGameSolo RewardAnim/Buttons/CloseButton", "wait 3",
+        "press ResultsAnswers AnswersSubview/Content/ResultsTrack1/PlusButton", "wait 1",
+    };
+
     // Passes the daily bonus popup and opens the own profile from the top bar.
     public static readonly string[] ToProfile =
         { "wait 30", "press DailyLoginView RewardAnim/Buttons/Continue", "wait 2", "press Top Header/Button", "wait 3" };
