@@ -149,7 +149,7 @@ namespace GameSparks.StandIn
             return Ok();
         }
 
-        // ---- real-time rooms ("pokerRoom"): the stand-in plays the invited side -------------
+        // ---- real-time rooms ("pokerRoom"): the invitee joins the inviter's match; the stand-in plays the other side --
 
         Doc PokerRoom(string eventKey, GSRequest r, Doc me)
         {
@@ -176,7 +176,10 @@ namespace GameSparks.StandIn
                         return (object)(valid >= 0 && valid < tracks.Count ? Str(tracks[valid], "shortCode") : null);
                     }).ToList();
                     _store.Write("rooms", name, data);
-                    Script(myId, "pokerRoomDataInited", new Doc { { "name", name } });
+                    // Room data to both sides: the inviter, and the invitee when it has joined the match already.
+                    var match = _store.Read("matches", myId);
+                    var joined = match != null && Str(match, "matchId") == name ? List(match, "joined").OfType<string>() : Enumerable.Empty<string>();
+                    foreach (var id in new[] { myId }.Concat(joined)) Script(id, "pokerRoomDataInited", new Doc { { "name", name } });
                     return Ok();
                 }
                 case "pokerRoomGetData":
@@ -190,8 +193,9 @@ namespace GameSparks.StandIn
 
         public Doc Room(string name) => _store.Locked(() => _store.Read("rooms", name ?? ""));
 
-        /// <summary>Matchmaking in the inviter's group: matched at once with the other side (the invited player when
-        /// this one invited, else the inviter), which the stand-in plays.</summary>
+        /// <summary>Matchmaking in the inviter's group: the inviter is matched at once with the invited player, whom
+        /// the stand-in plays until the invitee joins; the invitee joins the inviter's open match (same match id, and
+        /// the room's data once the inviter stored it).</summary>
         Doc Matchmaking(GSRequest r, Doc me)
         {
             if (r.GetString("action") == "cancel") return Ok();
@@ -203,12 +207,25 @@ namespace GameSparks.StandIn
                 _store.Post(myId, new Doc { { "@class", "MatchNotFoundMessage" }, { "matchGroup", group }, { "title", "" }, { "summary", "" } });
                 return Ok();
             }
+            var match = _store.Read("matches", group);
+            if (group == myId || match == null || Str(match, "invited") != myId)
+            {
+                match = new Doc { { "matchId", Guid.NewGuid().ToString("N") }, { "invited", other }, { "joined", new List<object>() } };
+                if (group == myId) _store.Write("matches", group, match);
+            }
+            else
+            {
+                List(match, "joined").Add(myId);
+                _store.Write("matches", group, match);
+            }
+            var matchId = Str(match, "matchId");
             _store.Post(myId, new Doc
             {
-                { "@class", "MatchFoundMessage" }, { "matchId", Guid.NewGuid().ToString("N") }, { "matchGroup", group },
+                { "@class", "MatchFoundMessage" }, { "matchId", matchId }, { "matchGroup", group },
                 { "matchShortCode", r.GetString("matchShortCode") }, { "title", "" }, { "summary", "" },
-                { "participants", new List<object> { new Doc { { "id", myId }, { "peerId", 1L } }, new Doc { { "id", other }, { "peerId", 2L } } } },
+                { "participants", new List<object> { new Doc { { "id", group }, { "peerId", 1L } }, new Doc { { "id", group == myId ? other : myId }, { "peerId", 2L } } } },
             });
+            if (group != myId && _store.Read("rooms", matchId) != null) Script(myId, "pokerRoomDataInited", new Doc { { "name", matchId } });
             return Ok();
         }
     }

@@ -133,6 +133,34 @@ public class BattleTests
         Assert.DoesNotContain("[Exception]", output);
     }
 
+    // Bob, invited to Alice's live battle, accepts it later in his own run: he joins her match (same match id, her room
+    // data) and plays it in the real-time game, the stand-in playing Alice's side.
+    [Fact]
+    public void InviteeJoinsTheInvitersRealTimeBattle()
+    {
+        using var bob = new PlayerRun { Account = "bob" };
+        using var alice = new PlayerRun(bob.ServerDir) { Account = "alice" };
+        ReturningPlayer.PassTutorial(bob);
+        ReturningPlayer.PassTutorial(alice);
+        BeFriends(bob.ServerDir, "u-alice", "u-bob");
+        bob.Run("wait 5");
+        alice.Run(Commands(ToHome, new[]
+        {
+            "press Home BattleArea/Tabs/ChallengeAFriend/Button", "wait 3",
+            "press BattleCarouselView BattleView/Tabs/LiveBattlesTab/FriendsContainer/Friend1/BattleButton", "wait 3",
+            "press PackSelect Rows/PackSelectRow0/Packs/PackSelectItem0/Cover", "wait 3",
+            "press PackStats Content/PlayArea/Level1/PlayButton", "wait 9",
+        }));
+
+        var output = bob.Run(Commands(new[] { "wait 30", "press RTBattleInvite AcceptButton", "wait 9", "screen" },
+            Answers("RTGameView", "Button1/AnswerButton").Take(2)));
+        Assert.Contains("[RTGameView]", output);
+        Assert.Contains("-> RECEIVED: 123", output);
+        var matchId = (string)JsonNode.Parse(File.ReadAllText(Path.Combine(bob.ServerDir, "matches", "u-alice.json")))["matchId"];
+        Assert.Contains("\"matchId\":\"" + matchId + "\"", output);
+        Assert.DoesNotContain("[Exception]", output);
+    }
+
     // Friends, as after a friend request one accepted (the social job's part).
     static void BeFriends(string serverDir, string one, string other)
     {
