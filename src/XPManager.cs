@@ -150,7 +150,7 @@ public class XPManager
 
             if (playerLevelData[MiddleIndex].xp == XP)
             {
-                return MiddleIndex;
+                return playerLevelData[MiddleIndex].level;
             }
         }
         while (FirstIndex <= LastIndex);

@@ -21,6 +21,7 @@ public class ProfileTests
         Assert.Contains("Text: Error : The name is too short.", output);
         Assert.Contains("Text: Error : Please choose another name.", output);
         Assert.Contains("Text-NAME: Nova Star", output);
+        Assert.Contains("XP 0/100", output); // a new player: level 0, the next level at 100 XP
         Assert.Contains("[NativeShare stand-in] share: Add me as a friend! My ID is player1", output);
         var player = ReturningPlayer.ServerPlayer(run);
         Assert.Equal("Nova Star", (string)player["displayName"]);

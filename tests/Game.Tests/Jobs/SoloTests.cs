@@ -166,7 +166,7 @@ public class SoloTests
         Assert.Equal(Math.Max(15, (int)Math.Floor(score / 200 * 1.3 + stars * 5)) + medals, xp);
 
         // The pack's "stars in this pack" challenge (type 3) shows the stored progress and its next medal.
-        // The game's XP crosses level 2 (levelInfos: 100 XP): the results bring the level-up popup.
+        // The game's XP crosses level 1 (levelInfos: 100 XP): the results bring the level-up popup.
         Assert.True(xp >= 100);
         var answers = session.Send("press PostGameSolo TutorialOverlay/OkButton", "wait 5", "screen");
         Assert.Contains("[LevelUpPopup]", answers);
@@ -227,7 +227,7 @@ public class SoloTests
         var tutorial = ClientData(run)["TutorialData"];
         Assert.True((bool)tutorial["TutorialCompleted"]);
         Assert.Equal("17_00s", (string)tutorial["ChosenBundle"]);
-        Assert.True((int)ServerPlayer(run)["currencies"]["xp"] >= 300); // the tutorial ends at level 3 (levelInfos: 300 XP)
+        Assert.True((int)ServerPlayer(run)["currencies"]["xp"] >= 300); // the tutorial ends at level 2 (levelInfos: 300 XP)
 
         // Settings' "replay tutorial" starts it again from its first game.
         var again = session.Send("press DailyLoginView Button", "wait 3", "press DailyLoginView RewardAnim/Buttons/Continue", "wait 3", "back", "wait 3",

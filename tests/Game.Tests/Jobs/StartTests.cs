@@ -24,7 +24,7 @@ public class StartTests
         Assert.Contains("[Home]", screen);
         Assert.Contains("CoinNumber: ", screen);
         Assert.Contains("EnergyNumber: 5", screen);
-        Assert.Contains("StarNumber: 1", screen);
+        Assert.Contains("StarNumber: 0", screen);
         Assert.DoesNotContain("[ExistPlayerFound]", output);
     }
 

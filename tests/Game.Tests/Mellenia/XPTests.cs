@@ -7,8 +7,8 @@ namespace Game.Tests.Mellenia
     {
         static XPManager Levels()
         {
-            var levels = new[] { new PlayerLevelData { level = 1, xp = 0 }, new PlayerLevelData { level = 2, xp = 100 },
-                new PlayerLevelData { level = 3, xp = 300 }, new PlayerLevelData { level = 4, xp = 600 }, new PlayerLevelData { level = 5, xp = 1000 } };
+            var levels = new[] { new PlayerLevelData { level = 0, xp = 0 }, new PlayerLevelData { level = 1, xp = 100 },
+                new PlayerLevelData { level = 2, xp = 300 }, new PlayerLevelData { level = 3, xp = 600 }, new PlayerLevelData { level = 4, xp = 1000 } };
             XPManager.Instance.InitPlayerLevels(true, levels);
             return XPManager.Instance;
         }
@@ -17,12 +17,12 @@ namespace Game.Tests.Mellenia
         public void LevelIsTheLastThresholdReached()
         {
             var xp = Levels();
-            Assert.Equal(1, xp.GetLevel(0));
-            Assert.Equal(1, xp.GetLevel(99));
-            Assert.Equal(2, xp.GetLevel(100));
-            Assert.Equal(3, xp.GetLevel(450));
-            Assert.Equal(4, xp.GetLevel(600));
-            Assert.Equal(300, xp.GetNextLevelXP(2));
+            Assert.Equal(0, xp.GetLevel(0));
+            Assert.Equal(0, xp.GetLevel(99));
+            Assert.Equal(1, xp.GetLevel(100));
+            Assert.Equal(2, xp.GetLevel(450));
+            Assert.Equal(3, xp.GetLevel(600));
+            Assert.Equal(600, xp.GetNextLevelXP(2));
         }
 
         [Fact]
