@@ -109,18 +109,9 @@ public class BattleTests
     {
         using var bob = new PlayerRun { Account = "bob" };
         using var alice = new PlayerRun(bob.ServerDir) { Account = "alice" };
-        ReturningPlayer.PassTutorial(bob);
-        ReturningPlayer.PassTutorial(alice);
-        BeFriends(bob.ServerDir, "u-alice", "u-bob");
-        bob.Run("wait 5");
+        OnlineFriends(alice, bob);
 
-        var output = alice.Run(Commands(ToHome, new[]
-        {
-            "press Home BattleArea/Tabs/ChallengeAFriend/Button", "wait 3",
-            "press BattleCarouselView BattleView/Tabs/LiveBattlesTab/FriendsContainer/Friend1/BattleButton", "wait 3",
-            "press PackSelect Rows/PackSelectRow0/Packs/PackSelectItem0/Cover", "wait 3",
-            "press PackStats Content/PlayArea/Level1/PlayButton", "wait 9", "screen",
-        }, Answers("RTGameView", "Button1/AnswerButton"), new[]
+        var output = alice.Run(Commands(ToHome, StartLiveBattle, new[] { "screen" }, Answers("RTGameView", "Button1/AnswerButton"), new[]
         {
             "wait 10", "press PostBattleReceive RewardAnim/Buttons/CloseButton", "wait 12", "screen",
         }));
@@ -140,17 +131,8 @@ public class BattleTests
     {
         using var bob = new PlayerRun { Account = "bob" };
         using var alice = new PlayerRun(bob.ServerDir) { Account = "alice" };
-        ReturningPlayer.PassTutorial(bob);
-        ReturningPlayer.PassTutorial(alice);
-        BeFriends(bob.ServerDir, "u-alice", "u-bob");
-        bob.Run("wait 5");
-        alice.Run(Commands(ToHome, new[]
-        {
-            "press Home BattleArea/Tabs/ChallengeAFriend/Button", "wait 3",
-            "press BattleCarouselView BattleView/Tabs/LiveBattlesTab/FriendsContainer/Friend1/BattleButton", "wait 3",
-            "press PackSelect Rows/PackSelectRow0/Packs/PackSelectItem0/Cover", "wait 3",
-            "press PackStats Content/PlayArea/Level1/PlayButton", "wait 9",
-        }));
+        OnlineFriends(alice, bob);
+        alice.Run(Commands(ToHome, StartLiveBattle));
 
         var output = bob.Run(Commands(new[] { "wait 30", "press RTBattleInvite AcceptButton", "wait 9", "screen" },
             Answers("RTGameView", "Button1/AnswerButton").Take(2)));
@@ -159,6 +141,24 @@ public class BattleTests
         var matchId = (string)JsonNode.Parse(File.ReadAllText(Path.Combine(bob.ServerDir, "matches", "u-alice.json")))["matchId"];
         Assert.Contains("\"matchId\":\"" + matchId + "\"", output);
         Assert.DoesNotContain("[Exception]", output);
+    }
+
+    // From Home: a live battle with the first online friend, on the first level of the first pack.
+    static readonly string[] StartLiveBattle =
+    {
+            "press Home BattleArea/Tabs/ChallengeAFriend/Button", "wait 3",
+            "press BattleCarouselView BattleView/Tabs/LiveBattlesTab/FriendsContainer/Friend1/BattleButton", "wait 3",
+            "press PackSelect Rows/PackSelectRow0/Packs/PackSelectItem0/Cover", "wait 3",
+            "press PackStats Content/PlayArea/Level1/PlayButton", "wait 9",
+    };
+
+    // Two players past the tutorial, friends, the second seen online.
+    static void OnlineFriends(PlayerRun alice, PlayerRun bob)
+    {
+        ReturningPlayer.PassTutorial(bob);
+        ReturningPlayer.PassTutorial(alice);
+        BeFriends(bob.ServerDir, "u-alice", "u-bob");
+        bob.Run("wait 5");
     }
 
     // Friends, as after a friend request one accepted (the social job's part).
