@@ -42,7 +42,8 @@ namespace GameSparks.StandIn
         {
             var list = _store.All("players")
                 .Where(p => Str(p, "userId") != Str(me, "userId") && !string.IsNullOrEmpty(text)
-                            && (Str(p, "displayName") ?? "").IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)
+                            && ((Str(p, "displayName") ?? "").IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0
+                                || string.Equals(Str(p, "userName"), text, StringComparison.OrdinalIgnoreCase)))
                 .Select(p => (object)new Doc
                 {
                     { "uid", Str(p, "userId") }, { "displayName", Str(p, "displayName") }, { "fbId", FbId(p) },
@@ -101,7 +102,7 @@ namespace GameSparks.StandIn
             return Ok(new Doc
             {
                 { "bundles", List(sd, "bundles") }, { "profile", Str(sd, "clientData") ?? "{}" },
-                { "userName", Str(p, "displayName") }, { "xp", Xp(p) },
+                { "userName", Str(p, "userName") }, { "xp", Xp(p) },
             });
         }
 

@@ -1,7 +1,8 @@
 using System.Linq;
 using Xunit;
 
-// Friends (issue 9, J23): two accounts on one machine (one server stand-in folder) become friends; one removes the other.
+// Friends (issue 9, J23): two accounts on one machine (one server stand-in folder) become friends, one found by the ID
+// the game gives out (its user name); one removes the other.
 public class FriendsTests
 {
     [Fact]
@@ -11,16 +12,18 @@ public class FriendsTests
         using var b = new PlayerRun(a.ServerDir) { Account = "bert" };
         ReturningPlayer.PassTutorial(a);
         ReturningPlayer.PassTutorial(b);
+        a.Run(ReturningPlayer.ToProfile.Concat(new[]
+            { "press NewProfile EditNameButton", "type NewProfile Input-Name DJ Crash", "press NewProfile AcceptChangesButton", "wait 2" }).ToArray());
 
         var sent = b.Run(ReturningPlayer.ToProfile.Concat(new[]
         {
             "press NewProfile AddFriendButton", "wait 2", "type AddFriendPopup TextMeshPro - InputField nobody", "press AddFriendPopup SEARCH-BUTTON",
-            "wait 1", "screen", "type AddFriendPopup TextMeshPro - InputField ann", "press AddFriendPopup SEARCH-BUTTON", "wait 1", "screen",
+            "wait 1", "screen", "type AddFriendPopup TextMeshPro - InputField anna", "press AddFriendPopup SEARCH-BUTTON", "wait 1", "screen",
             "press AddFriendConfirm YES-BUTTON", "wait 1", "screen",
         }).ToArray());
         var popups = sent.Split("[AddFriendPopup]").Skip(1).ToArray();
         Assert.Contains("Text: Player not found.", popups[0]);
-        Assert.Contains("AddFriendText: Add anna ?", popups[1]);
+        Assert.Contains("AddFriendText: Add DJ Crash ?", popups[1]); // found by the ID the game gives out
         Assert.Contains("Text: Friend request sent!", popups[2]);
 
         var accepted = a.Run("wait 30", "press DailyLoginView RewardAnim/Buttons/Continue", "wait 2", "screen",
@@ -36,8 +39,9 @@ public class FriendsTests
             "press BattleCarouselView BattleView/Tabs/AddFriendsTab/FriendsContainer/Friend2/ProfileButton", "wait 3", "screen",
             "press FriendsProfile ProfileArea/DeleteButton", "wait 1", "press DeleteFriendPopup YES-BUTTON", "wait 2",
         }).ToArray());
-        Assert.Contains("FriendName: anna", removed);
-        Assert.Contains("Text-NAME: anna", removed);
+        Assert.Contains("FriendName: DJ Crash", removed);
+        Assert.Contains("Text-NAME: DJ Crash", removed);
+        Assert.Contains("Text-ID: ID: anna", removed);
         Assert.Empty(ReturningPlayer.ServerPlayer(a)["friends"].AsArray());
         Assert.Empty(ReturningPlayer.ServerPlayer(b)["friends"].AsArray());
     }

@@ -66,7 +66,9 @@ public class SoloTests
     {
         using var run = new PlayerRun();
         using var session = new PlayerSession(run);
-        int coinsBefore = int.Parse(PlayerSession.Value(NewPlayerAfterTutorial(session), "Top", "CoinNumber"));
+        var stats = NewPlayerAfterTutorial(session);
+        int coinsBefore = int.Parse(PlayerSession.Value(stats, "Top", "CoinNumber"));
+        Assert.Contains("Text: 28%", stats); // songs mastered: the tutorial game's ten right answers, of level 1's twelve tracks
         var packsBefore = ServerPlayer(run)["scriptData"]["bundles"];
         int highScoreBefore(string id) => (int?)packsBefore.FirstOrDefault(b => (string)b["bundleId"] == id)?["highScoreLevel1"] ?? 0;
 
@@ -127,6 +129,7 @@ public class SoloTests
         var packId = (string)ClientData(run)["LastPlayedBundleID"];
         var pack = ServerPlayer(run)["scriptData"]["bundles"].First(b => (string)b["bundleId"] == packId);
         var level = PlayerSession.Pack(packId)["level1"];
+        Assert.All(played, code => Assert.Contains(code, level["tracks"].Select(t => (string)t["code"]))); // a quiz draws from its own level
         int best = Math.Max(score, highScoreBefore(packId));
         Assert.Equal(best, (int)pack["highScoreLevel1"]);
         Assert.Equal(Stars(best, (int)level["starValue1"], (int)level["starValue2"], (int)level["starValue3"]), (int)pack["starsLevel1"]);
