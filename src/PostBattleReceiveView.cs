@@ -225,7 +225,7 @@ public class PostBattleReceiveView : GuiBaseView
             resultsData = param["resultsData"] as GameplayResultsContainerData;
             
             xpValue.SetText(resultsData.XP.ToString());
-            coinValue.SetText(resultsData.ToString());
+            coinValue.SetText(resultsData.Coins.ToString());
             
             currentPlayerData = param["playerData"] as GameplayPlayersPanelData;
             

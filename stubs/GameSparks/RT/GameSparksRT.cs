@@ -1,7 +1,7 @@
 // Stands in for the GameSparks real-time client (GameSparksRTUnity, RTData, RTPacket). There is no
-// real-time server here: the stand-in plays the other side of the match, answering each packet the
-// player sends with what the player sent (see RTSession in ../Server). Written from the game's
-// callers, not from any vendor code.
+// real-time server here: each run keeps the match's schedule and the players' answers meet in the
+// server stand-in's state folder (see RTSession in ../Server). Written from the game's callers, not
+// from any vendor code.
 using System;
 using System.Collections.Generic;
 using GameSparks.Api.Messages;

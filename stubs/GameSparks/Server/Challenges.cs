@@ -1,7 +1,7 @@
 // Part of the in-process stand-in for the game's GameSparks server (not vendor code): head-to-head
 // challenges ("h2h"), one file each, and the real-time room data. The server stores what the
 // clients send; the outcome is only the comparison of the two scores they sent. Each change is
-// raised to the other player as a Challenge*Message.
+// raised to the other player as a Challenge*Message with a plain text of what happened.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,10 +17,29 @@ namespace GameSparks.StandIn
         static string ChallengerId(Doc c) => Str(Obj(c, "challenger"), "id");
         static string ChallengedId(Doc c) => List(c, "challenged").OfType<Doc>().Select(x => Str(x, "id")).FirstOrDefault();
 
+        static string Name(Doc c, string id) => ChallengerId(c) == id ? Str(Obj(c, "challenger"), "name")
+            : List(c, "challenged").OfType<Doc>().Where(x => Str(x, "id") == id).Select(x => Str(x, "name")).FirstOrDefault();
+
+        /// <summary>The text a challenge message carries: what happened, with the receiver's opponent named.</summary>
+        static string Text(string messageClass, Doc c, string toId)
+        {
+            var other = Name(c, ChallengerId(c) == toId ? ChallengedId(c) : ChallengerId(c));
+            switch (messageClass)
+            {
+                case "ChallengeIssuedMessage": return other + " challenged you to a battle.";
+                case "ChallengeAcceptedMessage": return other + " accepted your challenge.";
+                case "ChallengeStartedMessage": return "Your battle with " + other + " has started.";
+                case "ChallengeDeclinedMessage": return other + " declined your challenge.";
+                case "ChallengeWonMessage": return "You won your battle with " + other + ".";
+                case "ChallengeLostMessage": return "You lost your battle with " + other + ".";
+                default: return "Your battle with " + other + " is a draw.";
+            }
+        }
+
         void Raise(string toId, string messageClass, Doc challenge, string message = null) =>
             _store.Post(toId, new Doc
             {
-                { "@class", messageClass }, { "challenge", challenge }, { "message", message },
+                { "@class", messageClass }, { "challenge", challenge }, { "message", message ?? Text(messageClass, challenge, toId) },
                 { "title", messageClass }, { "summary", messageClass },
             });
 
@@ -149,7 +168,7 @@ namespace GameSparks.StandIn
             return Ok();
         }
 
-        // ---- real-time rooms ("pokerRoom"): the invitee joins the inviter's match; the stand-in plays the other side --
+        // ---- real-time rooms ("pokerRoom"): the invitee joins the inviter's match; both runs share its answers -----
 
         Doc PokerRoom(string eventKey, GSRequest r, Doc me)
         {
@@ -161,6 +180,8 @@ namespace GameSparks.StandIn
                     Script(r.GetString("uid"), "pokerRoomInvitation", new Doc { { "inviter", myId }, { "bundleId", r.GetString("bundleId") } });
                     return Ok();
                 case "pokerRoomDeclineInvite":
+                    // A declined invite closes the inviter's open match.
+                    if (Str(_store.Read("matches", r.GetString("uid")), "invited") == myId) _store.Delete("matches", r.GetString("uid"));
                     if (r.GetString("uid") != null) Script(r.GetString("uid"), "pokerRoomInviteDeclined", new Doc { { "inviter", r.GetString("uid") }, { "uid", myId } });
                     return Ok();
                 case "pokerRoomSetData":
@@ -193,40 +214,70 @@ namespace GameSparks.StandIn
 
         public Doc Room(string name) => _store.Locked(() => _store.Read("rooms", name ?? ""));
 
-        /// <summary>Matchmaking in the inviter's group: the inviter is matched at once with the invited player, whom
-        /// the stand-in plays until the invitee joins; the invitee joins the inviter's open match (same match id, and
-        /// the room's data once the inviter stored it).</summary>
+        /// <summary>A real-time round's answers, one per player id, kept in the match's file so that both players'
+        /// runs share them; the player's answer is stored first when given (the first one of a round counts).</summary>
+        public Doc RoundAnswers(string matchId, int round, string userId = null, Doc answer = null) => _store.Locked(() =>
+        {
+            var rounds = _store.Read("rounds", matchId) ?? new Doc();
+            var answers = Obj(rounds, round.ToString());
+            if (userId != null && !answers.ContainsKey(userId))
+            {
+                answers[userId] = answer;
+                _store.Write("rounds", matchId, rounds);
+            }
+            return answers;
+        });
+
+        /// <summary>Seconds of game time the inviter's open match waits for the invited player to join.</summary>
+        const float MatchmakingWait = 60f;
+
+        /// <summary>Matchmaking in the inviter's group: the inviter's request opens a match for the invited player; the
+        /// invitee's request joins it, and both are told the match is found (same match id and participants). When nobody
+        /// has joined within the wait, or the invitee finds no open match, the request ends with MatchNotFoundMessage. A
+        /// cancel or a decline closes the open match.</summary>
         Doc Matchmaking(GSRequest r, Doc me)
         {
-            if (r.GetString("action") == "cancel") return Ok();
             var myId = Str(me, "userId");
             var group = r.GetString("matchGroup");
-            var other = group == myId ? Str(me, "invited") : group;
-            if (Player(other) == null)
+            var match = _store.Read("matches", group);
+            if (r.GetString("action") == "cancel")
             {
-                _store.Post(myId, new Doc { { "@class", "MatchNotFoundMessage" }, { "matchGroup", group }, { "title", "" }, { "summary", "" } });
+                if (group == myId && match != null) _store.Delete("matches", group);
                 return Ok();
             }
-            var match = _store.Read("matches", group);
-            if (group == myId || match == null || Str(match, "invited") != myId)
+            var other = group == myId ? Str(me, "invited") : group;
+            if (group == myId && Player(other) != null)
             {
-                match = new Doc { { "matchId", Guid.NewGuid().ToString("N") }, { "invited", other }, { "joined", new List<object>() } };
-                if (group == myId) _store.Write("matches", group, match);
+                var matchId = Guid.NewGuid().ToString("N");
+                _store.Write("matches", group, new Doc { { "matchId", matchId }, { "invited", other }, { "joined", new List<object>() } });
+                Pump.Later(MatchmakingWait, () => _store.Locked(() =>
+                {
+                    var open = _store.Read("matches", group);
+                    if (open == null || Str(open, "matchId") != matchId || List(open, "joined").Count > 0) return 0;
+                    _store.Delete("matches", group);
+                    NotFound(myId, group);
+                    return 0;
+                }));
+                return Ok();
             }
-            else
+            if (group == myId || match == null || Str(match, "invited") != myId || List(match, "joined").Count > 0)
             {
-                List(match, "joined").Add(myId);
-                _store.Write("matches", group, match);
+                NotFound(myId, group);
+                return Ok();
             }
-            var matchId = Str(match, "matchId");
-            _store.Post(myId, new Doc
-            {
-                { "@class", "MatchFoundMessage" }, { "matchId", matchId }, { "matchGroup", group },
-                { "matchShortCode", r.GetString("matchShortCode") }, { "title", "" }, { "summary", "" },
-                { "participants", new List<object> { new Doc { { "id", group }, { "peerId", 1L } }, new Doc { { "id", group == myId ? other : myId }, { "peerId", 2L } } } },
-            });
-            if (group != myId && _store.Read("rooms", matchId) != null) Script(myId, "pokerRoomDataInited", new Doc { { "name", matchId } });
+            List(match, "joined").Add(myId);
+            _store.Write("matches", group, match);
+            foreach (var id in new[] { group, myId })
+                _store.Post(id, new Doc
+                {
+                    { "@class", "MatchFoundMessage" }, { "matchId", Str(match, "matchId") }, { "matchGroup", group },
+                    { "matchShortCode", r.GetString("matchShortCode") }, { "title", "" }, { "summary", "" },
+                    { "participants", new List<object> { new Doc { { "id", group }, { "peerId", 1L } }, new Doc { { "id", myId }, { "peerId", 2L } } } },
+                });
             return Ok();
         }
+
+        void NotFound(string userId, string group) =>
+            _store.Post(userId, new Doc { { "@class", "MatchNotFoundMessage" }, { "matchGroup", group }, { "title", "" }, { "summary", "" } });
     }
 }

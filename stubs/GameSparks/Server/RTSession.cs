@@ -1,8 +1,10 @@
 // Part of the in-process stand-in for the game's GameSparks server (not vendor code): the
-// real-time match. There is no real-time server: the stand-in plays the other side by answering
-// with what the player sent (it loads when the player loads, answers when the player answers, in
-// the same time). Rounds follow the room data the master stored (pokerRoomSetData). No scoring
-// is rebuilt: each round's result carries the answer times and no points.
+// real-time match. There is no real-time server: each player's run keeps the match's schedule
+// itself (countdown, rounds, game end) on its own game time, and the players' answers meet in the
+// match's file in the server's state folder (Server.RoundAnswers). A round ends when every player
+// of the match has answered or its time is up; its result carries each player's own answer (the
+// answered flag and the answer time). Rounds follow the room data the master stored
+// (pokerRoomSetData). No scoring is rebuilt: every result has no points.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,6 +19,7 @@ namespace GameSparks.StandIn
     {
         const int INIT_ROOM = 100, CONTENT_DOWNLOADED = 110, PLAYER_ANSWERED = 200,
             SHOW_COUNTDOWN = 111, ROUND_STARTED = 121, ROUND_ENDED = 123, GAME_ENDED = 131;
+        const float LoadingWait = 30f;
 
         readonly MatchFoundMessage _match;
         readonly Action<int> _onConnect, _onDisconnect;
@@ -50,7 +53,7 @@ namespace GameSparks.StandIn
             Later(0, () => _onPacket?.Invoke(new RTPacket(opCode, data)));
         }
 
-        Dictionary<string, object> Room() => Server.Shared.Room(_room ?? _match?.MatchId);
+        Dictionary<string, object> Room() => Server.Shared.Room(MatchId);
         int Rounds() => Room() is Dictionary<string, object> room && room.TryGetValue("quiz", out var q) && q is List<object> l ? l.Count : 0;
         float Duration() => Room() is Dictionary<string, object> room && room.TryGetValue("duration", out var d) && d != null ? Convert.ToSingle(d) : 10f;
 
@@ -68,14 +71,36 @@ namespace GameSparks.StandIn
             {
                 case INIT_ROOM: _room = data?.GetString(2); break;
                 case CONTENT_DOWNLOADED:
-                    Send(SHOW_COUNTDOWN);
-                    Later(3f, () => StartRound(0));
+                    Server.Shared.RoundAnswers(MatchId, -1, GS.UserId, new Dictionary<string, object>());
+                    WaitForPlayers(Pump.Time);
                     break;
                 case PLAYER_ANSWERED:
-                    if (_roundOpen) EndRound(true, Pump.Time - _roundStart);
+                    if (_roundOpen) Answers(Answer(true, Pump.Time - _roundStart));
                     break;
             }
         }
+
+        string MatchId => _room ?? _match?.MatchId;
+
+        static Dictionary<string, object> Answer(bool answered, float seconds) =>
+            new Dictionary<string, object> { { "answered", answered }, { "answerDuration", (int)(seconds * 1000) } };
+
+        /// <summary>The round's answers so far, with this player's own stored first when given.</summary>
+        Dictionary<string, object> Answers(Dictionary<string, object> own = null) =>
+            Server.Shared.RoundAnswers(MatchId, _round, own == null ? null : GS.UserId, own);
+
+        /// <summary>Each run marks its content loaded (round -1 of the match's file); the countdown starts once every
+        /// player's has, or after the loading wait, so that both runs play the rounds at the same time.</summary>
+        void WaitForPlayers(float since) => Later(0.1f, () =>
+        {
+            if (Pump.Time - since < LoadingWait && !Players().All(Server.Shared.RoundAnswers(MatchId, -1).ContainsKey))
+            {
+                WaitForPlayers(since);
+                return;
+            }
+            Send(SHOW_COUNTDOWN);
+            Later(3f, () => StartRound(0));
+        });
 
         void StartRound(int round)
         {
@@ -83,18 +108,29 @@ namespace GameSparks.StandIn
             _roundOpen = true;
             _roundStart = Pump.Time;
             Send(ROUND_STARTED, d => d.SetInt(2, round));
-            Later(Duration() + 2f, () => { if (_roundOpen && _round == round) EndRound(false, Duration()); });
+            WaitForAnswers(round);
         }
 
-        void EndRound(bool answered, float seconds)
+        /// <summary>Looks at the round's answers each tenth of a second until every player has answered or the time is
+        /// up; a player who hasn't answered by then is stored as not answered.</summary>
+        void WaitForAnswers(int round) => Later(0.1f, () =>
+        {
+            if (!_roundOpen || _round != round) return;
+            var timeUp = Pump.Time - _roundStart >= Duration() + 2f;
+            var answers = timeUp ? Answers(Answer(false, Duration())) : Answers();
+            if (timeUp || Players().All(answers.ContainsKey)) EndRound(answers);
+            else WaitForAnswers(round);
+        });
+
+        void EndRound(Dictionary<string, object> answers)
         {
             _roundOpen = false;
-            var result = new Dictionary<string, object>
+            var results = Players().ToDictionary(id => id, id =>
             {
-                { "clearScore", 0 }, { "comboScore", 0 }, { "score", 0 }, { "answerDuration", (int)(seconds * 1000) }, { "answered", answered },
-            };
-            var json = JsonConvert.SerializeObject(Players().ToDictionary(id => id, id => result));
-            Send(ROUND_ENDED, d => d.SetString(2, json));
+                var answer = answers.TryGetValue(id, out var a) && a is Dictionary<string, object> d ? d : Answer(false, Duration());
+                return new Dictionary<string, object>(answer) { { "clearScore", 0 }, { "comboScore", 0 }, { "score", 0 } };
+            });
+            Send(ROUND_ENDED, d => d.SetString(2, JsonConvert.SerializeObject(results)));
             if (_round + 1 < Rounds()) { var next = _round + 1; Later(2f, () => StartRound(next)); }
             else Later(2f, () => Send(GAME_ENDED));
         }

@@ -59,6 +59,8 @@ namespace GameSparks.StandIn
 
         public void Write(string kind, string id, Doc doc) => File.WriteAllText(PathOf(kind, id), JsonConvert.SerializeObject(doc));
 
+        public void Delete(string kind, string id) => File.Delete(PathOf(kind, id));
+
         public IEnumerable<Doc> All(string kind)
         {
             var folder = Path.Combine(Dir, kind);

@@ -102,45 +102,70 @@ public class BattleTests
         Assert.Equal(won ? 0 : 1, (int)pack["lostGamesCount"]);
     }
 
-    // Alice starts a live battle with Bob, an online friend; the real-time stand-in plays Bob's side, answering as
-    // Alice answers, through ten rounds to the end and the results of both.
+    // Alice invites Bob, an online friend, to a live battle and waits on RTBattleWait while both run; Bob accepts and
+    // both play the same match (one match id) to its end. Alice answers every round, Bob every other one: each round's
+    // result, on both sides, carries each player's own answer.
     [Fact]
-    public void RealTimeBattleAgainstTheStandInOpponent()
+    public void RealTimeBattleBetweenTwoRunningFriends()
     {
         using var bob = new PlayerRun { Account = "bob" };
         using var alice = new PlayerRun(bob.ServerDir) { Account = "alice" };
         OnlineFriends(alice, bob);
+        using var a = new PlayerSession(alice);
+        using var b = new PlayerSession(bob);
+        b.Send(ToHome);
+        Assert.Contains("[RTBattleWait]", a.Send(Commands(ToHome, StartLiveBattle, new[] { "screen" })));
+        b.Send("wait 3", "press RTBattleInvite AcceptButton");
 
-        var output = alice.Run(Commands(ToHome, StartLiveBattle, new[] { "screen" }, Answers("RTGameView", "Button1/AnswerButton"), new[]
+        for (int round = 0; round < 10; round++)
         {
-            "wait 10", "press PostBattleReceive RewardAnim/Buttons/CloseButton", "wait 12", "screen",
-        }));
-        Assert.Contains("[RTGameView]", output);
-        Assert.Equal(10, output.Split("-> RECEIVED: 123").Length - 1);
-        Assert.Contains("-> RECEIVED: 131", output);
-        var results = LastScreen(output, "RTBattleResults");
-        Assert.Contains("Name: alice", results);
-        Assert.Contains("Name: bob", results);
-        Assert.DoesNotContain("[Exception]", output);
+            Until(a, b, "OnStartRound(" + round + ")");
+            a.Send("press RTGameView Button1/AnswerButton");
+            if (round % 2 == 0) b.Send("press RTGameView Button1/AnswerButton");
+            Until(a, b, "RECEIVED: 123", round + 1);
+        }
+        Until(a, b, "RECEIVED: 131");
+        foreach (var side in new[] { a, b })
+        {
+            var rounds = System.Text.RegularExpressions.Regex.Matches(side.Output.ToString(), @"\{""u-alice"":\{""answered"":(\w+).*""u-bob"":\{""answered"":(\w+)")
+                .Select(m => m.Groups[1].Value + "/" + m.Groups[2].Value).ToArray();
+            Assert.Equal(Enumerable.Range(0, 10).Select(r => r % 2 == 0 ? "true/true" : "true/false"), rounds);
+        }
+        var matchId = (string)JsonNode.Parse(File.ReadAllText(Path.Combine(bob.ServerDir, "matches", "u-alice.json")))["matchId"];
+        Assert.Contains("\"matchId\":\"" + matchId + "\"", b.Output.ToString());
+        Assert.Contains("[RTBattleResults]", a.Send("wait 10", "press PostBattleReceive RewardAnim/Buttons/CloseButton", "wait 12", "screen"));
     }
 
-    // Bob, invited to Alice's live battle, accepts it later in his own run: he joins her match (same match id, her room
-    // data) and plays it in the real-time game, the stand-in playing Alice's side.
+    // The inviter waits on RTBattleWait: a decline there brings it back with the game's message, and so does a wait
+    // that nobody joins.
     [Fact]
-    public void InviteeJoinsTheInvitersRealTimeBattle()
+    public void LiveInviteDeclinedOrNotJoinedBringsTheInviterBack()
     {
         using var bob = new PlayerRun { Account = "bob" };
         using var alice = new PlayerRun(bob.ServerDir) { Account = "alice" };
         OnlineFriends(alice, bob);
-        alice.Run(Commands(ToHome, StartLiveBattle));
+        using var a = new PlayerSession(alice);
+        using var b = new PlayerSession(bob);
+        b.Send(ToHome);
+        a.Send(Commands(ToHome, StartLiveBattle));
+        b.Send("wait 3", "press RTBattleInvite DeclineButton");
+        var declined = a.Send("wait 2", "screen");
+        Assert.Contains("Message: Your opponent declined the live battle.", declined);
+        Assert.DoesNotContain("[RTBattleWait]", declined);
 
-        var output = bob.Run(Commands(new[] { "wait 30", "press RTBattleInvite AcceptButton", "wait 9", "screen" },
-            Answers("RTGameView", "Button1/AnswerButton").Take(2)));
-        Assert.Contains("[RTGameView]", output);
-        Assert.Contains("-> RECEIVED: 123", output);
-        var matchId = (string)JsonNode.Parse(File.ReadAllText(Path.Combine(bob.ServerDir, "matches", "u-alice.json")))["matchId"];
-        Assert.Contains("\"matchId\":\"" + matchId + "\"", output);
-        Assert.DoesNotContain("[Exception]", output);
+        var waited = a.Send("press Message OK-BUTTON", "wait 1", "press PackStats Content/PlayArea/Level1/PlayButton", "wait 3", "screen", "wait 60", "screen");
+        Assert.Contains("[RTBattleWait]", waited.Substring(0, waited.LastIndexOf("[Top]")));
+        Assert.Contains("Message: No opponent found. Try again later.", waited.Substring(waited.LastIndexOf("[Top]")));
+    }
+
+    // Game time on both sides, a second at a time, until each has logged `text` that many times.
+    static void Until(PlayerSession a, PlayerSession b, string text, int count = 1)
+    {
+        for (int i = 0; i < 60 && new[] { a, b }.Any(s => s.Output.ToString().Split(text).Length - 1 < count); i++)
+        {
+            a.Send("wait 1");
+            b.Send("wait 1");
+        }
     }
 
     // From Home: a live battle with the first online friend, on the first level of the first pack.
