@@ -58,9 +58,19 @@ public class BattleTests
         Assert.Contains("Name: bob\n  Score: " + bobScore, results);
         Assert.Contains("Name: alice\n  Score: " + aliceScore, results);
 
-        var seen = alice.Run(Commands(ToHome, new[] { "screen", "press Home BattleArea/Tabs/LatestChallenge/ResultButton", "wait 12", "screen" }));
+        // Alice's next start: bob's acceptance in a popup, the result replayed with her coins, then the battle screen's
+        // history with both sides (friends now, so it opens without its tutorial).
+        BeFriends(bob.ServerDir, "u-alice", "u-bob");
+        var seen = alice.Run(Commands(ToHome, new[] { "screen", "press Message OK-BUTTON", "press Home BattleArea/Tabs/LatestChallenge/ResultButton", "wait 1", "screen", "wait 11", "screen",
+            "press Home BattleArea/Tabs/ChallengeAFriend/Button", "wait 3", "screen" }));
+        Assert.Contains("Message: bob accepted your challenge.", seen);
         Assert.Contains("Your battle with bob is over. See who won!", seen);
         Assert.DoesNotContain("Your battle with bob is over.", LastScreen(seen, "Home"));
+        var replay = seen.Substring(seen.IndexOf("[PostBattleReceive]"));
+        var coins = (int)JsonNode.Parse((string)scores["gameData"])["playerOne"]["earnedCoins"];
+        Assert.Contains("TextValue: " + coins + "\n", replay.Substring(0, replay.IndexOf("[Top]")));
+        Assert.Contains("PlayerName: alice\n  PlayerScore: " + aliceScore + "\n  PlayerName: bob\n  PlayerScore: " + bobScore, LastScreen(seen, "BattleCarouselView"));
+        Assert.DoesNotContain("[Exception]", seen);
 
         // A draw counts as lost on both sides (each sees itself as player one of the result panel).
         AssertCounted(bob, "bob", won: bobScore > aliceScore);
