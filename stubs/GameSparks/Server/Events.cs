@@ -146,14 +146,14 @@ namespace GameSparks.StandIn
         }
 
         /// <summary>The song of the day from its data file; its index is today's day number, its track (when the file
-        /// names none) the first track of its pack.</summary>
+        /// names none) the first track of its pack's level 3, where the game looks for it.</summary>
         Doc SongOfTheDay()
         {
             var sod = ServerData.Load("songOfTheDay", out var error);
             if (sod == null) return Error("sod", error);
             sod["index"] = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalDays;
             if (Str(sod, "trackCode") == null)
-                sod["trackCode"] = ServerData.FirstTrackCode(ServerData.Bundles(out _).FirstOrDefault(b => Str(b, "bundleId") == Str(sod, "bundleId")));
+                sod["trackCode"] = ServerData.FirstTrackCode(ServerData.Bundles(out _).FirstOrDefault(b => Str(b, "bundleId") == Str(sod, "bundleId")), 3);
             return Ok(new Doc { { "sod", sod } });
         }
     }

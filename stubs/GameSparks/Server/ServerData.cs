@@ -57,7 +57,9 @@ namespace GameSparks.StandIn
                 foreach (var track in wrong.OfType<Doc>()) yield return track;
         }
 
-        public static string FirstTrackCode(Doc bundle) => Tracks(bundle).Select(t => Str(t, "code")).FirstOrDefault(c => !string.IsNullOrEmpty(c));
+        public static string FirstTrackCode(Doc bundle, int level) =>
+            bundle != null && bundle.TryGetValue("level" + level, out var l) && l is Doc d && d.TryGetValue("tracks", out var t) && t is List<object> list
+                ? list.OfType<Doc>().Select(x => Str(x, "code")).FirstOrDefault(c => !string.IsNullOrEmpty(c)) : null;
 
         /// <summary>Every short code the data names, with the kind of file it stands for ("wav" for audio, else "png").</summary>
         public static Dictionary<string, string> Downloadables()
