@@ -50,16 +50,18 @@ namespace GameSparks.StandIn
 
         static IEnumerable<Doc> Tracks(Doc bundle)
         {
-            foreach (var key in new[] { "level1", "level2", "level3" })
-                if (bundle.TryGetValue(key, out var level) && level is Doc l && l.TryGetValue("tracks", out var t) && t is List<object> list)
-                    foreach (var track in list.OfType<Doc>()) yield return track;
+            foreach (var level in new[] { 1, 2, 3 })
+                foreach (var track in LevelTracks(bundle, level)) yield return track;
             if (bundle.TryGetValue("wrongTracks", out var w) && w is List<object> wrong)
                 foreach (var track in wrong.OfType<Doc>()) yield return track;
         }
 
+        static IEnumerable<Doc> LevelTracks(Doc bundle, int level) =>
+            bundle.TryGetValue("level" + level, out var l) && l is Doc d && d.TryGetValue("tracks", out var t) && t is List<object> list
+                ? list.OfType<Doc>() : Enumerable.Empty<Doc>();
+
         public static string FirstTrackCode(Doc bundle, int level) =>
-            bundle != null && bundle.TryGetValue("level" + level, out var l) && l is Doc d && d.TryGetValue("tracks", out var t) && t is List<object> list
-                ? list.OfType<Doc>().Select(x => Str(x, "code")).FirstOrDefault(c => !string.IsNullOrEmpty(c)) : null;
+            bundle == null ? null : LevelTracks(bundle, level).Select(t => Str(t, "code")).FirstOrDefault(c => !string.IsNullOrEmpty(c));
 
         /// <summary>Every short code the data names, with the kind of file it stands for ("wav" for audio, else "png").</summary>
         public static Dictionary<string, string> Downloadables()
