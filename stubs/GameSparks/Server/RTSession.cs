@@ -108,26 +108,26 @@ namespace GameSparks.StandIn
             _roundOpen = true;
             _roundStart = Pump.Time;
             Send(ROUND_STARTED, d => d.SetInt(2, round));
-            WaitForAnswers(round);
+            WaitForAnswers(round, Duration());
         }
 
         /// <summary>Looks at the round's answers each tenth of a second until every player has answered or the time is
         /// up; a player who hasn't answered by then is stored as not answered.</summary>
-        void WaitForAnswers(int round) => Later(0.1f, () =>
+        void WaitForAnswers(int round, float duration) => Later(0.1f, () =>
         {
             if (!_roundOpen || _round != round) return;
-            var timeUp = Pump.Time - _roundStart >= Duration() + 2f;
-            var answers = timeUp ? Answers(Answer(false, Duration())) : Answers();
-            if (timeUp || Players().All(answers.ContainsKey)) EndRound(answers);
-            else WaitForAnswers(round);
+            var timeUp = Pump.Time - _roundStart >= duration + 2f;
+            var answers = timeUp ? Answers(Answer(false, duration)) : Answers();
+            if (timeUp || Players().All(answers.ContainsKey)) EndRound(answers, duration);
+            else WaitForAnswers(round, duration);
         });
 
-        void EndRound(Dictionary<string, object> answers)
+        void EndRound(Dictionary<string, object> answers, float duration)
         {
             _roundOpen = false;
             var results = Players().ToDictionary(id => id, id =>
             {
-                var answer = answers.TryGetValue(id, out var a) && a is Dictionary<string, object> d ? d : Answer(false, Duration());
+                var answer = answers.TryGetValue(id, out var a) && a is Dictionary<string, object> d ? d : Answer(false, duration);
                 return new Dictionary<string, object>(answer) { { "clearScore", 0 }, { "comboScore", 0 }, { "score", 0 } };
             });
             Send(ROUND_ENDED, d => d.SetString(2, JsonConvert.SerializeObject(results)));
