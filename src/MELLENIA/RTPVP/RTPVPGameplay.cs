@@ -358,8 +358,9 @@ namespace MELLENIA.RTPVP
                         ComboControllerOther.CheckPoints(false, 0f, 0);
                     }
 
-                    // Only the local player's result for this round is reported to the UI.
-                    _roundResult = new RTPVPRoundResult()
+                    // Only the local player's result for this round is reported to the UI; a round it
+                    // didn't answer reports none.
+                    _roundResult = !LocalPlayer.trackData[_currentRound].isPlayed ? null : new RTPVPRoundResult()
                     {
                         score = LocalPlayer.trackData[_currentRound].discsEarned,
                         answerDuration = LocalPlayer.trackData[_currentRound].answerTime
