@@ -55,7 +55,7 @@ public class RTBattleInvitePopupController : GuiBaseController
         this._bundleID = bundleID;
 
         this.UpdateGui();
-        GUISystem.Instance.ShowPopup("RTBattleInvite");
+        GUISystem.Instance.ShowPopup("RTBattleInvite", new Dictionary<string, object> { { "otherPlayer", sender.DisplayName } });
     }
 
     private void OnAcceptButtonPressed()

@@ -76,7 +76,7 @@ namespace MELLENIA.RTPVP
             // OnMatchFoundMessage.
             _connection.CreateRoom(_otherPlayerId, game.bundleId);
 
-            GUISystem.Instance.Navigate("RTBattleWait", null, false, false);
+            GUISystem.Instance.Navigate("RTBattleWait", new Dictionary<string, object> { { "otherPlayer", game.playerTwo.displayName } }, false, false);
         }
 
         public void AcceptInvite( string uid)
