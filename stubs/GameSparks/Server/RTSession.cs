@@ -3,8 +3,11 @@
 // itself (countdown, rounds, game end) on its own game time, and the players' answers meet in the
 // match's file in the server's state folder (Server.RoundAnswers). A round ends when every player
 // of the match has answered or its time is up; its result carries each player's own answer (the
-// answered flag and the answer time). Rounds follow the room data the master stored
-// (pokerRoomSetData). No scoring is rebuilt: every result has no points.
+// answered flag and the answer time) and its score. Rounds follow the room data the master stored
+// (pokerRoomSetData). An answer is right when its index is the round's validTrack; a right answer
+// earns what the solo game gives for the same speed (share of the time left × the settings'
+// disksPerQuestion × the level's multiplier), and the score adds the streak bonus by the rule the
+// game checks it with (ComboController, with the settings' Combo values), per player over the match.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,6 +32,8 @@ namespace GameSparks.StandIn
         string _room;
         int _round;
         float _roundStart;
+        Dictionary<string, object> _settings;
+        readonly Dictionary<string, Streak> _streaks = new Dictionary<string, Streak>();
 
         public RTSession(MatchFoundMessage match, Action<int> onConnect, Action<int> onDisconnect, Action<bool> onReady, Action<RTPacket> onPacket)
         {
@@ -75,15 +80,15 @@ namespace GameSparks.StandIn
                     WaitForPlayers(Pump.Time);
                     break;
                 case PLAYER_ANSWERED:
-                    if (_roundOpen) Answers(Answer(true, Pump.Time - _roundStart));
+                    if (_roundOpen) Answers(Answer(true, Pump.Time - _roundStart, data.GetInt(2)));
                     break;
             }
         }
 
         string MatchId => _room ?? _match?.MatchId;
 
-        static Dictionary<string, object> Answer(bool answered, float seconds) =>
-            new Dictionary<string, object> { { "answered", answered }, { "answerDuration", (int)(seconds * 1000) } };
+        static Dictionary<string, object> Answer(bool answered, float seconds, int? index = null) =>
+            new Dictionary<string, object> { { "answered", answered }, { "answerDuration", (int)(seconds * 1000) }, { "answer", index ?? -1 } };
 
         /// <summary>The round's answers so far, with this player's own stored first when given.</summary>
         Dictionary<string, object> Answers(Dictionary<string, object> own = null) =>
@@ -125,14 +130,74 @@ namespace GameSparks.StandIn
         void EndRound(Dictionary<string, object> answers, float duration)
         {
             _roundOpen = false;
+            var room = Room();
+            var validTrack = Convert.ToInt32(((room["quiz"] as List<object>)[_round] as Dictionary<string, object>)["validTrack"]);
             var results = Players().ToDictionary(id => id, id =>
             {
                 var answer = answers.TryGetValue(id, out var a) && a is Dictionary<string, object> d ? d : Answer(false, duration);
-                return new Dictionary<string, object>(answer) { { "clearScore", 0 }, { "comboScore", 0 }, { "score", 0 } };
+                // In seconds as the game reads the result back, so that its combo check meets the same speed.
+                var seconds = Convert.ToInt32(answer["answerDuration"]) * 0.001f;
+                var right = answer.TryGetValue("answer", out var i) && Convert.ToInt32(i) == validTrack;
+                var clear = right ? ClearScore(room, seconds, duration) : 0;
+                if (!_streaks.ContainsKey(id)) _streaks[id] = new Streak(Setting);
+                var score = _streaks[id].Score(clear > 0, seconds, clear);
+                return new Dictionary<string, object>(answer) { { "clearScore", clear }, { "comboScore", score - clear }, { "score", score } };
             });
             Send(ROUND_ENDED, d => d.SetString(2, JsonConvert.SerializeObject(results)));
             if (_round + 1 < Rounds()) { var next = _round + 1; Later(2f, () => StartRound(next)); }
             else Later(2f, () => Send(GAME_ENDED));
+        }
+    
+        float Setting(string key)
+        {
+            _settings = _settings ?? ((ServerData.Load("res:defaultSettingsData", out _)["scriptData"] as Dictionary<string, object>)["settings"] as Dictionary<string, object>);
+            return _settings.TryGetValue(key, out var v) ? Convert.ToSingle(v) : 0f;
+        }
+
+        static float Number(Dictionary<string, object> d, string key) => d != null && d.TryGetValue(key, out var v) && v != null ? Convert.ToSingle(v) : 0f;
+
+        /// <summary>A right answer's discs, as the solo game counts them: the share of the time left times the discs per
+        /// question, then times the level's multiplier (1 plus multiplierV1, or plus multiplier when that is 0).</summary>
+        int ClearScore(Dictionary<string, object> room, float seconds, float duration)
+        {
+            var bundle = ServerData.Bundles(out _).FirstOrDefault(b => ServerData.Str(b, "bundleId") == ServerData.Str(room, "bundleId"));
+            var level = bundle != null && bundle.TryGetValue("level" + Convert.ToInt32(room["bundleLevel"]), out var l) ? l as Dictionary<string, object> : null;
+            float v1 = Number(level, "multiplierV1"), multiplier = 1f + (Math.Abs(v1) > 0.001f ? v1 : Number(level, "multiplier"));
+            var share = Math.Min(Math.Max(1f - seconds / duration, 0f), 1f);
+            var discs = (int)Math.Round(share * Setting("disksPerQuestion"));
+            return (int)Math.Round(discs * multiplier);
+        }
+
+        /// <summary>One player's streaks over the match: each right answer holds a share of its discs as a bonus (a
+        /// fast one also for the fast streak); a streak that reaches its minimum length pays what it holds with the
+        /// answer; a wrong answer ends both streaks and a slow one the fast streak, dropping what they held.</summary>
+        class Streak
+        {
+            readonly Func<string, float> _setting;
+            int _right, _fast, _rightHeld, _fastHeld;
+
+            public Streak(Func<string, float> setting) => _setting = setting;
+
+            public int Score(bool right, float seconds, int discs)
+            {
+                if (!right)
+                {
+                    _right = _fast = _rightHeld = _fastHeld = 0;
+                    return discs;
+                }
+                _right++;
+                _rightHeld += (int)Math.Floor(discs * _setting("ComboRightFactor"));
+                if (seconds <= _setting("ComboFastAnswerTime"))
+                {
+                    _fast++;
+                    _fastHeld += (int)Math.Floor(discs * _setting("ComboFastFactor"));
+                }
+                else _fast = _fastHeld = 0;
+                var score = discs;
+                if (_right >= _setting("ComboRightMinCount")) { score += _rightHeld; _rightHeld = 0; }
+                if (_fast >= _setting("ComboFastMinCount")) { score += _fastHeld; _fastHeld = 0; }
+                return score;
+            }
         }
     }
 }
