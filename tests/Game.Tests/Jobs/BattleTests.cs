@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Text.Json.Nodes;
 using Xunit;
 
@@ -112,9 +113,10 @@ public class BattleTests
         Assert.Equal(won ? 0 : 1, (int)pack["lostGamesCount"]);
     }
 
-    // Alice invites Bob, an online friend, to a live battle and waits on RTBattleWait while both run; Bob accepts and
-    // both play the same match (one match id) to its end. Alice answers every round, Bob every other one: each round's
-    // result, on both sides, carries each player's own answer.
+    // Alice invites Bob, an online friend, to a live battle and waits on RTBattleWait ("Waiting for bob...") while both
+    // run; Bob, invited by alice, accepts and both play the same match (one match id) to its end. Alice answers the
+    // even rounds right and leaves the odd ones; Bob answers round 1 wrong and every other right. Each side's round
+    // results score each player's own answers, each side shows its own as right or wrong, and Bob wins on both sides.
     [Fact]
     public void RealTimeBattleBetweenTwoRunningFriends()
     {
@@ -124,27 +126,40 @@ public class BattleTests
         using var a = new PlayerSession(alice);
         using var b = new PlayerSession(bob);
         b.Send(ToHome);
-        Assert.Contains("[RTBattleWait]", a.Send(Commands(ToHome, StartLiveBattle, new[] { "screen" })));
-        b.Send("wait 3", "press RTBattleInvite AcceptButton");
+        Assert.Contains("[RTBattleWait]\n  Message: Waiting for bob...", a.Send(Commands(ToHome, StartLiveBattle, new[] { "screen" })));
+        Assert.Contains("[RTBattleInvite]\n  Message: alice invites you to a live battle!", b.Send("wait 3", "screen", "press RTBattleInvite AcceptButton"));
 
         for (int round = 0; round < 10; round++)
         {
             Until(a, b, "OnStartRound(" + round + ")");
-            a.Send("press RTGameView Button1/AnswerButton");
-            if (round % 2 == 0) b.Send("press RTGameView Button1/AnswerButton");
+            if (AliceRight(round)) a.Answer(true, "RTGameView");
+            b.Answer(BobRight(round), "RTGameView");
             Until(a, b, "RECEIVED: 123", round + 1);
         }
         Until(a, b, "RECEIVED: 131");
-        foreach (var side in new[] { a, b })
+        var rounds = Enumerable.Range(0, 10);
+        foreach (var (side, own) in new[] { (a, rounds.Select(AliceRight)), (b, rounds.Select(BobRight)) })
         {
-            var rounds = System.Text.RegularExpressions.Regex.Matches(side.Output.ToString(), @"\{""u-alice"":\{""answered"":(\w+).*""u-bob"":\{""answered"":(\w+)")
-                .Select(m => m.Groups[1].Value + "/" + m.Groups[2].Value).ToArray();
-            Assert.Equal(Enumerable.Range(0, 10).Select(r => r % 2 == 0 ? "true/true" : "true/false"), rounds);
+            // Both players' scores of each round as this side received them, and this side's own answers as it showed them.
+            var output = side.Output.ToString();
+            Assert.Equal(rounds.Select(r => (AliceRight(r), BobRight(r))),
+                Regex.Matches(output, @"\{""u-alice"":\{[^}]*""score"":(\d+)\},""u-bob"":\{[^}]*""score"":(\d+)\}").Select(m => (m.Groups[1].Value != "0", m.Groups[2].Value != "0")));
+            Assert.Equal(own, Regex.Matches(output, @"OnEndRound\((\w+),").Select(m => m.Groups[1].Value != "0" && m.Groups[1].Value != "null"));
+            Assert.DoesNotContain("Invalid server combo", output);
+            Assert.DoesNotContain("Exception", output);
+            Assert.Equal("bob", PlayerSession.Value(side.Send("wait 10", "screen"), "PostBattleReceive", "PlayerName"));
         }
+        Assert.Contains("OnEndRound(null,", a.Output.ToString());
         var matchId = (string)JsonNode.Parse(File.ReadAllText(Path.Combine(bob.ServerDir, "matches", "u-alice.json")))["matchId"];
         Assert.Contains("\"matchId\":\"" + matchId + "\"", b.Output.ToString());
-        Assert.Contains("[RTBattleResults]", a.Send("wait 10", "press PostBattleReceive RewardAnim/Buttons/CloseButton", "wait 12", "screen"));
+        var results = a.Send("press PostBattleReceive RewardAnim/Buttons/CloseButton", "wait 12", "screen");
+        var scores = Regex.Matches(results.Substring(results.LastIndexOf("[RTBattleResults]")), @"^  Name: (\w+)\n  Score: (\d+)", RegexOptions.Multiline)
+            .ToDictionary(m => m.Groups[1].Value, m => int.Parse(m.Groups[2].Value));
+        Assert.True(scores["bob"] > scores["alice"] && scores["alice"] > 0);
     }
+
+    static bool AliceRight(int round) => round % 2 == 0;
+    static bool BobRight(int round) => round != 1;
 
     // The inviter waits on RTBattleWait: a decline there brings it back with the game's message, and so does a wait
     // that nobody joins.

@@ -75,18 +75,18 @@ public sealed class PlayerSession : IDisposable
         lock (Output) return Regex.Matches(Output.ToString(), @"PlayTrack (\S+)").Last().Groups[1].Value;
     }
 
-    /// <summary>The three song names on the game screen, in button order.</summary>
-    public static string[] Answers(string screen) =>
-        Regex.Matches(screen.Substring(screen.IndexOf("[GameView]")), @"^  SongName: (.*)$", RegexOptions.Multiline).Take(3).Select(m => m.Groups[1].Value.Trim()).ToArray();
+    /// <summary>The three song names on the game screen (the solo one, or the live battle's), in button order.</summary>
+    public static string[] Answers(string screen, string view = "GameView") =>
+        Regex.Matches(screen.Substring(screen.IndexOf("[" + view + "]")), @"^  SongName: (.*)$", RegexOptions.Multiline).Take(3).Select(m => m.Groups[1].Value.Trim()).ToArray();
 
     /// <summary>Presses the right answer (or the first wrong one) of the question on screen; returns the button pressed.</summary>
-    public string Answer(bool right)
+    public string Answer(bool right, string view = "GameView")
     {
-        var answers = Answers(Send("screen"));
+        var answers = Answers(Send("screen"), view);
         var song = SongOf(PlayingCode());
         int index = Array.FindIndex(answers, a => (a == song) == right);
         var button = "Button" + (index + 1) + "/AnswerButton";
-        Send("press GameView " + button);
+        Send("press " + view + " " + button);
         return button;
     }
 
