@@ -147,7 +147,8 @@ namespace GameSparks.StandIn
             if (_round + 1 < Rounds()) { var next = _round + 1; Later(2f, () => StartRound(next)); }
             else Later(2f, () => Send(GAME_ENDED));
         }
-    
+
+        /// <summary>A value of the settings the server serves (the game's default settings data).</summary>
         float Setting(string key)
         {
             _settings = _settings ?? ((ServerData.Load("res:defaultSettingsData", out _)["scriptData"] as Dictionary<string, object>)["settings"] as Dictionary<string, object>);
