@@ -153,7 +153,7 @@ namespace GameSparks.StandIn
             if (sod == null) return Error("sod", error);
             sod["index"] = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalDays;
             if (Str(sod, "trackCode") == null)
-                sod["trackCode"] = ServerData.FirstTrackCode(ServerData.Bundles(out _).FirstOrDefault(b => Str(b, "bundleId") == Str(sod, "bundleId")), 3);
+                sod["trackCode"] = ServerData.FirstTrackCode(ServerData.Bundle(Str(sod, "bundleId")), 3);
             return Ok(new Doc { { "sod", sod } });
         }
     }

@@ -132,13 +132,14 @@ namespace GameSparks.StandIn
             _roundOpen = false;
             var room = Room();
             var validTrack = Convert.ToInt32(((room["quiz"] as List<object>)[_round] as Dictionary<string, object>)["validTrack"]);
+            var multiplier = Multiplier(room);
             var results = Players().ToDictionary(id => id, id =>
             {
                 var answer = answers.TryGetValue(id, out var a) && a is Dictionary<string, object> d ? d : Answer(false, duration);
                 // In seconds as the game reads the result back, so that its combo check meets the same speed.
                 var seconds = Convert.ToInt32(answer["answerDuration"]) * 0.001f;
                 var right = answer.TryGetValue("answer", out var i) && Convert.ToInt32(i) == validTrack;
-                var clear = right ? ClearScore(room, seconds, duration) : 0;
+                var clear = right ? ClearScore(seconds, duration, multiplier) : 0;
                 if (!_streaks.ContainsKey(id)) _streaks[id] = new Streak(Setting);
                 var score = _streaks[id].Score(clear > 0, seconds, clear);
                 return new Dictionary<string, object>(answer) { { "clearScore", clear }, { "comboScore", score - clear }, { "score", score } };
@@ -152,18 +153,23 @@ namespace GameSparks.StandIn
         float Setting(string key)
         {
             _settings = _settings ?? ((ServerData.Load("res:defaultSettingsData", out _)["scriptData"] as Dictionary<string, object>)["settings"] as Dictionary<string, object>);
-            return _settings.TryGetValue(key, out var v) ? Convert.ToSingle(v) : 0f;
+            return Number(_settings, key);
         }
 
         static float Number(Dictionary<string, object> d, string key) => d != null && d.TryGetValue(key, out var v) && v != null ? Convert.ToSingle(v) : 0f;
 
-        /// <summary>A right answer's discs, as the solo game counts them: the share of the time left times the discs per
-        /// question, then times the level's multiplier (1 plus multiplierV1, or plus multiplier when that is 0).</summary>
-        int ClearScore(Dictionary<string, object> room, float seconds, float duration)
+        /// <summary>The multiplier of the room's pack level: 1 plus its multiplierV1, or plus its multiplier when that is 0.</summary>
+        static float Multiplier(Dictionary<string, object> room)
         {
-            var bundle = ServerData.Bundles(out _).FirstOrDefault(b => ServerData.Str(b, "bundleId") == ServerData.Str(room, "bundleId"));
-            var level = bundle != null && bundle.TryGetValue("level" + Convert.ToInt32(room["bundleLevel"]), out var l) ? l as Dictionary<string, object> : null;
-            float v1 = Number(level, "multiplierV1"), multiplier = 1f + (Math.Abs(v1) > 0.001f ? v1 : Number(level, "multiplier"));
+            var level = ServerData.Level(ServerData.Bundle(ServerData.Str(room, "bundleId")), Convert.ToInt32(room["bundleLevel"]));
+            var v1 = Number(level, "multiplierV1");
+            return 1f + (Math.Abs(v1) > 0.001f ? v1 : Number(level, "multiplier"));
+        }
+
+        /// <summary>A right answer's discs, as the solo game counts them: the share of the time left times the discs per
+        /// question, then times the level's multiplier.</summary>
+        int ClearScore(float seconds, float duration, float multiplier)
+        {
             var share = Math.Min(Math.Max(1f - seconds / duration, 0f), 1f);
             var discs = (int)Math.Round(share * Setting("disksPerQuestion"));
             return (int)Math.Round(discs * multiplier);

@@ -48,6 +48,9 @@ namespace GameSparks.StandIn
                 ?? new List<Doc>();
         }
 
+        /// <summary>The pack with this id, or null.</summary>
+        public static Doc Bundle(string bundleId) => Bundles(out _).FirstOrDefault(b => Str(b, "bundleId") == bundleId);
+
         static IEnumerable<Doc> Tracks(Doc bundle)
         {
             foreach (var level in new[] { 1, 2, 3 })
@@ -56,8 +59,11 @@ namespace GameSparks.StandIn
                 foreach (var track in wrong.OfType<Doc>()) yield return track;
         }
 
+        /// <summary>A pack's level (its "level1", "level2" or "level3"), or null.</summary>
+        public static Doc Level(Doc bundle, int level) => bundle != null && bundle.TryGetValue("level" + level, out var l) ? l as Doc : null;
+
         static IEnumerable<Doc> LevelTracks(Doc bundle, int level) =>
-            bundle.TryGetValue("level" + level, out var l) && l is Doc d && d.TryGetValue("tracks", out var t) && t is List<object> list
+            Level(bundle, level) is Doc d && d.TryGetValue("tracks", out var t) && t is List<object> list
                 ? list.OfType<Doc>() : Enumerable.Empty<Doc>();
 
         public static string FirstTrackCode(Doc bundle, int level) =>
