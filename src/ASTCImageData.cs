@@ -76,6 +76,7 @@ public class ASTCImageData
 
         // Raw pixel data is extracted only once the header has checked out.
         SetupRawTextureData(bytes);
+        allBytes = bytes;
     }
 
     /// Initialize from options
