@@ -196,6 +196,8 @@ public class AppleMusicAPI : MELLENIA.Utils.Singleton<AppleMusicAPI>
     
     IEnumerator ISRCRoutine(string storefrontCode, string isrc)
     {
+        StringCallback callback = _isrcCallback;
+
         Dictionary<string, string> headers = new Dictionary<string, string>();
         headers.Add("Authorization", _bearerAuthToken);
 
@@ -210,25 +212,28 @@ public class AppleMusicAPI : MELLENIA.Utils.Singleton<AppleMusicAPI>
             if (response == null)
             {
                 Debug.LogError("Response is null *gulp*");
+                if (callback != null) callback(songID);
                 yield break;
             }
             else if (response.data == null)
             {
                 Debug.LogError("Response data is null *half-gulp*");
+                if (callback != null) callback(songID);
                 yield break;
             }
             else if (response.data.Length == 0)
             {
                 Debug.LogError("Response data is an empty array *quarter-gulp*");
+                if (callback != null) callback(songID);
                 yield break;
             }
 
             songID = response.data[0].id;
         }
 
-        if (_isrcCallback != null)
+        if (callback != null)
         {
-            _isrcCallback(songID);
+            callback(songID);
             _isrcCallback = null;
         }
     }
