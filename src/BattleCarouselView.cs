@@ -1007,32 +1007,34 @@ public class BattleCarouselView : GuiBaseView
 
 				bool iAmPlayerOne = (MELLENIA.BackendConnection.ServerConnection.Instance.GamesparkUserId == historyBattles[i].playerOne.uid);
 
-				// Won, lost or drew is judged from my side, but the Player and Opponent columns
-				// below always show playerOne and playerTwo.
+				// Won, lost or drew is judged from my side, and the Player and Opponent columns
+				// below show me and the other player.
+				PlayerData me = iAmPlayerOne ? historyBattles[i].playerOne : historyBattles[i].playerTwo;
+				PlayerData other = iAmPlayerOne ? historyBattles[i].playerTwo : historyBattles[i].playerOne;
 				int playerDiscs = iAmPlayerOne ? historyBattles[i].playerOne.totalDiscs : historyBattles[i].playerTwo.totalDiscs;
 				int opponentDiscs = iAmPlayerOne ? historyBattles[i].playerTwo.totalDiscs : historyBattles[i].playerOne.totalDiscs;
 				BattleHistoryTab.BattleResults[i].WonText.ShowHide(playerDiscs > opponentDiscs);
 				BattleHistoryTab.BattleResults[i].LostText.ShowHide(opponentDiscs > playerDiscs);
 				BattleHistoryTab.BattleResults[i].DrewText.ShowHide(playerDiscs == opponentDiscs);
 
-				BattleHistoryTab.BattleResults[i].Player.Name.SetText(historyBattles[i].playerOne.displayName);
-				BattleHistoryTab.BattleResults[i].Player.Score.SetText(historyBattles[i].playerOne.totalDiscs.ToString());
-				if(!string.IsNullOrEmpty(historyBattles[i].playerOne.profilePicture) 
-				   && historyBattles[i].playerOne.profilePicture != GUILinks.Instance.DefaultProfilePicture.name)
+				BattleHistoryTab.BattleResults[i].Player.Name.SetText(me.displayName);
+				BattleHistoryTab.BattleResults[i].Player.Score.SetText(me.totalDiscs.ToString());
+				if(!string.IsNullOrEmpty(me.profilePicture) 
+				   && me.profilePicture != GUILinks.Instance.DefaultProfilePicture.name)
 				{
-					MELLENIAContentProvider.Instance.LoadPlayerIcon(historyBattles[i].playerOne, BattleHistoryTab.BattleResults[i].Player.ProfileImage.SetImageCallback);
+					MELLENIAContentProvider.Instance.LoadPlayerIcon(me, BattleHistoryTab.BattleResults[i].Player.ProfileImage.SetImageCallback);
 				}
 				else
 				{
 					BattleHistoryTab.BattleResults[i].Player.ProfileImage.SetImage(GUILinks.Instance.DefaultProfilePicture);
 				}
 
-				BattleHistoryTab.BattleResults[i].Opponent.Name.SetText(historyBattles[i].playerTwo.displayName);
-				BattleHistoryTab.BattleResults[i].Opponent.Score.SetText(historyBattles[i].playerTwo.totalDiscs.ToString());
-				if(!string.IsNullOrEmpty(historyBattles[i].playerTwo.profilePicture)
-				   && historyBattles[i].playerTwo.profilePicture != GUILinks.Instance.DefaultProfilePicture.name)
+				BattleHistoryTab.BattleResults[i].Opponent.Name.SetText(other.displayName);
+				BattleHistoryTab.BattleResults[i].Opponent.Score.SetText(other.totalDiscs.ToString());
+				if(!string.IsNullOrEmpty(other.profilePicture)
+				   && other.profilePicture != GUILinks.Instance.DefaultProfilePicture.name)
 				{
-					MELLENIAContentProvider.Instance.LoadPlayerIcon(historyBattles[i].playerTwo, BattleHistoryTab.BattleResults[i].Opponent.ProfileImage.SetImageCallback);
+					MELLENIAContentProvider.Instance.LoadPlayerIcon(other, BattleHistoryTab.BattleResults[i].Opponent.ProfileImage.SetImageCallback);
 				}
 				else
 				{
