@@ -128,8 +128,8 @@ public class BattleLoadingController : GuiBaseController
     	}
 
     	// Passes the remaining count as if one more track had just finished. OnTrackLoaded
-    	// subtracts one, so with 1 track left the countdown starts at once.
-    	OnTrackLoaded( GameplayModule.Instance.TracksToLoad );
+    	// subtracts one, so the countdown starts only when no track is left.
+    	OnTrackLoaded( GameplayModule.Instance.TracksToLoad + 1 );
     }
     
     private void OnTrackLoaded( int tracksLeft )

@@ -75,7 +75,7 @@ public class SoloLoadingController : GuiBaseController
             return;
         }
 
-        OnTrackLoaded(Singleton<GameplayModule>.Instance.TracksToLoad);
+        OnTrackLoaded(Singleton<GameplayModule>.Instance.TracksToLoad + 1);
     }
 
     private void OnTrackLoaded(int tracksLeft)
