@@ -122,10 +122,10 @@ public class BuyCoinsPopupView : GuiBaseView
 
     private void OnCoinButtonPressed(int index)
     {
-        if (EvCoinButtonPressed != null)
+        if (EvCoinButtonPressed != null && goods != null && index < goods.Count)
         {
-            // Looks up price and coin cost in goods by slot, so a slot beyond goods.Count will
-            // throw.
+            // Looks up price and coin cost in goods by slot, so a slot beyond goods.Count is
+            // ignored.
             EvCoinButtonPressed(goods[index].currency1Cost, goods[index].price, coinArea.buyButtons[index].shortCode);
         }
     }
