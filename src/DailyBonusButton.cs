@@ -65,10 +65,11 @@ public class DailyBonusButton : MonoBehaviour
         if (MELLENIA.PlayerProfile.PlayerProfile.Instance.TutorialPassed == 0)
         {
             gameObject.SetActive(false);
+            return;
         }
 
-        // The difficulty check runs last and can turn the button back on after the tutorial check
-        // turned it off.
+        // The difficulty check runs last and only when the tutorial check has not turned the
+        // button off.
         if (BattleManager.Instance.CurrentCampaignDifficulty != BattleManager.E_DifficultyType.Normal)
         {
             gameObject.SetActive(false);
