@@ -173,9 +173,14 @@ public class DailyLoginView : MELLENIA.GUI.GuiBaseView
 
     private void SetTimer()
     {
-        // The next refresh is set to 02:00 UTC tomorrow; for example, at 15:00 UTC on a given day
+        // The next refresh is set to the next 02:00 UTC; for example, at 15:00 UTC on a given day
         // it lands 11 hours later.
-        timer = System.DateTime.UtcNow.Date.AddDays(1).AddHours(2);
+        var now = System.DateTime.UtcNow;
+        timer = now.Date.AddHours(2);
+        if (timer <= now)
+        {
+            timer = timer.AddDays(1);
+        }
     }
 
     private void Update()
