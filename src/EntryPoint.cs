@@ -450,6 +450,8 @@ public class EntryPoint : MonoBehaviour
         {
             var parameters = new System.Collections.Generic.Dictionary<string, object>();
             parameters.Add("messageDescOnly", "failed on profile setup");
+            parameters.Add("callback", new MELLENIA.Callbacks.SimpleCallback(RestartApplication));
+            MELLENIA.GUI.GUISystem.Instance.ShowPopup("NewLostConnection", parameters);
         }
     }
 
@@ -492,6 +494,8 @@ public class EntryPoint : MonoBehaviour
         {
             var parameters = new System.Collections.Generic.Dictionary<string, object>();
             parameters.Add("messageDescOnly", "failed on cache update");
+            parameters.Add("callback", new MELLENIA.Callbacks.SimpleCallback(RestartApplication));
+            MELLENIA.GUI.GUISystem.Instance.ShowPopup("NewLostConnection", parameters);
 
             Debug.Log("Failed To Update Cache!");
         }
