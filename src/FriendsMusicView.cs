@@ -158,10 +158,10 @@ public class FriendsMusicView : GuiBaseView
         }
         else if (tracks != null)
         {
-            int length = Mathf.Min(tracks.Length, MaxNumOfTracks);
-            // With no new data every pooled row is shown again, and the count becomes the full
-            // pool size of 128.
-            currentNumberofTracks = tracks.Length;
+            int length = Mathf.Min(currentNumberofTracks, MaxNumOfTracks);
+            // With no new data only the rows covered by the current count are shown again, and
+            // the count is kept.
+            currentNumberofTracks = length;
             for (int i = 0; i < length; ++i)
             {
                 tracks[i].Show();
