@@ -27,6 +27,9 @@ public class GUISkinsManager
     const int      skinVersion = 85;//temporary buildversion;
     const string   bundleExtension = ".unity3d";
 
+    // Bundled skin loaded by an earlier call; Unity refuses to load the same bundle twice.
+    static AssetBundle loadedInternalBundle;
+
 
     public void GetGui()
     {
@@ -71,8 +74,15 @@ public class GUISkinsManager
             yield return www;
 
             AssetBundle bundle = www.assetBundle;
-            // No error check here: a missing bundle makes this line throw.
+            if (bundle == null && loadedInternalBundle != null && loadedInternalBundle.name == itemName)
+                bundle = loadedInternalBundle;
+            if (bundle == null)
+            {
+                Debug.LogError("GUI skin bundle failed to load: " + www.error);
+                yield break;
+            }
             bundle.name = itemName;
+            loadedInternalBundle = bundle;
 
             AssetBundleRequest request = bundle.LoadAssetAsync<GameObject>("Canvas");
             yield return request.isDone;
