@@ -62,8 +62,8 @@ public class HomeFriendItem
 			}
 		}
 
-		// The online marker is always hidden here, whatever the friend's state.
-		onlineContainer.ShowHide(false);
+		// The online marker follows the show argument.
+		onlineContainer.ShowHide(show);
 	}
 
 	#region Buttons
