@@ -70,7 +70,7 @@ public class IOSLikeScroller : MonoBehaviour, IBeginDragHandler, IEndDragHandler
                 points = new float[screens];
                 // Normalized snap positions. Example: 5 screens give a step of 0.25 and points 0,
                 // 0.25, 0.5, 0.75, 1. Screens of 0 or less give a single point at 0.
-                stepSize = 1f / (screens - 1);
+                stepSize = screens > 1 ? 1f / (screens - 1) : 0f;
 
                 for (int i = 0; i < screens; i++)
                 {
@@ -260,7 +260,8 @@ public class IOSLikeScroller : MonoBehaviour, IBeginDragHandler, IEndDragHandler
                         target = dragStartNearest - 1;
                     }
 
-                    target = Mathf.Clamp(target, 0, points.Length - 1);
+                    if (points != null)
+                        target = Mathf.Clamp(target, 0, points.Length - 1);
                 }
             }
 
@@ -281,8 +282,8 @@ public class IOSLikeScroller : MonoBehaviour, IBeginDragHandler, IEndDragHandler
                 Bullets[i].SetActive(false);
             }
 
-            // Bullets needs an entry for every page index target can reach.
-            Bullets[target].SetActive(true);
+            // Page indices outside the bullet range wrap around to a bullet.
+            Bullets[BulletIndex(target)].SetActive(true);
         }
     }
 
@@ -295,7 +296,7 @@ public class IOSLikeScroller : MonoBehaviour, IBeginDragHandler, IEndDragHandler
                 Bullets[i].SetActive(false);
             }
 
-            Bullets[_target].SetActive(true);
+            Bullets[BulletIndex(_target)].SetActive(true);
         }
 
         if (!LoopingScroll)
@@ -393,6 +394,12 @@ public class IOSLikeScroller : MonoBehaviour, IBeginDragHandler, IEndDragHandler
     }
 
     public GameObject[] Bullets;
+
+    private int BulletIndex(int page)
+    {
+        int count = Bullets.Length;
+        return ((page % count) + count) % count;
+    }
 
     /// <summary>
     /// Restarts the auto-scroll countdown from zero.
