@@ -41,7 +41,7 @@ public void InvokeHandlers(object sender, TEventArgs e, bool clear) {
 	if (this._handlers == null)
 		return;
 
-	var handlers = this._handlers;
+	var handlers = new List<TEventHandler>(this._handlers);
 
 	if (clear)
 		this.ClearHandlers();
