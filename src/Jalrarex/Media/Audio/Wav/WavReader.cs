@@ -180,7 +180,9 @@ public int Read(float[] samples, int offset, int count) {
 			for (var j = 0; j < this._bytesPerSample; j++)
 				value |= (this._buffer[i * this._bytesPerSample + j] << (j * 8));
 			
-			if (value > this._maxValue)
+			if (this._bytesPerSample == 1)
+				value -= 128;
+			else if (value > this._maxValue)
 				value |= ~this._maxValue;
 			
 			samples[offset + readedCount + i] = (float)value / this._maxValue;
