@@ -30,7 +30,7 @@ namespace Jalrarex.Media.Images.Png
 
                 // The difference is taken modulo 256, e.g. 10 - floor((200 + 50) / 2) = -115,
                 // stored as 141.
-                buffer[index] = (byte)(scanline[index] - Math.Floor((left + above) / 2.0));
+                buffer[index] = unchecked((byte)(scanline[index] - (left + above) / 2));
             }
 
             return count;
@@ -51,7 +51,7 @@ namespace Jalrarex.Media.Images.Png
                 byte above = (priorScanline != null) ? priorScanline[index] : (byte)0;
 
                 // Addition wraps modulo 256, reversing the subtraction done by Filter.
-                buffer[index] = (byte)(scanline[index] + Math.Floor((left + above) / 2.0));
+                buffer[index] = unchecked((byte)(scanline[index] + (left + above) / 2));
             }
 
             return count;
