@@ -48,8 +48,9 @@ namespace Jalrarex.Media.Images.Png {
                     // index 0.
                     int pixelIndex = (offset + ((linesCount - 1 - line) * imageInfo.Width) + column);
                     Color pixel = pixels[pixelIndex];
-                    // Only the first channels components are written; missing ones keep the values
-                    // left in the reused array from the last band.
+                    // Only the first channels components are written; alpha starts opaque, and other
+                    // missing ones keep the values left in the reused array from the last band.
+                    pixel.a = 1.0f;
                     for (int k = 0; (k < channels); k++) { pixel[k] = (readBuffer[(i * channels) + k] / 255.0f); }
                     pixels[pixelIndex] = pixel;
                 }
