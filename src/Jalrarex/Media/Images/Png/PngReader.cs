@@ -330,6 +330,11 @@ namespace Jalrarex.Media.Images.Png
                                 // next call.
                                 ReadToEnd(chunkStream);
                                 break;
+                            case PngChunkName.PLTE when _imageInfo != null && !_imageInfo.IsPalette():
+                                // A colour image's suggested palette is not needed to unfilter
+                                // its pixel bytes.
+                                ReadToEnd(chunkStream);
+                                break;
                             default:
                                 throw (new PngNotSupportedException("Unsupported critical chunk: " + chunkInfo.Name));
                         }
