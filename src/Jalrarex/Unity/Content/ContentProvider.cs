@@ -432,7 +432,7 @@ namespace Jalrarex.Unity.Content
                     return;
                 }
 
-                var operations = _asyncOperations;
+                var operations = new List<ContainerAsyncOperation>(_asyncOperations);
                 foreach (var operation in operations)
                 {
                     operation.NotifyProgress(progress);
