@@ -141,7 +141,7 @@ namespace Jalrarex.Unity.Content
                         }
 
                         var type = value.GetType();
-                        return CanLoad(path, type);
+                        return value is UnityEngine.Object && CanLoad(path, type);
                 }
 
                 public void Destroy(string path, object value)
@@ -151,8 +151,8 @@ namespace Jalrarex.Unity.Content
                                 throw new ArgumentNullException("value");
                         }
 
-                        // Only Unity objects can be destroyed here; a byte array or string throws
-                        // even though CanDestroy accepts those types.
+                        // Only Unity objects can be destroyed here; a byte array or string throws,
+                        // and CanDestroy rejects those types.
                         var obj = value as UnityEngine.Object;
                         if (obj == null)
                         {
