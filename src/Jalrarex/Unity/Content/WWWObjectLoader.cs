@@ -203,8 +203,8 @@ namespace Jalrarex.Unity.Content
         }
 
         /// <summary>
-        /// Claims values of supported types only, so byte arrays and strings pass CanLoad's type
-        /// check but fail in Destroy, which accepts only engine objects.
+        /// Claims engine objects of supported types only, since Destroy accepts only engine
+        /// objects.
         /// </summary>
         public bool CanDestroy(string path, object value)
         {
@@ -214,7 +214,7 @@ namespace Jalrarex.Unity.Content
             }
 
             var valueType = value.GetType();
-            return CanLoad(path, valueType);
+            return value is UnityEngine.Object && CanLoad(path, valueType);
         }
 
         public void Destroy(string path, object value)
