@@ -127,7 +127,7 @@ namespace Jalrarex.Unity
         // Caches the old instance if already created.
 
         var objects = FindObjectsOfType<T>();
-        var firstInstance = objects.FirstOrDefault();
+        var firstInstance = _instance != null ? _instance : objects.FirstOrDefault();
         if (firstInstance != null)
         {
           _instance = firstInstance;
