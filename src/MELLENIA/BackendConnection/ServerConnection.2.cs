@@ -126,9 +126,12 @@ namespace MELLENIA.BackendConnection
         #region SearchFriends
         //Function searched friends on server by given patram
 
+        private string _searchFriendsKeys;
+
         public void SearchFriends(ActionCallback callback, string keys)
         {
             _searchFriendCallback = callback;
+            _searchFriendsKeys = keys;
             var query = RequestBuilder.CreateRequest().SetEventKey("findPlayers").SetEventAttribute("displayName", keys);
             Debug.Log(query.JSONString);
             query.Send(OnSearchFriendsResult);
@@ -140,10 +143,8 @@ namespace MELLENIA.BackendConnection
             {
                 if (IsTimeoutError(response.Errors))
                 {
-                    // On timeout this resends the stored friend-requests request with the
-                    // friends-load handler, not the search, and the search callback is never
-                    // invoked.
-                    _loadPlayerFriendsRequest.Send(OnLoadFriendsResponse);
+                    // On timeout the search is sent again with the stored keys and callback.
+                    SearchFriends(_searchFriendCallback, _searchFriendsKeys);
                     OnTimeoutOccured("OnLoadFriendsResponse", response.Errors);
                     return;
                 }
@@ -517,10 +518,18 @@ namespace MELLENIA.BackendConnection
         {
             this.OnReminderCodeCallback = onReminderCodeCallback;
 
+            int parsedCode;
+            if (!int.TryParse(code, out parsedCode))
+            {
+                if (OnReminderCodeCallback != null)
+                    OnReminderCodeCallback(false, "wrong code");
+                return;
+            }
+
             GSRequestData data = new GSRequestData()
                 .AddString("action", "resetPassword")
                 .AddString("email", remindedEmail)
-                .AddNumber("code", int.Parse(code))
+                .AddNumber("code", parsedCode)
                 .AddString("password", newPassword);
 
             new AuthenticationRequest()
