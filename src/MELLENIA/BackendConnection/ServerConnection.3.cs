@@ -131,11 +131,10 @@ namespace MELLENIA.BackendConnection
                 }
                 else
                 {
-                    // On a non-timeout error the method returns before the reset below, so
-                    // _loadingMe stays true, the caller's callback is never invoked and queued
-                    // around-me requests are not sent until the flag is cleared elsewhere.
+                    // On a non-timeout error the caller's callback reports failure and the reset
+                    // below sends the next queued around-me request.
                     OnErrorOccured("LoadMELeaderBoardDataCallback", response.Errors);
-                    return;
+                    _currentlyLoadedMEParams.InvokeCallback(false, null);
                 }
             }
             else
@@ -234,8 +233,8 @@ namespace MELLENIA.BackendConnection
                 }
             }
 
-            // Reached after success, empty board or parse failure; clearing the flag and firing
-            // again sends the next queued request.
+            // Reached after success, empty board, error or parse failure; clearing the flag and
+            // firing again sends the next queued request.
             _loadingMe = false;
             _currentlyLoadedMEParams = null;
             FireAroundMeRequest();
@@ -335,10 +334,10 @@ namespace MELLENIA.BackendConnection
                 }
                 else
                 {
-                    // Returning here skips the reset below, leaving _loadingBoard set and the
-                    // callback uninvoked.
+                    // The callback reports failure and the reset below sends the next queued
+                    // request.
                     OnErrorOccured("LoadLeaderBoardDataCallback", response.Errors);
-                    return;
+                    _currentlyLoadedParams.InvokeCallback(false, null);
                 }
             }
             else
