@@ -492,10 +492,10 @@ namespace MELLENIA.BackendConnection
             _requestedID = id;
             _otherPlayerCallback = callback;
 
-			_updateEnergyRequest = RequestBuilder.CreateRequest();
-			_updateEnergyRequest.SetEventKey("getFriendProfile");
-            _updateEnergyRequest.SetEventAttribute("friendId", id);
-            _updateEnergyRequest.Send(OnOtherPlayerProfileResponse);
+			var friendProfileRequest = RequestBuilder.CreateRequest();
+			friendProfileRequest.SetEventKey("getFriendProfile");
+            friendProfileRequest.SetEventAttribute("friendId", id);
+            friendProfileRequest.Send(OnOtherPlayerProfileResponse);
 		}
         private void OnOtherPlayerProfileResponse(LogEventResponse response)
         {
@@ -648,10 +648,10 @@ namespace MELLENIA.BackendConnection
 
 		public void RemoveFromFriendsRequest(string userId)
 		{
-			_loadPlayerFriendsRequest = RequestBuilder.CreateRequest();
-			_loadPlayerFriendsRequest.SetEventKey("removeFriend");
-			_loadPlayerFriendsRequest.SetEventAttribute("friendId", userId);
-			_loadPlayerFriendsRequest.Send(OnRemoveFromFriendsResonse);
+			var removeFriendRequest = RequestBuilder.CreateRequest();
+			removeFriendRequest.SetEventKey("removeFriend");
+			removeFriendRequest.SetEventAttribute("friendId", userId);
+			removeFriendRequest.Send(OnRemoveFromFriendsResonse);
 		}
 		private void OnRemoveFromFriendsResonse(LogEventResponse response)
 		{
