@@ -53,7 +53,20 @@ namespace MELLENIA.BackendConnection
             _debitCoinsRequest.SetEventKey("debitCoins");
             _debitCoinsRequest.SetEventAttribute("amount", delta);
             _debitCoinsRequest.SetDurable(true);
-            _debitCoinsRequest.Send(OnReduceCoinsSent);
+            SendDebitWithRetry(_debitCoinsRequest);
+        }
+        private void SendDebitWithRetry(LogEventRequest request)
+        {
+            request.Send(response =>
+            {
+                if (response.HasErrors && IsTimeoutError(response.Errors))
+                {
+                    SendDebitWithRetry(request);
+                    OnTimeoutOccured("OnRemoveCoinsSent", response.Errors);
+                    return;
+                }
+                OnReduceCoinsSent(response);
+            });
         }
         private void OnReduceCoinsSent(LogEventResponse response)
         {
