@@ -63,7 +63,7 @@ namespace MELLENIA.BackendConnection
 
             foreach (ListChallengeResponse._Challenge item in response.ChallengeInstances)
             {
-                string challengeData = item.ScriptData.JSON;
+                string challengeData = item.ScriptData != null ? item.ScriptData.JSON : null;
                 // Challenges with no script data, or with an empty JSON object, carry no game and
                 // are skipped.
                 if (string.IsNullOrEmpty(challengeData) || challengeData.Equals("{}"))
@@ -243,8 +243,7 @@ namespace MELLENIA.BackendConnection
         }
 
         /// <summary>
-        /// This response never calls _completeChallengeCallback, so callers of SetScoresOnChallenge
-        /// get no completion notice.
+        /// On success this response calls _completeChallengeCallback with true and then clears it.
         /// </summary>
         private void OnSetScoresOnChallengeResponse(LogChallengeEventResponse response)
         {
@@ -266,6 +265,11 @@ namespace MELLENIA.BackendConnection
             }
 
             Debug.Log("<color=green>OnSetScoresOnChallengeResponse success</color>");
+
+            if (_completeChallengeCallback != null)
+                _completeChallengeCallback(true, null);
+
+            _completeChallengeCallback = null;
         }
 
         #endregion
