@@ -46,13 +46,14 @@ namespace MELLENIA.BackendConnection
                 if (IsTimeoutError(response.Errors))
                 {
                     // A timeout resends the same stored request with no retry limit, so a server
-                    // that keeps timing out keeps this loop going. Non-timeout errors fall through
-                    // to logging and call neither callback, which leaves the caller waiting.
+                    // that keeps timing out keeps this loop going. Non-timeout errors are logged and
+                    // authentication goes on, as when the flag is missing.
                     _reqUpdateRequest.Send(OnCheckRequiredUpdateResponse);
                     OnTimeoutOccured("OnCheckRequiredUpdateResponce", response.Errors);
                     return;
                 }
                 OnErrorOccured("OnCheckRequiredUpdateResponce", response.Errors);
+                authResponseCallback(authResponse);
             }
             else
             {
@@ -172,8 +173,8 @@ namespace MELLENIA.BackendConnection
         {
             if (response.HasErrors)
             {
-                // A timeout retries with no limit. Any other error only logs and returns without
-                // calling the callback, so the caller never hears back in that case.
+                // A timeout retries with no limit. Any other error is logged and reported to the
+                // callback as a failed result.
                 if (IsTimeoutError(response.Errors))
                 {
                     SendAvatarsListRequest(_avatarsDataRequestCallback);
@@ -181,6 +182,8 @@ namespace MELLENIA.BackendConnection
                     return;
                 }
                 OnErrorOccured("AvatarsListRequest", response.Errors);
+                if (_avatarsDataRequestCallback != null)
+                    _avatarsDataRequestCallback(new OperationResult<IngameIconsConfig>(response.GetErrorException()));
                 return;
             }
 
