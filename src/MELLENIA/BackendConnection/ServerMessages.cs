@@ -32,9 +32,13 @@ namespace MELLENIA.BackendConnection
             ChallengeChatMessage.Listener += OnChallengeChatMessage;
         }
 
+        private void OnDestroy()
+        {
+            Ondestroy();
+        }
+
         /// <summary>
-        /// Unity calls only a method named OnDestroy, so with this casing the unsubscribe runs only
-        /// when the method is called by hand.
+        /// Unity calls only a method named OnDestroy, which forwards here to unsubscribe.
         /// </summary>
         public void Ondestroy()
         {
