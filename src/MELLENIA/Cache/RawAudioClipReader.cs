@@ -55,12 +55,14 @@ namespace MELLENIA.Cache
                         }
 
                         // Created as non-streamed so the whole sample buffer can be set at once.
-                        // The three header floats are still in data and are passed to SetData
-                        // along with the samples.
+                        // Only the samples are passed to SetData; the three header floats at
+                        // the end of data are left out.
+                        var sampleData = new float[samples * channels];
+                        Array.Copy(data, sampleData, sampleData.Length);
                         var output = AudioClip.Create("AudioClip", samples, channels, frequency, false);
                         // On failure the partially built clip is destroyed before throwing so no
                         // native clip object is leaked.
-                        if (!output.SetData(data, 0))
+                        if (!output.SetData(sampleData, 0))
                         {
                                 UnityEngine.Object.Destroy(output);
                                 throw new InvalidOperationException("AudioClip.SetData() failed");
