@@ -63,7 +63,7 @@ namespace MELLENIA.GUI
 			{
 				if (instance == null)
 				{
-					instance = new GUISystem();
+					instance = FindObjectOfType<GUISystem>();
 				}
 				return instance;
 			}
