@@ -128,6 +128,7 @@ namespace MELLENIA.Gameplay
         MusicBundle _selectedBundle;
         int _selectedlevel;
         PlayerData _selectedPlayer;
+        string _selectedPrevChallenge;
 
         /// <summary>
         /// Starts a fetch of the bundle's tracks. The start request waits in the selected fields
@@ -147,13 +148,15 @@ namespace MELLENIA.Gameplay
         {
             WaitConfig = false;
             if (_savedGame != null) {
-                ContinueGame(_savedGame, _selectedBundle);
+                PlayerGame savedGame = _savedGame;
+                _savedGame = null;
+                ContinueGame(savedGame, _selectedBundle);
             }
             else if (_selectedPlayer == null) {
                 StartGame(_selectedBundle, _selectedlevel);
             }
             else {
-                StartMultiplayerGame(_selectedBundle, _selectedlevel, _selectedPlayer);
+                StartMultiplayerGame(_selectedBundle, _selectedlevel, _selectedPlayer, _selectedPrevChallenge);
             }
             if (EvConfigLoaded != null) EvConfigLoaded();
         }
@@ -218,6 +221,7 @@ namespace MELLENIA.Gameplay
                 _selectedBundle = bundle;
                 _selectedlevel = level;
                 _selectedPlayer = otherPlayer;
+                _selectedPrevChallenge = prevChallenge;
                 WaitConfigLoad();
                 return;
             }
@@ -320,6 +324,17 @@ namespace MELLENIA.Gameplay
 
                 StartMultiplayerGame(MELLENIAContentProvider.Instance.GetBundle(sourceGame.bundleId), sourceGame.level, playerData);
 
+                if (WaitConfig) {
+                    Action onConfigLoaded = null;
+                    onConfigLoaded = () => {
+                        EvConfigLoaded -= onConfigLoaded;
+                        pars.Add("quizCount", CurrentGame.Quizes.Count);
+                        GUISystem.Instance.Navigate("GameView", pars, true, true);
+                    };
+                    EvConfigLoaded += onConfigLoaded;
+                    return;
+                }
+
                 // CurrentGame is read after the start, so it holds the new game's quiz count when
                 // the bundle already had tracks.
                 pars.Add("quizCount", CurrentGame.Quizes.Count);
@@ -364,6 +379,8 @@ namespace MELLENIA.Gameplay
 	        // The decrement is undone by GoToNextTrack's increment. The index ends where it
 	        // started, but the quiz data is refreshed and playback is requested again.
 	        _currentTrackIndex--;
+	        if (_currentGame.isMultiplayer && _currentTrackIndex >= 0 && ChallengedPlayerData.trackData.Count > _currentTrackIndex)
+	            OtherPlayerScores -= ChallengedPlayerData.trackData[_currentTrackIndex].discsEarned;
             GoToNextTrack();
 
 	        return true;
@@ -376,6 +393,8 @@ namespace MELLENIA.Gameplay
 			_currentGame.Quizes[_currentTrackIndex] = _currentGame.QuizToReplace;
 
 			_currentTrackIndex--;
+			if (_currentGame.isMultiplayer && _currentTrackIndex >= 0 && ChallengedPlayerData.trackData.Count > _currentTrackIndex)
+				OtherPlayerScores -= ChallengedPlayerData.trackData[_currentTrackIndex].discsEarned;
 			GoToNextTrack();
 
 			return true;
@@ -742,7 +761,7 @@ namespace MELLENIA.Gameplay
         private void GoToNextTrack()
         {
             if (_currentGame.isMultiplayer) {
-                if (ChallengedPlayerData.trackData.Count > _currentTrackIndex){
+                if (_currentTrackIndex >= 0 && ChallengedPlayerData.trackData.Count > _currentTrackIndex){
                      OtherPlayerScores += ChallengedPlayerData.trackData[_currentTrackIndex].discsEarned;
                 }
             }
@@ -804,7 +823,7 @@ namespace MELLENIA.Gameplay
                 else if(_currentGame.GetGameMode() == GameMode.Realtime)
                 {
                     LocalPlayerData.challengeValues[4] = 1;
-                    if (_currentGame.playerOne.uid == _currentGame.challengeMasterId)
+                    if (LocalPlayerData == _currentGame.playerOne)
                     {
                         if (_currentGame.playerOne.totalDiscs > _currentGame.playerTwo.totalDiscs)
                         {
