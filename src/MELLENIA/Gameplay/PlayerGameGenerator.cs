@@ -173,7 +173,7 @@ namespace MELLENIA.Gameplay
                         // Keeps the saved offsets and playback time so a resumed quiz plays the
                         // same clip segment, while other track data comes from the bundle.
                         TrackData original = savedGame.Quizes[i].Answers[savedGame.Quizes[i].RightTrackIndex];
-                        savedGame.Quizes[i].Answers[savedGame.Quizes[i].RightTrackIndex] = rightTrack;
+                        savedGame.Quizes[i].Answers[savedGame.Quizes[i].RightTrackIndex] = JsonUtility.FromJson<TrackData>(JsonUtility.ToJson(rightTrack));
                         savedGame.Quizes[i].Answers[savedGame.Quizes[i].RightTrackIndex].generatedOffset = original.generatedOffset;
                         savedGame.Quizes[i].Answers[savedGame.Quizes[i].RightTrackIndex].playbackTime = original.playbackTime;
                         savedGame.Quizes[i].Answers[savedGame.Quizes[i].RightTrackIndex].offset = original.offset;
