@@ -159,7 +159,7 @@ namespace MELLENIA.Media
             _autoPlay = autoPlay;
 
             if (url.StartsWith("file:///")) {
-                url = url.Substring(8);
+                url = url.Substring(url.Length > 9 && url[9] == ':' ? 8 : 7);
             }
 
             if (_aspectFitter != null) {
