@@ -211,12 +211,12 @@ namespace MELLENIA.Media
 
         /// <summary>
         /// Time is turned into a fraction of Duration, clamped to 0..1, then into a frame: 5 s of a
-        /// 10 s, 300-frame clip gives frame 150. This divides by Duration, which is 0 before
-        /// preparation.
+        /// 10 s, 300-frame clip gives frame 150. Duration is 0 before preparation, in which case
+        /// the fraction is taken as 0.
         /// </summary>
         public void Seek(float time)
         {
-            _internalPlayer.frame = Convert.ToInt64(Mathf.Floor(_internalPlayer.frameCount * Mathf.Clamp01(time / Duration)));
+            _internalPlayer.frame = Convert.ToInt64(Mathf.Floor(_internalPlayer.frameCount * ((Duration > 0f) ? Mathf.Clamp01(time / Duration) : 0f)));
         }
 
         public class PlaybackEventArgs : EventArgs
