@@ -144,6 +144,12 @@ namespace MELLENIA.MusicPlayerModule
                 return;
             }
 
+            if (fadingOut)
+            {
+                StopFadingOut();
+                SetVolume(1f);
+            }
+
             if (_currentTrack != null && _currentTrack.data.code != trackData.code)
             {
                 StopPlayAndClearCurrentTrack();
@@ -222,11 +228,13 @@ namespace MELLENIA.MusicPlayerModule
 
             if (!fadingOut)
             {
-                SetVolume(0f);
+                yield break;
             }
 
             StopCurrentTrack();
             _currentTrack = null;
+            fadingOut = false;
+            SetVolume(1f);
         }
 
         public void StopFadingOut()
@@ -268,14 +276,12 @@ namespace MELLENIA.MusicPlayerModule
         }
 
         /// <summary>
-        /// Also stops the source, which is playing the current track, and removes the next track's
-        /// clip from the cache.
+        /// Removes the next track's clip from the cache.
         /// </summary>
         protected void ClearNextTrack()
         {
             if (_nextTrack != null)
             {
-                StopPlayAndClearCurrentTrack();
                 _tracksContainer.Unload(_nextTrack.data.code);
 
                 _nextTrack = null;
@@ -367,9 +373,9 @@ namespace MELLENIA.MusicPlayerModule
             if (EvTrackStarted != null)
                 EvTrackStarted(trackData.data.code);
 
-            // The end is counted down by frame time from the full clip length, not from the start
-            // offset or from the source's own playing state.
-            _currentTrackTimeLeft = GetClipDuration(audioClip);
+            // The end is counted down by frame time from the clip length left after the start
+            // offset, not from the source's own playing state.
+            _currentTrackTimeLeft = GetClipDuration(audioClip) - (startTime > 0 && trackData.applyOffset ? startTime / 1000f : 0f);
 
             // The flag keeps to one end-of-track coroutine; a new start only resets the time left
             // that it counts down.
