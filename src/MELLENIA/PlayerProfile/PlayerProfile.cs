@@ -335,7 +335,7 @@ namespace MELLENIA.PlayerProfile
 
         /// <summary>
         /// Missing keys fall back to zero, false or empty values. This constructor does not chain
-        /// to this(), and challengeValues is not read, so it stays null.
+        /// to this(), and challengeValues is not read, so it starts at 16 zeros.
         /// </summary>
         public BoughtBundleData(GSData data)
         {
@@ -355,6 +355,7 @@ namespace MELLENIA.PlayerProfile
             tracksAnsweredLevel1 = data.GetStringList("tracksAnsweredLevel1") ?? new List<string>();
             tracksAnsweredLevel2 = data.GetStringList("tracksAnsweredLevel2") ?? new List<string>();
             tracksAnsweredLevel3 = data.GetStringList("tracksAnsweredLevel3") ?? new List<string>();
+            challengeValues = new int[16];
         }
 
         /// <summary>
