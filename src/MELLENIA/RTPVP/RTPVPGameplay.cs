@@ -577,7 +577,7 @@ namespace MELLENIA.RTPVP
         }
 
         /// <summary>
-        /// Every packet uses unreliable sequenced delivery, so a dropped packet is not resent.
+        /// Every packet uses reliable delivery, so a dropped packet is resent.
         /// </summary>
         private void SendPacket(string text, int code)
         {
@@ -586,7 +586,7 @@ namespace MELLENIA.RTPVP
             using (RTData data = RTData.Get())
             {
                 data.SetString(2, text);
-                _RTConnection.SendData(code, GameSparksRT.DeliveryIntent.UNRELIABLE_SEQUENCED, data);
+                _RTConnection.SendData(code, GameSparksRT.DeliveryIntent.RELIABLE, data);
             }
         }
 
@@ -597,7 +597,7 @@ namespace MELLENIA.RTPVP
             using (RTData data = RTData.Get())
             {
                 data.SetInt(2, val);
-                _RTConnection.SendData(code, GameSparksRT.DeliveryIntent.UNRELIABLE_SEQUENCED, data);
+                _RTConnection.SendData(code, GameSparksRT.DeliveryIntent.RELIABLE, data);
             }
         }
 
