@@ -27,12 +27,13 @@ namespace MELLENIA.RTPVP
         }
 
         /// <summary>
-        /// Only the script listener is removed here; the match listeners stay attached after
-        /// destroy.
+        /// The script and match listeners are removed here.
         /// </summary>
         void OnDestroy()
         {
             ScriptMessage.Listener -= GetMessages;
+            MatchNotFoundMessage.Listener -= OnMatchNotFoundMessage;
+            MatchFoundMessage.Listener -= OnMatchFoundMessage;
         }
 
         private void GetMessages(ScriptMessage message)
