@@ -132,7 +132,17 @@ namespace MELLENIA.RTPVP
         {
             _inviterId = inviter;
             _bundleID = bundleId;
-            ServerConnection.Instance.GetOtherPlayerProfile(inviter, OnInviterProfileReceived);
+            RequestInviterProfile(inviter, bundleId);
+        }
+
+        private void RequestInviterProfile(string inviter, string bundleId)
+        {
+            ServerConnection.Instance.GetOtherPlayerProfile(inviter, (isSuccess, loadedData) =>
+            {
+                _inviterId = inviter;
+                _bundleID = bundleId;
+                OnInviterProfileReceived(isSuccess, loadedData);
+            });
         }
 
         private void OnInviterProfileReceived(bool isSuccess, object loadedData)
@@ -150,7 +160,7 @@ namespace MELLENIA.RTPVP
             else
             {
                 // A failed profile fetch is retried at once and without limit.
-                ServerConnection.Instance.GetOtherPlayerProfile(_inviterId, OnInviterProfileReceived);
+                RequestInviterProfile(_inviterId, _bundleID);
             }
         }
 
@@ -257,11 +267,11 @@ namespace MELLENIA.RTPVP
             };
             GUISystem.Instance.Navigate("RTBattleLoading", data, true, true);
 
-            // Energy is charged using _bundleID, which is set only by a received invite, so on the
-            // inviting side it may not match the bundle being played.
+            // Energy is charged for the inviter's own game bundle, or for _bundleID on the invited
+            // side.
             if (!PlayerProfile.PlayerProfile.Instance.Subscribed)
             {
-                var bundle = MELLENIAContentProvider.Instance.GetBundle(_bundleID);
+                var bundle = MELLENIAContentProvider.Instance.GetBundle(_gameData != null ? _gameData.bundleId : _bundleID);
                 if (bundle != null && bundle.energy > 0)
                 {
                     Singleton<EnergyController>.Instance.ReduceEnergy(bundle.energy);
