@@ -235,6 +235,10 @@ namespace MELLENIA.SingleAccountLogin
                 	DeleteLoginCredentials(false);
                     StartLogin(_loginCallback);
                 }
+                else
+                {
+                    InvokeLoginCallback(false, loadedData);
+                }
 			}
 		}
 
@@ -437,9 +441,8 @@ namespace MELLENIA.SingleAccountLogin
         {   
             if (!result.Success)
             {
-                Debug.LogError("Account login failed, deleting credentials and register new account...");
-                DeleteLoginCredentials(false);
-                StartLoginGooglePlay(_googlePlayLoginCallback);
+                Debug.LogError("Google Play login failed.");
+                InvokeGooglePlayLoginCallback(result);
                 return;
             }
 
