@@ -38,8 +38,8 @@ namespace MELLENIA.Social.Gamecenter
         identifier = (string) initDict["identifier"];
       }
 
-      // When both keys are present, groupIdentifier is read second and replaces identifier.
-      if (initDict.ContainsKey("groupIdentifier"))
+      // groupIdentifier is used only when no identifier key is present.
+      if (!initDict.ContainsKey("identifier") && initDict.ContainsKey("groupIdentifier"))
       {
         identifier = (string) initDict["groupIdentifier"];
       }
