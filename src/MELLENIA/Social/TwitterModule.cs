@@ -27,6 +27,8 @@ namespace MELLENIA.Social
 
 		private System.Action<bool> tweetCallback = null;
 		private string tweetToTweet = string.Empty;
+		private string tweetUrlLink = null;
+		private string tweetImageFileName = null;
 
 		private bool isGoingToFollow = false;
 		private Callbacks.ActionCallback _followCallback = null;
@@ -55,12 +57,14 @@ namespace MELLENIA.Social
                 PlayerPrefs.DeleteKey(TW_USER_SECRET);
             }
 
-            // With no stored sign-in, the message and callback are held until OnLogInSucced
-            // replays them.
+            // With no stored sign-in, the message, link, image and callback are held until
+            // OnLogInSucced replays them.
             if (!PlayerPrefs.HasKey(TW_USER_ID))
             {
                 this.tweetCallback = tweetCallback;
                 tweetToTweet = message;
+                tweetUrlLink = urlLink;
+                tweetImageFileName = imageFileName;
                 Login();
             }
             else
@@ -105,7 +109,7 @@ namespace MELLENIA.Social
 			else
 			{
 				PlayerPrefs.SetInt("followTwitterState", 2);
-				this.isGoingToFollow = true;
+				this.isGoingToFollow = false;
 
 				Twitter.AccessTokenResponse response = new Twitter.AccessTokenResponse
 				{
@@ -149,7 +153,7 @@ namespace MELLENIA.Social
 			else
 			{
 				PlayerPrefs.SetInt("followTwitterState", 3);
-				this.isGoingToFollow = true;
+				this.isGoingToFollow = false;
 
 				Twitter.AccessTokenResponse response = new Twitter.AccessTokenResponse
 				{
@@ -238,7 +242,9 @@ namespace MELLENIA.Social
 
 			if (!string.IsNullOrEmpty(this.tweetToTweet))
 			{
-				Tweet(this.tweetToTweet, null, null, this.tweetCallback);
+				string pendingMessage = this.tweetToTweet;
+				this.tweetToTweet = string.Empty;
+				Tweet(pendingMessage, this.tweetUrlLink, this.tweetImageFileName, this.tweetCallback);
 			}
 
 			if (isGoingToFollow)
