@@ -102,7 +102,7 @@ namespace MELLENIA.Social
 				// The PIN from the authorization page is typed into the popup and arrives through
 				// OnPinEntered.
 				Twitter.API.OpenAuthorizationPage(response.Token);
-				GUI.GUISystem.Instance.ShowPopup("TwitterPin", null);
+				GUI.GUISystem.Instance.ShowPopup("TwitterPin", new System.Collections.Generic.Dictionary<string, object> { { "callback", new System.Action<bool, string, System.Action<bool>>(OnPinEntered) } });
 			}
 			else
 			{
