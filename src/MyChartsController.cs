@@ -25,6 +25,8 @@ public class MyChartsController : GuiBaseController
 
     private long PlayerRank;
 
+    private int leaderboardRequestId;
+
     public MyChartsController()
     {
     }
@@ -85,14 +87,25 @@ public class MyChartsController : GuiBaseController
         currentLeaderboard.Clear();
 
         ServerConnection.Instance.LoadLeaderBoardData(3, 25 - 3, false, currentBundleId,
-            new MELLENIA.Callbacks.ResultCallback(UpdateLeaderboardData));
+            IfCurrentRequest(new MELLENIA.Callbacks.ResultCallback(UpdateLeaderboardData)));
     }
 
     private void SearchMyPosition(string bundleID)
     {
         currentLeaderboard.Clear();
 
-        ServerConnection.Instance.LoadOnlyMeLeaderBoardData(bundleID, new MELLENIA.Callbacks.ResultCallback(DetermineFullRequest));
+        ++leaderboardRequestId;
+        ServerConnection.Instance.LoadOnlyMeLeaderBoardData(bundleID, IfCurrentRequest(new MELLENIA.Callbacks.ResultCallback(DetermineFullRequest)));
+    }
+
+    private MELLENIA.Callbacks.ResultCallback IfCurrentRequest(MELLENIA.Callbacks.ResultCallback callback)
+    {
+        int requestId = leaderboardRequestId;
+        return new MELLENIA.Callbacks.ResultCallback((sender, success, result) =>
+        {
+            if (requestId == leaderboardRequestId)
+            { callback(sender, success, result); }
+        });
     }
 
     /// <summary>
@@ -138,7 +151,7 @@ public class MyChartsController : GuiBaseController
                 currentLeaderboard.Clear();
 
                 ServerConnection.Instance.LoadLeaderBoardData(from, to, false, currentBundleId, 
-                    new MELLENIA.Callbacks.ResultCallback(UpdateLeaderboardData));
+                    IfCurrentRequest(new MELLENIA.Callbacks.ResultCallback(UpdateLeaderboardData)));
             }
         }
         else
@@ -156,7 +169,7 @@ public class MyChartsController : GuiBaseController
 
         // Uses the field, not the parameter, so currentBundleId must be set before this call.
         ServerConnection.Instance.LoadLeaderBoardData(0, 3, false, currentBundleId,
-            new MELLENIA.Callbacks.ResultCallback(UpdateTop3Data));
+            IfCurrentRequest(new MELLENIA.Callbacks.ResultCallback(UpdateTop3Data)));
     }
 
     /// <summary>
