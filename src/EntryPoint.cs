@@ -20,7 +20,7 @@ public class EntryPoint : MonoBehaviour
     {
         // Adds the banked focused time to the span since focus was last gained. For example, 90000
         // ms banked plus 30 s of current focus gives 120000 ms.
-        get { return sessionDuration + (int)(DateTime.Now - hasFocusTime).TotalMilliseconds; }
+        get { return lostFocusTime > hasFocusTime ? sessionDuration : sessionDuration + (int)(DateTime.Now - hasFocusTime).TotalMilliseconds; }
     }
 
     private bool _dataRecieved;

@@ -49,10 +49,10 @@ public class NewEntryPoint : UnitySingleton<NewEntryPoint>
     
     public int SessionDuration
     {
-        // Milliseconds already counted, plus the time since focus was last gained. With 30000 ms
-        // stored and 12.5 s since focus returned, this gives 42500. The value is an int of
-        // milliseconds, so it covers roughly 24.8 days before overflowing.
-        get { return (_sessionDuration + (int)(DateTime.UtcNow - _hasFocusTime).TotalMilliseconds); }
+        // Milliseconds already counted, plus, while the app has focus, the time since focus was
+        // last gained. With 30000 ms stored and 12.5 s since focus returned, this gives 42500. The
+        // value is an int of milliseconds, so it covers roughly 24.8 days before overflowing.
+        get { return _lostFocusTime > _hasFocusTime ? _sessionDuration : (_sessionDuration + (int)(DateTime.UtcNow - _hasFocusTime).TotalMilliseconds); }
     }
     #endregion
 
