@@ -197,7 +197,7 @@ public class NewGameplayView : GuiBaseView
 
         playerData = param["playerData"] as GameplayPlayersPanelData;
         player1.textName.SetText(GUISystem.CropPlayerName(playerData.playerOneName, NumOfQuestions));
-        player1.textScore.SetText(playerData.playerOneDiscs.ToString("N0"));
+        player1.textScore.SetText(playerData.playerOneDiscs.ToString());
         if (!string.IsNullOrEmpty(playerData.playerOneProfilePicture))
             MELLENIA.Cache.MELLENIAContentProvider.Instance.LoadPlayerIcon(playerData.playerOneProfilePicture, playerData.playerOneFB, SetPlayer1Icon);
         else
