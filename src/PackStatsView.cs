@@ -106,6 +106,7 @@ public class PackStatsView : GuiBaseView
 
 	private bool coverShowing;
 	private bool flipAnimRunning;
+	private Coroutine fadeRoutine;
 
 	private PackStatsArea packStatsArea;
 	private PackChallengesArea packChallengeArea;
@@ -196,19 +197,23 @@ public class PackStatsView : GuiBaseView
 
 			// The hint pulses on the highest level reached, so stars {3, 3, x} highlight level 3,
 			// stars {3, x, x} highlight level 2 and anything else highlights level 1.
+			if (fadeRoutine != null)
+			{
+				StopCoroutine(fadeRoutine);
+			}
 			if (levelStars[1] == 3)
 			{
-				// Every call starts a new pulse coroutine, and the StopCoroutine calls elsewhere
-				// build a fresh enumerator, so earlier pulses keep running alongside the new one.
-				StartCoroutine(PlayFadeAnim(levelSelect.levelSelectButtons[2].playFade.GetComponent<CanvasGroup>()));
+				// The StopCoroutine calls elsewhere build a fresh enumerator, so the running pulse
+				// is stopped above through its handle before a new one starts.
+				fadeRoutine = StartCoroutine(PlayFadeAnim(levelSelect.levelSelectButtons[2].playFade.GetComponent<CanvasGroup>()));
 			}
 			else if (levelStars[0] == 3)
 			{
-				StartCoroutine(PlayFadeAnim(levelSelect.levelSelectButtons[1].playFade.GetComponent<CanvasGroup>()));
+				fadeRoutine = StartCoroutine(PlayFadeAnim(levelSelect.levelSelectButtons[1].playFade.GetComponent<CanvasGroup>()));
 			}
 			else
 			{
-				StartCoroutine(PlayFadeAnim(levelSelect.levelSelectButtons[0].playFade.GetComponent<CanvasGroup>()));
+				fadeRoutine = StartCoroutine(PlayFadeAnim(levelSelect.levelSelectButtons[0].playFade.GetComponent<CanvasGroup>()));
 			}
 		}
 
