@@ -58,12 +58,15 @@ public class PostBattleReceiveController : GuiBaseController
                 }
 			}          
 		}
-		// isrealtime is only ever set to true here and never reset, so it carries over to later
-		// showings.
+		// isrealtime is set on every showing from whether the realtime key is present.
 		if (param != null  && param.ContainsKey("isRealtime"))
 		{
 			isrealtime = true;
 			RTResults = (RTBattleResultsContent)param["rtBattleResultsContent"];
+		}
+		else
+		{
+			isrealtime = false;
 		}
 
         if (param != null && param.ContainsKey("friendsChallenge"))
