@@ -121,6 +121,8 @@ public class PostGameBattleSendView : GuiBaseView
 
     private bool ScoreAnimPlaying = false;
 
+    private bool closePressed = false;
+
     /// <summary>
     /// Index 0 is the left star, 1 the centre and 2 the right, going by their positions.
     /// </summary>
@@ -261,6 +263,7 @@ public class PostGameBattleSendView : GuiBaseView
         SetDefaultSendAnimValues();
         SetDefaultScoreAnimValues();
 
+        closePressed = false;
         StartCoroutine(StartAnim());
         SoundEffectController.Instance.PlaySFX(SoundEffectController.SoundEffects.gameplayPointsResults, 1f);
     }
@@ -729,6 +732,9 @@ public class PostGameBattleSendView : GuiBaseView
 
     private void OnClosePressed()
     {
+        if (closePressed)
+            return;
+        closePressed = true;
         StartCoroutine(Exit());
     }
 
