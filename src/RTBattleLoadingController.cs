@@ -31,8 +31,8 @@ public class RTBattleLoadingController : GuiBaseController
         if (param != null && param.ContainsKey("ctrl"))
         {
             rtGameplayModule = param["ctrl"] as RTPVPGameplay;
-            // These handlers are added each time the screen is shown and are not removed in
-            // OnGuiHidden, so showing it again adds a second copy of each.
+            // These handlers are added each time the screen is shown and are removed in
+            // OnGuiHidden.
             rtGameplayModule.EvOnDataReceived += OnDataReceived;
             rtGameplayModule.EvOnTrackLoaded += OnTracksLoaded;
             rtGameplayModule.EvShowCountdown += OnShowCountdown;
@@ -43,6 +43,14 @@ public class RTBattleLoadingController : GuiBaseController
 
     public override void OnGuiHidden()
     {
+        if (rtGameplayModule != null)
+        {
+            rtGameplayModule.EvOnDataReceived -= OnDataReceived;
+            rtGameplayModule.EvOnTrackLoaded -= OnTracksLoaded;
+            rtGameplayModule.EvShowCountdown -= OnShowCountdown;
+            rtGameplayModule.EvStartRound -= OnStartGame;
+            Singleton<RTPVPModule>.Instance.DataInited -= OnDataInited;
+        }
     }
 
     public override void UpdateGui(Dictionary<string, object> param = null)
