@@ -43,7 +43,7 @@ public class RTBattleWaitPopupController : GuiBaseController
         // The invite is declined before the popup is hidden, so the other player is not left with
         // an open invite.
         Singleton<RTPVPModule>.Instance.DeclineMyInvite();
-        GUISystem.Instance.HidePopup("RTBattleInvite");
+        GUISystem.Instance.HidePopup("RTBattleWait");
     }
 
     public override void SubscribeAppEvents()
