@@ -702,7 +702,7 @@ public class RTGameView : MELLENIA.GUI.GuiBaseView
         // Zero-based slot for the 1-based question number.
         var maybe = index-1;
 
-        if (TutorialManager.Instance.IsTutorialActive)
+        if (TutorialManager.Instance.IsTutorialActive && maybe < 3)
         {
             // In the tutorial, the previous marker is reset only for slots 1 and 2, because the
             // tutorial row has three markers.
