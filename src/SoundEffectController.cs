@@ -169,7 +169,7 @@ public class SoundEffectController : UnitySingleton<SoundEffectController>
 
     public void StopLoop(Loops loop)
     {
-        if (MuteAll)
+        if (MuteAll && !IsLoopPlaying(loop))
         {
             return;
         }
