@@ -58,10 +58,10 @@ public class StoreController : GuiBaseController {
                 return 0;
             // Any shortCode containing "subs" is pushed toward the end; the cheaper offers sort
             // ascending by currency1Cost before it.
-            if (x.shortCode.Contains("subs"))
-                return 1;
-            if (y.shortCode.Contains("subs"))
-                return -1;
+            bool xSubs = x.shortCode.Contains("subs");
+            bool ySubs = y.shortCode.Contains("subs");
+            if (xSubs != ySubs)
+                return xSubs ? 1 : -1;
             return x.currency1Cost.CompareTo(y.currency1Cost);
         });
         param.Add("data", purchases);
