@@ -233,7 +233,7 @@ public class TutorialManager
 
         }
 
-        else if (PlayerProfile.Instance.TutorialData.TutorialCheckPointReached)
+        else if (!PlayerProfile.Instance.TutorialData.TutorialCompleted && PlayerProfile.Instance.TutorialData.TutorialCheckPointReached)
 
         {
 
