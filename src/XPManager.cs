@@ -122,7 +122,12 @@ public class XPManager
             // 200 with profile XP 150 give 0.5. The progress reads PlayerProfile.Instance.XP; the
             // argument only picks the level.
             float currentLevelXpThreshold = CalculateXP(GetLevel(xp));
-            return ((PlayerProfile.Instance.XP - currentLevelXpThreshold) / (GetNextLevelXP(GetLevel(xp)) - currentLevelXpThreshold));
+            float nextLevelXpThreshold = GetNextLevelXP(GetLevel(xp));
+            if (nextLevelXpThreshold <= currentLevelXpThreshold)
+            {
+                return 1f;
+            }
+            return ((PlayerProfile.Instance.XP - currentLevelXpThreshold) / (nextLevelXpThreshold - currentLevelXpThreshold));
         }
         return 0;
        
@@ -150,7 +155,7 @@ public class XPManager
 
             if (playerLevelData[MiddleIndex].xp == XP)
             {
-                return playerLevelData[MiddleIndex].level;
+                return MiddleIndex;
             }
         }
         while (FirstIndex <= LastIndex);
