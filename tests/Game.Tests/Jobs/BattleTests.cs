@@ -19,6 +19,17 @@ public class BattleTests
 
     static string LastScreen(string output, string view) => output.Substring(output.LastIndexOf("[" + view + "]"));
 
+    // From Home: a battle against a random player (the only other account) on the first level of the starter pack,
+    // played to its end; and on the other side, that challenge accepted on Home and played to its results.
+    static readonly string[] IssueABattle = Commands(new[]
+    {
+        "press Home BattleArea/Tabs/LatestChallenge/RandomButton", "wait 3",
+        "press PackSelect Rows/PackSelectRow0/Packs/PackSelectItem0/Cover", "wait 3",
+        "press PackStats Content/PlayArea/Level1/PlayButton", "wait 10",
+    }, Answers("GameView", "Button1/AnswerButton"), new[] { "wait 20", "press PostBattleSend RewardAnim/Buttons/CloseButton", "wait 15" });
+    static readonly string[] PlayTheBattle = Commands(new[] { "press Home BattleArea/Tabs/LatestChallenge/AcceptButton", "wait 10" },
+        Answers("GameView", "Button2/AnswerButton"), new[] { "wait 40", "press PostBattleReceive RewardAnim/Buttons/CloseButton", "wait 12" });
+
     // Alice challenges a random player (Bob, the only other account) on the starter pack and plays; Bob sees the
     // challenge on Home, accepts, plays the same questions, sees both scores and ends the battle; Alice then sees the
     // result on Home and opens it. The server stand-in holds both scores; each side counts the battle on its pack.
@@ -30,25 +41,13 @@ public class BattleTests
         ReturningPlayer.PassTutorial(bob);
         ReturningPlayer.PassTutorial(alice);
 
-        var issued = alice.Run(Commands(ToHome, new[]
-        {
-            "press Home BattleArea/Tabs/LatestChallenge/RandomButton", "wait 3",
-            "press PackSelect Rows/PackSelectRow0/Packs/PackSelectItem0/Cover", "wait 3",
-            "press PackStats Content/PlayArea/Level1/PlayButton", "wait 10",
-        }, Answers("GameView", "Button1/AnswerButton"), new[]
-        {
-            "wait 20", "press PostBattleSend RewardAnim/Buttons/CloseButton", "wait 15", "screen",
-        }));
+        var issued = alice.Run(Commands(ToHome, IssueABattle, new[] { "screen" }));
         var waiting = LastScreen(issued, "BattleResults");
         Assert.Contains("Name: alice", waiting);
         Assert.Contains("Name: bob", waiting);
 
-        var played = bob.Run(Commands(ToHome, new[] { "screen", "press Home BattleArea/Tabs/LatestChallenge/AcceptButton", "wait 10" },
-            Answers("GameView", "Button2/AnswerButton"), new[]
-            {
-                "wait 40", "press PostBattleReceive RewardAnim/Buttons/CloseButton", "wait 12", "screen",
-                "back", "wait 2", "press ConfirmPopup YES-BUTTON", "wait 3",
-            }));
+        var played = bob.Run(Commands(ToHome, new[] { "screen" }, PlayTheBattle,
+            new[] { "screen", "back", "wait 2", "press ConfirmPopup YES-BUTTON", "wait 3" }));
         Assert.Contains("Challenge alice now!", played);
         var challenge = JsonNode.Parse(File.ReadAllText(Directory.GetFiles(Path.Combine(bob.ServerDir, "challenges")).Single()));
         var scores = challenge["scriptData"];
@@ -72,6 +71,9 @@ public class BattleTests
         Assert.Contains("TextValue: " + coins + "\n", replay.Substring(0, replay.IndexOf("[Top]")));
         Assert.Contains("PlayerName: alice\n  PlayerScore: " + aliceScore + "\n  PlayerName: bob\n  PlayerScore: " + bobScore, LastScreen(seen, "BattleCarouselView"));
         Assert.DoesNotContain("[Exception]", seen);
+        // Bob, player two of the battle, sees himself in the history's Player column.
+        var bobsHistory = bob.Run(Commands(ToHome, new[] { "press Home BattleArea/Tabs/ChallengeAFriend/Button", "wait 3", "screen" }));
+        Assert.Contains("PlayerName: bob\n  PlayerScore: " + bobScore + "\n  PlayerName: alice\n  PlayerScore: " + aliceScore, LastScreen(bobsHistory, "BattleCarouselView"));
 
         // A draw counts as lost on both sides (each sees itself as player one of the result panel).
         AssertCounted(bob, "bob", won: bobScore > aliceScore);
@@ -156,6 +158,14 @@ public class BattleTests
         var scores = Regex.Matches(results.Substring(results.LastIndexOf("[RTBattleResults]")), @"^  Name: (\w+)\n  Score: (\d+)", RegexOptions.Multiline)
             .ToDictionary(m => m.Groups[1].Value, m => int.Parse(m.Groups[2].Value));
         Assert.True(scores["bob"] > scores["alice"] && scores["alice"] > 0);
+
+        // Back on Home in the same runs, Alice challenges Bob to a battle; the end of the one Bob plays leads to that
+        // battle's results, not the live battle's.
+        a.Send(Commands(new[] { "back", "wait 3" }, IssueABattle));
+        b.Send("press PostBattleReceive RewardAnim/Buttons/CloseButton", "wait 12", "back", "wait 60");
+        var battle = b.Send(Commands(PlayTheBattle, new[] { "screen" }));
+        Assert.Contains("[BattleResults]", battle);
+        Assert.DoesNotContain("[RTBattleResults]", battle);
     }
 
     static bool AliceRight(int round) => round % 2 == 0;
