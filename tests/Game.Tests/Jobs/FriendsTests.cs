@@ -2,7 +2,7 @@ using System.Linq;
 using Xunit;
 
 // Friends (issue 9, J23): two accounts on one machine (one server stand-in folder) become friends, one found by the ID
-// the game gives out (its user name); one removes the other.
+// the game gives out (its user name); one opens the other's music, then removes the other.
 public class FriendsTests
 {
     [Fact]
@@ -12,8 +12,11 @@ public class FriendsTests
         using var b = new PlayerRun(a.ServerDir) { Account = "bert" };
         ReturningPlayer.PassTutorial(a);
         ReturningPlayer.PassTutorial(b);
-        a.Run(ReturningPlayer.ToProfile.Concat(new[]
-            { "press NewProfile EditNameButton", "type NewProfile Input-Name DJ Crash", "press NewProfile AcceptChangesButton", "wait 2" }).ToArray());
+        a.Run(ReturningPlayer.LoveATrackAfterAGame.Concat(new[]
+        {
+            "press Top Header/Button", "wait 3",
+            "press NewProfile EditNameButton", "type NewProfile Input-Name DJ Crash", "press NewProfile AcceptChangesButton", "wait 2",
+        }).ToArray());
 
         var sent = b.Run(ReturningPlayer.ToProfile.Concat(new[]
         {
@@ -37,11 +40,16 @@ public class FriendsTests
         {
             "press NewProfile FriendsButton", "wait 3", "screen",
             "press BattleCarouselView BattleView/Tabs/AddFriendsTab/FriendsContainer/Friend2/ProfileButton", "wait 3", "screen",
+            "press FriendsProfile GameStats/FriendsMusic", "wait 3", "screen",
+            "press FriendsMusic Content/MyMusicTrack0/FavouriteButton", "wait 1", "screen", "back", "wait 3",
             "press FriendsProfile ProfileArea/DeleteButton", "wait 1", "press DeleteFriendPopup YES-BUTTON", "wait 2",
         }).ToArray());
         Assert.Contains("FriendName: DJ Crash", removed);
         Assert.Contains("Text-NAME: DJ Crash", removed);
         Assert.Contains("Text-ID: ID: anna", removed);
+        // Loving a track of the friend's music redraws the friend's one track, not every row of the list.
+        var musicRows = removed.Split("[FriendsMusic]").Skip(1).Select(s => s.Split("buttons: ")[1].Split('\n')[0]).ToArray();
+        Assert.Equal(musicRows[0], musicRows[1]);
         Assert.Empty(ReturningPlayer.ServerPlayer(a)["friends"].AsArray());
         Assert.Empty(ReturningPlayer.ServerPlayer(b)["friends"].AsArray());
     }
