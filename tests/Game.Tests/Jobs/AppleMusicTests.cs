@@ -1,7 +1,7 @@
 using System.Linq;
 using Xunit;
 
-// Store link popups (issue 9, J25): a My Music track's store button opens AppleMusicPopup with the track; its play,
+// Store link popups: a My Music track's store button opens AppleMusicPopup with the track; its play,
 // playlist and open buttons only work out the Apple ids and links (as the code says) and leave it open; Close hides it.
 public class AppleMusicTests
 {

@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using System.Text.Json.Nodes;
 using Xunit;
 
-// Battles (issue 10), each through the player program on the stand-ins: two accounts on one machine are two player
+// Battles, each through the player program on the stand-ins: two accounts on one machine are two player
 // runs with their own data folders and the same server stand-in folder.
 public class BattleTests
 {

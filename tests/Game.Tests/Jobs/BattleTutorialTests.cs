@@ -1,7 +1,7 @@
 using System.Linq;
 using Xunit;
 
-// Battle tutorial popup (issue 9, J16): with fewer than two friends the profile's friends button opens it; Connect signs
+// Battle tutorial popup: with fewer than two friends the profile's friends button opens it; Connect signs
 // in to Facebook and leads to the battles carousel, the next step's Add friend leads to AddFriendPopup.
 public class BattleTutorialTests
 {

@@ -1,7 +1,7 @@
 using System.Linq;
 using Xunit;
 
-// Facebook connect and sign out from the profile (issue 9, J22): the login reward is paid once.
+// Facebook connect and sign out from the profile: the login reward is paid once.
 public class FacebookTests
 {
     [Fact]

@@ -1,7 +1,7 @@
 using System.Linq;
 using Xunit;
 
-// Friends (issue 9, J23): two accounts on one machine (one server stand-in folder) become friends, one found by the ID
+// Friends: two accounts on one machine (one server stand-in folder) become friends, one found by the ID
 // the game gives out (its user name); one opens the other's music, then removes the other.
 public class FriendsTests
 {

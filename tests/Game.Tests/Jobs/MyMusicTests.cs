@@ -2,7 +2,7 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using Xunit;
 
-// My Music (issue 9, J24): tracks loved on the results of a game are listed, favourites first, and one is deleted;
+// My Music: tracks loved on the results of a game are listed, favourites first, and one is deleted;
 // the list is kept in the client data on the server stand-in.
 public class MyMusicTests
 {

@@ -1,7 +1,7 @@
 using System.Linq;
 using Xunit;
 
-// Own profile (issue 9, J21): the name through DisplayNameValidator, stored on the server and kept; a picture; the id shared.
+// Own profile: the name through DisplayNameValidator, stored on the server and kept; a picture; the id shared.
 public class ProfileTests
 {
     [Fact]

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using Xunit;
 
-// Settings, language, forced update, analytics and push (issue 11: J26, J27, J3, J32, J30), each from the start.
+// Settings, language, forced update, analytics and push, each from the start.
 public class SettingsTests
 {
     static readonly string[] ToSettings =

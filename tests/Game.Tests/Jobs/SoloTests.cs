@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// Issue 7: the tutorial, a solo round with its results, pack challenges, My Charts and the song of the day, each from
+// The tutorial, a solo round with its results, pack challenges, My Charts and the song of the day, each from
 // the start (the player program) as a new player tries it.
 public class SoloTests
 {

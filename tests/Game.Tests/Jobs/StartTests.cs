@@ -1,6 +1,6 @@
 using Xunit;
 
-// The start (issue 6): the player program reaches the first screen of a new player, or the lost-connection popup
+// The start: the player program reaches the first screen of a new player, or the lost-connection popup
 // when there is no network.
 public class StartTests
 {

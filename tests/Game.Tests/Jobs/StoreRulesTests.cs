@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests.Jobs
 {
-    // The rules under issue 8's jobs that the job tests do not pin down, through the game's own classes.
+    // The rules under the store's jobs that the job tests do not pin down, through the game's own classes.
     public class StoreRulesTests
     {
         [Fact]

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests.Jobs
 {
-    // Issue 8's jobs (packs, coins, store, energy, rewarded videos, VIP, daily login bonus, ads), each from the start
+    // The store's jobs (packs, coins, store, energy, rewarded videos, VIP, daily login bonus, ads), each from the start
     // through the player's console. The player first starts as a new user (the account is made, the tutorial begins);
     // the tutorial is then marked done in the server stand-in's state, as it is after a played tutorial, with the
     // coins the test needs. The daily bonus screen opens first on that start.
