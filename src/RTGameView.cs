@@ -700,27 +700,27 @@ public class RTGameView : MELLENIA.GUI.GuiBaseView
         CurrentQuestionNumber = index;
 
         // Zero-based slot for the 1-based question number.
-        var maybe = index-1;
+        var slot = index-1;
 
-        if (TutorialManager.Instance.IsTutorialActive && maybe < 3)
+        if (TutorialManager.Instance.IsTutorialActive && slot < 3)
         {
             // In the tutorial, the previous marker is reset only for slots 1 and 2, because the
             // tutorial row has three markers.
-            if(maybe > 0 && maybe < 3)
+            if(slot > 0 && slot < 3)
             {
-                tutorialNumbers[maybe - 1].imageDefault.Color = DefaultBulletColor;
+                tutorialNumbers[slot - 1].imageDefault.Color = DefaultBulletColor;
             }
-            tutorialNumbers[maybe].imageDefault.Color = IndexBulletColor;
+            tutorialNumbers[slot].imageDefault.Color = IndexBulletColor;
         }
         else
         {
             // The previous question's marker goes back to the default colour before the current
             // one is highlighted.
-            if(maybe > 0)
+            if(slot > 0)
             {
-                answerNumbers[maybe - 1].imageDefault.Color = DefaultBulletColor;
+                answerNumbers[slot - 1].imageDefault.Color = DefaultBulletColor;
             }
-            answerNumbers[maybe].imageDefault.Color = IndexBulletColor;
+            answerNumbers[slot].imageDefault.Color = IndexBulletColor;
         }
     }
 
