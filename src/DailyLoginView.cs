@@ -200,11 +200,11 @@ public class DailyLoginView : MELLENIA.GUI.GuiBaseView
             TextAndImageSet = true;
             ClaimButton.Hide();
 
-            var timeEllapsed = timer - System.DateTime.UtcNow;
+            var timeRemaining = timer - System.DateTime.UtcNow;
 
             // When the countdown reaches zero, the timer is restarted and the day table is rebuilt
             // for the new day.
-            if (timeEllapsed.TotalMilliseconds <= 0)
+            if (timeRemaining.TotalMilliseconds <= 0)
             {
                 SetTimer();
                 UpdateGui(null);
@@ -213,7 +213,7 @@ public class DailyLoginView : MELLENIA.GUI.GuiBaseView
             TimerText.SetLocalisationKey(string.Empty);
             // Only hours, minutes and seconds are shown, so a span of a day or more would lose its
             // days part.
-            TimerText.SetText(string.Format("{0:00}:{1:00}:{2:00}", timeEllapsed.Hours, timeEllapsed.Minutes, timeEllapsed.Seconds));
+            TimerText.SetText(string.Format("{0:00}:{1:00}:{2:00}", timeRemaining.Hours, timeRemaining.Minutes, timeRemaining.Seconds));
         }
         else if (Singleton<DailyBonusesModule>.Instance.CurrentState == DailBonusState.HaveBonus)
         {

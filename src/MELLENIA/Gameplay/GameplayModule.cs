@@ -456,15 +456,15 @@ namespace MELLENIA.Gameplay
         {
             MusicPlayer.Instance.FadeOutCurrentTrack();
 
-            // Out-of-range input is clamped to 0..1 so that timeLeft never exceeds the duration
+            // Out-of-range input is clamped to 0..1 so that answerTime never exceeds the duration
             // and never goes negative.
             pointsPercentage = Mathf.Clamp01(pointsPercentage);
 
             bool correct = this.CurrentTrack.uniqueId == id;
 
-            // The remaining share of the answer window, in seconds. With pointsPercentage 0.25 and
+            // The time taken to answer, in seconds. With pointsPercentage 0.25 and
             // a 10 s duration, this is (1 - 0.25) * 10 = 7.5.
-            float timeLeft = (1 - pointsPercentage) * CurrentTrackDuration;
+            float answerTime = (1 - pointsPercentage) * CurrentTrackDuration;
 
             // Base discs scale with speed and are then scaled by the level multiplier. With 100
             // discs per question, 0.5 gives 50, and a multiplier of 1.5 turns that into 75. Each
@@ -474,7 +474,7 @@ namespace MELLENIA.Gameplay
             // The combo controller decides the final award from the answer, its timing and the
             // base amount. Only this value goes into totalDiscs, while the unbonused base goes
             // into disksWithoutBonus.
-            int awardedDiscs = CurrentComboController.CheckPoints(correct, timeLeft, awardableDiscs);
+            int awardedDiscs = CurrentComboController.CheckPoints(correct, answerTime, awardableDiscs);
             DiscsEarned = awardedDiscs;
 
             if (correct) {
@@ -484,7 +484,7 @@ namespace MELLENIA.Gameplay
                 LocalPlayerData.totalDiscs += awardedDiscs;
                 LocalPlayerData.disksWithoutBonus += awardableDiscs;
                 LocalPlayerData.trackData[_currentTrackIndex].discsEarned = awardedDiscs;
-                LocalPlayerData.trackData[_currentTrackIndex].answerTime = timeLeft;
+                LocalPlayerData.trackData[_currentTrackIndex].answerTime = answerTime;
                 LocalPlayerData.trackData[_currentTrackIndex].isPlayed = isAnswered;
                 LocalPlayerData.lastPlayedTrack = CurrentTrackIndex;
 
@@ -513,7 +513,7 @@ namespace MELLENIA.Gameplay
                 correct = true;
             } else {
                 LocalPlayerData.trackData[_currentTrackIndex].discsEarned = 0;
-                LocalPlayerData.trackData[_currentTrackIndex].answerTime = timeLeft;
+                LocalPlayerData.trackData[_currentTrackIndex].answerTime = answerTime;
                 LocalPlayerData.trackData[_currentTrackIndex].isPlayed = isAnswered;
                 LocalPlayerData.lastPlayedTrack = CurrentTrackIndex;
 

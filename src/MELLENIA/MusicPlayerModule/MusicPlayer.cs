@@ -345,9 +345,9 @@ namespace MELLENIA.MusicPlayerModule
             // Milliseconds left after reserving playbackTime seconds, e.g. a 30 s clip with 10 s
             // playback gives 20000, so the random start still leaves room for the full preview.
             // The integer Random.Range excludes the upper bound.
-            var completeRounds = Mathf.FloorToInt((track.clip.length - track.data.playbackTime) * 1000);
+            var maxOffsetMs = Mathf.FloorToInt((track.clip.length - track.data.playbackTime) * 1000);
             // Writes to the current track, not to the track passed in.
-            _currentTrack.data.generatedOffset = UnityEngine.Random.Range(0, completeRounds);
+            _currentTrack.data.generatedOffset = UnityEngine.Random.Range(0, maxOffsetMs);
         }
 
         private void StartPlay(PlayerTrackData trackData)

@@ -1108,11 +1108,11 @@ namespace MELLENIA.PlayerProfile
         public float GetBundleProgress()
         {
             int numOfBundles = MELLENIAContentProvider.Instance.GetNumOfAllowedBundles();
-            int numOfEaseyTracks = numOfBundles * 9;
+            int maxStars = numOfBundles * 9;
             // Assumes 9 stars per bundle, 3 levels of 3 stars each. Example: 4 allowed bundles and
             // 18 stars gives 18/36 = 0.5. With zero bundles this is a float division and does not
             // throw.
-            return (float)Stars / (float)numOfEaseyTracks;
+            return (float)Stars / (float)maxStars;
         }
 
 		private bool _firing;
