@@ -278,11 +278,11 @@ namespace MELLENIA.RTPVP
                     if (obj.ContainsKey(LocalPlayer.uid))
                     {
                         var localResult = obj[LocalPlayer.uid] as Dictionary<string, object>;
-                        int ld = Convert.ToInt32(localResult["clearScore"]);
-                        int lc = Convert.ToInt32(localResult["comboScore"]);
-                        int ls = Convert.ToInt32(localResult["score"]);
+                        int localClearScore = Convert.ToInt32(localResult["clearScore"]);
+                        int localComboScore = Convert.ToInt32(localResult["comboScore"]);
+                        int localScore = Convert.ToInt32(localResult["score"]);
                         // Milliseconds are converted to seconds, for example 2500 becomes 2.5.
-                        float lt = Convert.ToSingle(localResult["answerDuration"]) * 0.001f;
+                        float localAnswerTime = Convert.ToSingle(localResult["answerDuration"]) * 0.001f;
 
                         // When the "answered" key is absent, the answer counts as played.
                         bool answered = true;
@@ -291,24 +291,23 @@ namespace MELLENIA.RTPVP
                             answered = Convert.ToBoolean(localResult["answered"]);
                         }
 
-                        LocalPlayer.trackData[_currentRound].discsEarned = ls;
-                        LocalPlayer.trackData[_currentRound].answerTime = lt;
+                        LocalPlayer.trackData[_currentRound].discsEarned = localScore;
+                        LocalPlayer.trackData[_currentRound].answerTime = localAnswerTime;
                         LocalPlayer.trackData[_currentRound].isPlayed = answered;
                         // Totals accumulate per round, so a duplicated ROUND_ENDED would count the
                         // round twice.
-                        LocalPlayer.totalDiscs += ls;
-                        LocalPlayer.disksWithoutBonus += ld;
+                        LocalPlayer.totalDiscs += localScore;
+                        LocalPlayer.disksWithoutBonus += localClearScore;
 
                         LocalPlayer.totalStars = GetStarsForDiscsAmount(LocalPlayer.totalDiscs);
 
-                        float answerTime1 = lt;
                         // The local combo is advanced with the clear score and compared with the
                         // server's total. A mismatch is only logged, and the server value is kept.
-                        int points = ComboControllerLocal.CheckPoints(ld > 0, answerTime1, ld);
+                        int points = ComboControllerLocal.CheckPoints(localClearScore > 0, localAnswerTime, localClearScore);
 
-                        if (points != ls)
+                        if (points != localScore)
                         {
-                            Debug.LogErrorFormat("Invalid server combo: {0} | clearDisk: {1} | disks: {2}", lc, ld, ls);
+                            Debug.LogErrorFormat("Invalid server combo: {0} | clearDisk: {1} | disks: {2}", localComboScore, localClearScore, localScore);
                         }
                     }
                     else
@@ -323,12 +322,11 @@ namespace MELLENIA.RTPVP
 
                     if (obj.ContainsKey(OtherPlayer.uid))
                     {
-                        string otherId = OtherPlayer.uid;
-                        var otherResult = obj[otherId] as Dictionary<string, object>;
-                        int od = Convert.ToInt32(otherResult["clearScore"]);
-                        int oc = Convert.ToInt32(otherResult["comboScore"]);
-                        int os = Convert.ToInt32(otherResult["score"]);
-                        float ot = Convert.ToSingle(otherResult["answerDuration"]) * 0.001f;
+                        var otherResult = obj[OtherPlayer.uid] as Dictionary<string, object>;
+                        int otherClearScore = Convert.ToInt32(otherResult["clearScore"]);
+                        int otherComboScore = Convert.ToInt32(otherResult["comboScore"]);
+                        int otherScore = Convert.ToInt32(otherResult["score"]);
+                        float otherAnswerTime = Convert.ToSingle(otherResult["answerDuration"]) * 0.001f;
 
                         bool answered = true;
                         if (otherResult.ContainsKey("answered"))
@@ -336,19 +334,18 @@ namespace MELLENIA.RTPVP
                             answered = Convert.ToBoolean(otherResult["answered"]);
                         }
 
-                        OtherPlayer.trackData[_currentRound].discsEarned = os;
-                        OtherPlayer.trackData[_currentRound].answerTime = ot;
+                        OtherPlayer.trackData[_currentRound].discsEarned = otherScore;
+                        OtherPlayer.trackData[_currentRound].answerTime = otherAnswerTime;
                         OtherPlayer.trackData[_currentRound].isPlayed = answered;
-                        OtherPlayer.totalDiscs += os;
-                        OtherPlayer.disksWithoutBonus += od;
+                        OtherPlayer.totalDiscs += otherScore;
+                        OtherPlayer.disksWithoutBonus += otherClearScore;
 
                         OtherPlayer.totalStars = GetStarsForDiscsAmount(OtherPlayer.totalDiscs);
 
-                        float answerTime2 = ot;
-                        int points = ComboControllerOther.CheckPoints(od > 0, answerTime2, od);
-                        if (points != os)
+                        int points = ComboControllerOther.CheckPoints(otherClearScore > 0, otherAnswerTime, otherClearScore);
+                        if (points != otherScore)
                         {
-                            Debug.LogErrorFormat("Invalid server combo: {0} | clearDisk: {1} | disks: {2}", oc, od, os);
+                            Debug.LogErrorFormat("Invalid server combo: {0} | clearDisk: {1} | disks: {2}", otherComboScore, otherClearScore, otherScore);
                         }
                     }
                     else
@@ -383,13 +380,13 @@ namespace MELLENIA.RTPVP
                             var playerResult = detailsObj[LocalPlayer.uid] as Dictionary<string, object>;
                             if (playerResult.ContainsKey("all_results"))
                             {
-                                var roundsWonPerPlayer = playerResult["all_results"] as List<object>;
-                                if (roundsWonPerPlayer != null)
+                                var discsPerRound = playerResult["all_results"] as List<object>;
+                                if (discsPerRound != null)
                                 {
                                     int total = 0;
-                                    for (int i = 0; i < roundsWonPerPlayer.Count; i++)
+                                    for (int i = 0; i < discsPerRound.Count; i++)
                                     {
-                                        int discs = Convert.ToInt32(roundsWonPerPlayer[i]);
+                                        int discs = Convert.ToInt32(discsPerRound[i]);
                                         LocalPlayer.trackData[i].discsEarned = discs;
                                         total += discs;
                                     }
@@ -404,13 +401,13 @@ namespace MELLENIA.RTPVP
                             var playerResult = detailsObj[OtherPlayer.uid] as Dictionary<string, object>;
                             if (playerResult.ContainsKey("all_results"))
                             {
-                                var roundsWonPerPlayer = playerResult["all_results"] as List<object>;
-                                if (roundsWonPerPlayer != null)
+                                var discsPerRound = playerResult["all_results"] as List<object>;
+                                if (discsPerRound != null)
                                 {
                                     int total = 0;
-                                    for (int i = 0; i < roundsWonPerPlayer.Count; i++)
+                                    for (int i = 0; i < discsPerRound.Count; i++)
                                     {
-                                        int discs = Convert.ToInt32(roundsWonPerPlayer[i]);
+                                        int discs = Convert.ToInt32(discsPerRound[i]);
                                         OtherPlayer.trackData[i].discsEarned = discs;
 
                                         total += discs;
