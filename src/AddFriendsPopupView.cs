@@ -153,14 +153,14 @@ public class AddFriendsPopupView : GuiBaseView
 
     public void ShowPlayerNotFound()
     {
-        StartCoroutine(ShowPNF());
+        StartCoroutine(ShowPlayerNotFoundRoutine());
     }
 
     /// <summary>
     /// Each call starts its own coroutine, so repeated calls within three seconds let an earlier
     /// one hide a banner shown by a later one.
     /// </summary>
-    IEnumerator ShowPNF()
+    IEnumerator ShowPlayerNotFoundRoutine()
     {
         PlayerNotFound.Show();
         yield return new WaitForSeconds(3);
@@ -169,10 +169,10 @@ public class AddFriendsPopupView : GuiBaseView
 
     public void ShowPlayerAdded()
     {
-        StartCoroutine(ShowPRS());
+        StartCoroutine(ShowPlayerAddedRoutine());
     }
 
-    IEnumerator ShowPRS()
+    IEnumerator ShowPlayerAddedRoutine()
     {
         playerAdded.Show();
         yield return new WaitForSeconds(3);

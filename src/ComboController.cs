@@ -9,8 +9,8 @@ public class ComboController
     private int _rightAndFastInARow;
     private int _rightInARow;
     private int _comboPoints;
-    private int _maybeRightComboPoints;
-    private int _maybeFastComboPoints;
+    private int _pendingRightComboPoints;
+    private int _pendingFastComboPoints;
     private int _bundleLevel;
     private int _longestCombo;
     private int _rightComboCount;
@@ -96,14 +96,14 @@ public class ComboController
         if (isRight)
         {
             _rightInARow++;
-            _maybeRightComboPoints += Mathf.FloorToInt(pointsCount * Singleton<AppConstants>.Instance.ComboRightFactor);
+            _pendingRightComboPoints += Mathf.FloorToInt(pointsCount * Singleton<AppConstants>.Instance.ComboRightFactor);
 
             // A right but slow answer still extends the right streak; it only ends the fast
             // streak.
             if (answerTime <= Singleton<AppConstants>.Instance.ComboFastAnswerTime)
             {
                 _rightAndFastInARow++;
-                _maybeFastComboPoints += Mathf.FloorToInt(pointsCount * Singleton<AppConstants>.Instance.ComboFastFactor);
+                _pendingFastComboPoints += Mathf.FloorToInt(pointsCount * Singleton<AppConstants>.Instance.ComboFastFactor);
             }
             else
             {
@@ -115,7 +115,7 @@ public class ComboController
                 }
 
                 _rightAndFastInARow = 0;
-                _maybeFastComboPoints = 0;
+                _pendingFastComboPoints = 0;
             }
         }
         else
@@ -135,24 +135,24 @@ public class ComboController
             
             _rightInARow = 0;
             _rightAndFastInARow = 0;
-            _maybeRightComboPoints = 0;
-            _maybeFastComboPoints = 0;
+            _pendingRightComboPoints = 0;
+            _pendingFastComboPoints = 0;
         }
         
         // Once a combo is active, every later right answer flushes its own bonus at once, so the
         // pool never holds more than one answer's share.
         if (this.IsRightCombo)
         {
-            pointsCount += _maybeRightComboPoints;
-            _comboPoints += _maybeRightComboPoints;
-            _maybeRightComboPoints = 0;
+            pointsCount += _pendingRightComboPoints;
+            _comboPoints += _pendingRightComboPoints;
+            _pendingRightComboPoints = 0;
         }
 
         if (this.IsFastCombo)
         {
-            pointsCount += _maybeFastComboPoints;
-            _comboPoints += _maybeFastComboPoints;
-            _maybeFastComboPoints = 0;
+            pointsCount += _pendingFastComboPoints;
+            _comboPoints += _pendingFastComboPoints;
+            _pendingFastComboPoints = 0;
         }
 
         Debug.LogFormat("answerTime {0}", answerTime);

@@ -529,8 +529,8 @@ public class GameView : GuiBaseView {
 				answers[i].textboxArtistName.SetText(quizData.answers[i].author);
 				// The answer whose id matches debugRightTrackId gets a leading "+" on its song
 				// name.
-				string debug = quizData.answers[i].uniqueId == quizData.debugRightTrackId ? ("+"+quizData.answers[i].name) : quizData.answers[i].name;
-				answers[i].textboxSongName.SetText(debug);
+				string songLabel = quizData.answers[i].uniqueId == quizData.debugRightTrackId ? ("+"+quizData.answers[i].name) : quizData.answers[i].name;
+				answers[i].textboxSongName.SetText(songLabel);
 			}
 
             // Rounds with fewer than three tracks hide both bullet rows.
@@ -760,17 +760,17 @@ public class GameView : GuiBaseView {
 	}
 
 	/// <summary>
-	/// a is the fraction of time left. At a = 0.5 the back fill is 0.5, the front fill 0.5 and the
-	/// pointer sits at 0 degrees. The text rounds up, so 0.2 s left shows "1".
+	/// timeLeftFraction is the fraction of time left. At 0.5 the back fill is 0.5, the front fill 0.5
+	/// and the pointer sits at 0 degrees. The text rounds up, so 0.2 s left shows "1".
 	/// </summary>
 	private void UpdateTimer()
     {
-		float a = currentTimeRemaining / currentTimeOverall;
+		float timeLeftFraction = currentTimeRemaining / currentTimeOverall;
 
-		timer.imageTimerTopBack.FillAmount = Mathf.Lerp(MinTopBackFill, MaxTopBackFill, a);
-		timer.imageTimerTopFront.FillAmount = Mathf.Lerp(MinTopFrontFill, MaxTopFrontFill, a);
+		timer.imageTimerTopBack.FillAmount = Mathf.Lerp(MinTopBackFill, MaxTopBackFill, timeLeftFraction);
+		timer.imageTimerTopFront.FillAmount = Mathf.Lerp(MinTopFrontFill, MaxTopFrontFill, timeLeftFraction);
 
-		timer.imagePointer.transform.localRotation = Quaternion.Euler(0.0f, 0.0f, Mathf.Lerp(MinPointerAngle, MaxPointerAngle, a));
+		timer.imagePointer.transform.localRotation = Quaternion.Euler(0.0f, 0.0f, Mathf.Lerp(MinPointerAngle, MaxPointerAngle, timeLeftFraction));
 
 		timer.textboxScore.SetText(Mathf.CeilToInt(currentTimeRemaining).ToString());
 	}

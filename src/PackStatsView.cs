@@ -239,13 +239,13 @@ public class PackStatsView : GuiBaseView
 
 		// A level with zero tracks divides by zero here, producing NaN or infinity in the
 		// percentage.
-		float songsfloat1 = (float)songsLevel1/(float)tracksLevel1;
-		float songsfloat2 = (float)songsLevel2/ (float)tracksLevel2;
-		float songsfloat3 = (float)songsLevel3 / (float)tracksLevel3;
+		float levelFraction1 = (float)songsLevel1/(float)tracksLevel1;
+		float levelFraction2 = (float)songsLevel2/ (float)tracksLevel2;
+		float levelFraction3 = (float)songsLevel3 / (float)tracksLevel3;
 		float songsInsideLevel = (float)songsLevel1 + (float)songsLevel2 + (float)songsLevel3;
 		// Each level counts equally whatever its track count, so 5 of 10, 10 of 10 and 0 of 20
 		// give (0.5 + 1 + 0) / 3, which shows as 50%.
-		float masteryAveage = (songsfloat1 + songsfloat2 + songsfloat3) / 3f;
+		float masteryAveage = (levelFraction1 + levelFraction2 + levelFraction3) / 3f;
 		float songsMastered = (masteryAveage * 100f);
 		packStatsArea.songsMastered.Textbox.SetText(Mathf.RoundToInt(songsMastered).ToString() + "%");
 

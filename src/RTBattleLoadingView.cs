@@ -137,14 +137,14 @@ public class RTBattleLoadingView : MELLENIA.GUI.GuiBaseView
 
         if (param != null && param.ContainsKey("playerData"))
         {
-            var v = (MELLENIA.GUI.GameplayPlayersPanelData)param["playerData"];
+            var playersData = (MELLENIA.GUI.GameplayPlayersPanelData)param["playerData"];
             
-            Player.PlayerName.SetText(v.playerOneName); 
+            Player.PlayerName.SetText(playersData.playerOneName); 
             // A picture ID that is null, empty or equal to the default picture's name keeps the
             // default image, so no icon load is started for it.
-            if(v.playerOneProfilePicture != null && v.playerOneProfilePicture != string.Empty && v.playerOneProfilePicture != MELLENIA.Utils.UnitySingleton<MELLENIA.GUI.GUILinks>.Instance.DefaultProfilePicture.name)
+            if(playersData.playerOneProfilePicture != null && playersData.playerOneProfilePicture != string.Empty && playersData.playerOneProfilePicture != MELLENIA.Utils.UnitySingleton<MELLENIA.GUI.GUILinks>.Instance.DefaultProfilePicture.name)
             {
-                MELLENIA.Cache.MELLENIAContentProvider.Instance.LoadPlayerIcon(v.GetPlayerOneData(), Player.ProfilePicture.SetImageCallback);
+                MELLENIA.Cache.MELLENIAContentProvider.Instance.LoadPlayerIcon(playersData.GetPlayerOneData(), Player.ProfilePicture.SetImageCallback);
             }
             else
             {
@@ -153,17 +153,17 @@ public class RTBattleLoadingView : MELLENIA.GUI.GuiBaseView
 
             // When the opponent is Moozzo, the fixed name and Moozzo's icon are used and the panel
             // data's name and picture for player two are ignored.
-            if(v.playerTwoIsMoozzo)
+            if(playersData.playerTwoIsMoozzo)
             {
                 Opponent.PlayerName.SetText("Moozzo");
                 MELLENIA.Cache.MELLENIAContentProvider.Instance.LoadPlayerIcon(MELLENIA.Gameplay.PlayerData.Moozzo, Opponent.ProfilePicture.SetImageCallback);
             }
             else
             {
-                Opponent.PlayerName.SetText(v.playerTwoName);
-                if(v.playerTwoProfilePicture != null && v.playerTwoProfilePicture != string.Empty && v.playerTwoProfilePicture != MELLENIA.Utils.UnitySingleton<MELLENIA.GUI.GUILinks>.Instance.DefaultProfilePicture.name)
+                Opponent.PlayerName.SetText(playersData.playerTwoName);
+                if(playersData.playerTwoProfilePicture != null && playersData.playerTwoProfilePicture != string.Empty && playersData.playerTwoProfilePicture != MELLENIA.Utils.UnitySingleton<MELLENIA.GUI.GUILinks>.Instance.DefaultProfilePicture.name)
                 {
-                    MELLENIA.Cache.MELLENIAContentProvider.Instance.LoadPlayerIcon(v.GetPlayerTwoData(), Opponent.ProfilePicture.SetImageCallback);
+                    MELLENIA.Cache.MELLENIAContentProvider.Instance.LoadPlayerIcon(playersData.GetPlayerTwoData(), Opponent.ProfilePicture.SetImageCallback);
                 }
                 else
                 {

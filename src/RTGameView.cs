@@ -318,8 +318,8 @@ public class RTGameView : MELLENIA.GUI.GuiBaseView
                 answers[i].textboxArtistName.SetText(quizData.answers[i].author);
                 // The song that matches debugRightTrackId gets a leading "+" so the right answer
                 // can be spotted on screen.
-                string maybeHash = quizData.answers[i].uniqueId == quizData.debugRightTrackId ? "+" + quizData.answers[i].name : quizData.answers[i].name;
-                answers[i].textboxSongName.SetText(maybeHash);
+                string songLabel = quizData.answers[i].uniqueId == quizData.debugRightTrackId ? "+" + quizData.answers[i].name : quizData.answers[i].name;
+                answers[i].textboxSongName.SetText(songLabel);
             }
 
             // With fewer than 3 tracks, neither marker row is shown.
@@ -505,11 +505,11 @@ public class RTGameView : MELLENIA.GUI.GuiBaseView
     {
         // Fraction of time left, 1 when full and 0 when empty. Example: 6 of 15 seconds gives 0.4,
         // so the back fill is 0.25 + 0.4*0.5 = 0.45 and the pointer angle is 90 - 0.4*180 = 18°.
-        var clampedFill = currentTimeRemaining / currentTimeOverall;
+        var timeLeftFraction = currentTimeRemaining / currentTimeOverall;
 
-        timer.imageTimerTopBack.FillAmount = Mathf.Lerp(MinTopBackFill, MaxTopBackFill, clampedFill);
-        timer.imageTimerTopFront.FillAmount = Mathf.Lerp(MinTopFrontFill, MaxTopFrontFill, clampedFill);
-        timer.imagePointer.transform.localRotation = Quaternion.Euler(0f, 0f, Mathf.Lerp(MinPointerAngle, MaxPointerAngle, clampedFill));
+        timer.imageTimerTopBack.FillAmount = Mathf.Lerp(MinTopBackFill, MaxTopBackFill, timeLeftFraction);
+        timer.imageTimerTopFront.FillAmount = Mathf.Lerp(MinTopFrontFill, MaxTopFrontFill, timeLeftFraction);
+        timer.imagePointer.transform.localRotation = Quaternion.Euler(0f, 0f, Mathf.Lerp(MinPointerAngle, MaxPointerAngle, timeLeftFraction));
         // Rounded up, so the number shows 1 until the time has fully run out. Example: 0.2 s left
         // shows "1".
         timer.textboxScore.SetText(Mathf.CeilToInt(currentTimeRemaining).ToString());

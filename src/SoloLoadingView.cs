@@ -42,8 +42,8 @@ public class SoloLoadingView : MELLENIA.GUI.GuiBaseView
 
         logoContainer = container.GetContainer("LOGO");
         LoadingBarContainer = container.GetContainer("LOADING-BAR");
-        UIElement B = LoadingBarContainer.GetElement("LoadingBarSlider");
-        LoadingBar = B.GetComponent<Slider>();
+        UIElement loadingBarSlider = LoadingBarContainer.GetElement("LoadingBarSlider");
+        LoadingBar = loadingBarSlider.GetComponent<Slider>();
 
         CountdownContainer = container.GetContainer("COUNTDOWN-AREA");
         TutorialText = container.GetElement<UITextbox>("TutorialText");

@@ -89,10 +89,10 @@ public class TutorialManager
     private Dictionary<string, object> param;
 
     /// <summary>
-    /// p is shared between popups and is not always cleared before Add, so a step that runs twice
-    /// can throw on a duplicate key.
+    /// popupParams is shared between popups and is not always cleared before Add, so a step that
+    /// runs twice can throw on a duplicate key.
     /// </summary>
-    private Dictionary<string, object> p;
+    private Dictionary<string, object> popupParams;
 
 
 
@@ -118,7 +118,7 @@ public class TutorialManager
 
         param = new Dictionary<string, object>();
 
-        p = new Dictionary<string, object>();
+        popupParams = new Dictionary<string, object>();
 
     }
 
@@ -426,9 +426,9 @@ public class TutorialManager
 
                     GameplayModule.Instance.EnablePlaytrackFromGUI(false, true);
 
-                    p.Add("Welcome", string.Empty);
+                    popupParams.Add("Welcome", string.Empty);
 
-                    GUISystem.Instance.ShowPopup("TutorialMessage", p);
+                    GUISystem.Instance.ShowPopup("TutorialMessage", popupParams);
 
                 }
 
@@ -446,11 +446,11 @@ public class TutorialManager
 
                     GameplayModule.Instance.EnablePlaytrackFromGUI(false, true);
 
-                    p.Clear();
+                    popupParams.Clear();
 
-                    p.Add("Congrats", string.Empty);
+                    popupParams.Add("Congrats", string.Empty);
 
-                    GUISystem.Instance.ShowPopup("TutorialMessage", p);
+                    GUISystem.Instance.ShowPopup("TutorialMessage", popupParams);
 
                 }
 
@@ -471,11 +471,11 @@ public class TutorialManager
 
                     AnalyticsManager.Instance.TrackEvent(EventsList.tutorial_coin_reward, parameters);
 
-                    // A second pass through this step would throw, because p is not cleared before
-                    // this Add.
-                    p.Add("ShowTutorialHeader", true);
+                    // A second pass through this step would throw, because popupParams is not cleared
+                    // before this Add.
+                    popupParams.Add("ShowTutorialHeader", true);
 
-                    GUISystem.Instance.ShowView("Top", p);
+                    GUISystem.Instance.ShowView("Top", popupParams);
 
                     GUISystem.Instance.ShowPopup("TutorialCoinRewardPopup", null);
 
@@ -489,7 +489,7 @@ public class TutorialManager
 
                 GUISystem.Instance.NavigateAnim("TutorialPackSelectView", null, false, false);
 
-                GUISystem.Instance.UpdateView("Top", p);
+                GUISystem.Instance.UpdateView("Top", popupParams);
 
                     runNextStep = true;
 
@@ -525,11 +525,11 @@ public class TutorialManager
 
 
 
-                        p.Add("bundle", PlayerProfile.Instance.TutorialData.ChosenBundle);
+                        popupParams.Add("bundle", PlayerProfile.Instance.TutorialData.ChosenBundle);
 
-                        GUISystem.Instance.ShowPopup("UnlockedPackPopup", p);
+                        GUISystem.Instance.ShowPopup("UnlockedPackPopup", popupParams);
 
-                        GUISystem.Instance.UpdateView("Top", p);
+                        GUISystem.Instance.UpdateView("Top", popupParams);
 
                 // Saving the checkpoint makes later launches resume at this step.
                 PlayerProfile.Instance.SetTutorialCheckpointComplete(true);
@@ -538,11 +538,11 @@ public class TutorialManager
 
             case TutorialStep.ShowPackInfo:
 
-                p.Clear();
+                popupParams.Clear();
 
-                p.Add("bundleId", PlayerProfile.Instance.TutorialData.ChosenBundle);
+                popupParams.Add("bundleId", PlayerProfile.Instance.TutorialData.ChosenBundle);
 
-                GUISystem.Instance.Navigate("PackStats", p, false, false);
+                GUISystem.Instance.Navigate("PackStats", popupParams, false, false);
 
                 runNextStep = true;
 

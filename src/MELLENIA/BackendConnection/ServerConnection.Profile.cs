@@ -174,8 +174,8 @@ namespace MELLENIA.BackendConnection
 				{
 					PlayerProfileData profileData = JsonUtility.FromJson<PlayerProfileData>(response.JSONString);
 
-					String x = " <color=#c7ff00><b>Profile user id</b></color> " + response.UserId;
-					Debug.Log(x);
+					String logMessage = " <color=#c7ff00><b>Profile user id</b></color> " + response.UserId;
+					Debug.Log(logMessage);
 
 					profileData.isRealProfile = true;
 
