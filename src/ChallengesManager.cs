@@ -72,15 +72,15 @@ public class ChallengesManager
         // Resets per call, so XP and messages reflect only the latest song result.
         XPGained = 0;
         challengeMessage = new Dictionary<string, int>();
-        MusicBundle song = MELLENIAContentProvider.Instance.GetAllowedBundlesList().Find(b => b.bundleId == bundleID);
+        MusicBundle musicBundle = MELLENIAContentProvider.Instance.GetAllowedBundlesList().Find(b => b.bundleId == bundleID);
         BoughtBundleData bundle = PlayerProfile.Instance.BoughtMusicBundles.Find(b => b.bundleId == bundleID);
         // Songs the player has not bought award nothing.
         if (bundle != null)
         {
             // Both value arrays must have at least 16 entries, one per metric.
-            for (int i = 0; i < challenges[(int)song.difficulty].Length; i++)
+            for (int i = 0; i < challenges[(int)musicBundle.difficulty].Length; i++)
             {
-                HandleChallenge(bundle.challengeValues[i], newChallengeValues[i], challenges[(int)song.difficulty][i] );
+                HandleChallenge(bundle.challengeValues[i], newChallengeValues[i], challenges[(int)musicBundle.difficulty][i] );
             }
         }
     }

@@ -64,13 +64,13 @@ public class NewProfilePacksView : MonoBehaviour
 
         // Each level gives a 0..1 fraction; a level with no tracks divides by zero and yields NaN
         // or Infinity.
-        float difficultyA = ((float)DoneA) / ((float)totalA);
-        float difficultyB = ((float)DoneB) / ((float)totalB);
-        float difficultyC = ((float)DoneC) / ((float)totalC);
+        float levelProgressA = ((float)DoneA) / ((float)totalA);
+        float levelProgressB = ((float)DoneB) / ((float)totalB);
+        float levelProgressC = ((float)DoneC) / ((float)totalC);
 
         // This is the plain average of the three level fractions, e.g. 5/10, 2/4 and 0/8 gives
         // (0.5+0.5+0)/3 ≈ 0.33.
-        float SliderVal = (difficultyA + difficultyB + difficultyC) / 3.0f;
+        float SliderVal = (levelProgressA + levelProgressB + levelProgressC) / 3.0f;
 
         xpBarSlider.GetComponent<Slider>().value = SliderVal;
 

@@ -8,7 +8,7 @@ namespace Jalrarex.Async
 {
 	public static class AsyncOperation
 	{
-		private const float ProgressNotifyTroubleshoot = 0.0001f;
+		private const float ProgressNotifyThreshold = 0.0001f;
 
 		public static IAsyncOperation FromError(Exception errorException, object asyncState = null)
 		{
@@ -533,7 +533,7 @@ namespace Jalrarex.Async
 				var actualProgress = asyncOperation.progress;
 				// Progress is reported only when it moves by more than the threshold, which avoids
 				// an event on every frame.
-				if (Mathf.Abs(actualProgress - progress) > ProgressNotifyTroubleshoot)
+				if (Mathf.Abs(actualProgress - progress) > ProgressNotifyThreshold)
 				{
 					progress = actualProgress;
 					handle.Progress(progress);
@@ -554,7 +554,7 @@ namespace Jalrarex.Async
 			while (!request.isDone)
 			{
 				var actualProgress = request.progress;
-				if (Mathf.Abs(actualProgress - progress) > ProgressNotifyTroubleshoot)
+				if (Mathf.Abs(actualProgress - progress) > ProgressNotifyThreshold)
 				{
 					progress = actualProgress;
 					handle.Progress(progress);

@@ -1469,13 +1469,13 @@ namespace MELLENIA.PlayerProfile
         // returns Bool.. indication of new highScore / stars.
         public bool SetStars(string bundle, int level, int stars)
         {
-            bool succ = false;
+            bool isNewBest = false;
 
             var _boughtBundleData = _boughtMusicBundles.Find(b => b.bundleId == bundle);
            
             if (_boughtBundleData == null)
             {
-                return succ;
+                return isNewBest;
             }
 			switch (level)
 			{
@@ -1484,7 +1484,7 @@ namespace MELLENIA.PlayerProfile
 					{
 						_boughtBundleData.starsLevel1 = stars;
                         FireEvent();
-						succ = true; // we got new star
+						isNewBest = true; // we got new star
 					}
 					break;
 				case 2:
@@ -1492,7 +1492,7 @@ namespace MELLENIA.PlayerProfile
 					{
 						_boughtBundleData.starsLevel2 = stars;
                         FireEvent();
-						succ = true;
+						isNewBest = true;
 					}
 					break;
 				case 3:
@@ -1500,17 +1500,17 @@ namespace MELLENIA.PlayerProfile
 					{
 						_boughtBundleData.starsLevel3 = stars;
                         FireEvent();
-						succ = true;
+						isNewBest = true;
 					}
 					break;
 			}
 
-            return succ;
+            return isNewBest;
         }
 
         public bool SetHighScore(string bundle, int level, int discs)
         {
-            bool succ = false;
+            bool isNewBest = false;
 
             var _boughtBundleData = _boughtMusicBundles.Find(b => b.bundleId == bundle);
 
@@ -1524,7 +1524,7 @@ namespace MELLENIA.PlayerProfile
                     if (_boughtBundleData.highScoreLevel1 < discs)
                     {
                         _boughtBundleData.highScoreLevel1 = discs;
-                        succ = true;
+                        isNewBest = true;
                        FireEvent();
                     }
                     break;
@@ -1532,7 +1532,7 @@ namespace MELLENIA.PlayerProfile
                     if (_boughtBundleData.highScoreLevel2 < discs)
                     {
                         _boughtBundleData.highScoreLevel2 = discs;
-                        succ = true;
+                        isNewBest = true;
                         FireEvent();
                     }
                     break;
@@ -1540,7 +1540,7 @@ namespace MELLENIA.PlayerProfile
                     if (_boughtBundleData.highScoreLevel3 < discs)
                     {
                         _boughtBundleData.highScoreLevel3 = discs;
-                        succ = true;
+                        isNewBest = true;
                         FireEvent();
                     }
                     break;
@@ -1552,7 +1552,7 @@ namespace MELLENIA.PlayerProfile
                 Statisctics.highestScoreBundleID = _boughtBundleData.bundleId;
             }
 
-            return succ;
+            return isNewBest;
         }
 
         public int GetHighestScore()

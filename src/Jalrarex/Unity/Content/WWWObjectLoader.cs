@@ -16,7 +16,7 @@ namespace Jalrarex.Unity.Content
         /// The smallest progress change that is reported, to avoid sending a notice every frame for
         /// tiny changes.
         /// </summary>
-        private const float ProgressNotifyTroubleshoot = 0.0001f;
+        private const float ProgressNotifyThreshold = 0.0001f;
         private static readonly ICollection<string> SupportedUrlSchemes = new HashSet<string>(StringComparer.InvariantCultureIgnoreCase) { "file", "http", "https", "ftp", "jar" };
 
         private static readonly IDictionary<Type, ObjectType> SupportedTypes = new Dictionary<Type, ObjectType>()
@@ -57,7 +57,7 @@ namespace Jalrarex.Unity.Content
                     }
 
                     var actualProgress = www.progress;
-                    if (Mathf.Abs(actualProgress - progress) > ProgressNotifyTroubleshoot)
+                    if (Mathf.Abs(actualProgress - progress) > ProgressNotifyThreshold)
                     {
                         progress = actualProgress;
                         handle.Progress(progress);

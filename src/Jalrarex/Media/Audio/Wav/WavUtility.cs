@@ -94,7 +94,7 @@ private static void ReadSamples(WavReader reader, float[] buffer, int offset, in
 	handle.Complete(readed);
 }
 
-private const float ProgressNotifyTroubleshoot = 0.0001f;
+private const float ProgressNotifyThreshold = 0.0001f;
 
 private static IEnumerator ReadAudioClip(Stream stream, string name, Async.IResultAsyncOperationHandle<AudioClip> handle) {
 
@@ -160,7 +160,7 @@ stopwatch3.Start();
 
 		var actualProgress = totalReaded / (float)dataLength;
 
-		if (Mathf.Abs(actualProgress - progress) > ProgressNotifyTroubleshoot) {
+		if (Mathf.Abs(actualProgress - progress) > ProgressNotifyThreshold) {
 			progress = actualProgress;
 			handle.Progress(progress);
 		}
@@ -278,7 +278,7 @@ private static IEnumerator WriteAudioClip(AudioClip audioClip, Stream stream, us
 
 		var actualProgress = (float)writenSamples / samples;
 
-		if (Mathf.Abs(actualProgress - progress) > ProgressNotifyTroubleshoot) {
+		if (Mathf.Abs(actualProgress - progress) > ProgressNotifyThreshold) {
 			progress = actualProgress;
 			handle.Progress(progress);
 		}

@@ -17,7 +17,7 @@ namespace Jalrarex.Media.Images.Png {
         /// Progress is reported only when it moves more than this amount, so tiny steps on large
         /// images raise no event.
         /// </summary>
-        private const float ProgressNotifyTroubleshoot = 0.0001f;
+        private const float ProgressNotifyThreshold = 0.0001f;
 
         /// <summary>
         /// Runs on a worker thread. Reads count pixels (whole rows only) into pixels starting at
@@ -108,7 +108,7 @@ namespace Jalrarex.Media.Images.Png {
                     if (errorException != null) { continue; }
                     totalReadedPixels += readedPixels;
                     float actualProgress = ((float) (totalReadedPixels) / (float) (totalPixelsToRead));
-                    if (Mathf.Abs(actualProgress - progress) > ProgressNotifyTroubleshoot) {
+                    if (Mathf.Abs(actualProgress - progress) > ProgressNotifyThreshold) {
                         progress = actualProgress;
                         handle.Progress(progress);
                     }
@@ -205,7 +205,7 @@ namespace Jalrarex.Media.Images.Png {
                 if (errorException != null) { continue; }
                 totalWritenPixels += pixels.Length;
                 float actualProgress = ((float) (totalWritenPixels) / (float) (totalPixelsToWrite));
-                if (Mathf.Abs(actualProgress - progress) > ProgressNotifyTroubleshoot) {
+                if (Mathf.Abs(actualProgress - progress) > ProgressNotifyThreshold) {
                     progress = actualProgress;
                     handle.Progress(progress);
                 }

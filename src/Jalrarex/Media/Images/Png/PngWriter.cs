@@ -158,7 +158,7 @@ namespace Jalrarex.Media.Images.Png
                     (scanlineIndex * _bytesPerScanline + currentByteIndex + 1) % (_bytesPerScanline * 2),
                     lastByteIndex);
 
-                ScanlineBuffer previousScanline = _scanlines[scanlineIndex % 2];
+                ScanlineBuffer currentScanline = _scanlines[scanlineIndex % 2];
                 var upperScanline = scanlineIndex > 0 ? _scanlines[(scanlineIndex + 1) % 2] : null;
                 ScanlineBuffer destinationScanline = _scanlines[2];
 
@@ -171,7 +171,7 @@ namespace Jalrarex.Media.Images.Png
                 }
                 else
                 {
-                    newFilterType = _filterWriteStrategy.Select(previousScanline, upperScanline);
+                    newFilterType = _filterWriteStrategy.Select(currentScanline, upperScanline);
                     destinationScanline.FilterType = newFilterType;
                 }
 
@@ -181,7 +181,7 @@ namespace Jalrarex.Media.Images.Png
                     throw (new InvalidOperationException("Unknown filter type: " + newFilterType));
                 }
 
-                int writed = newFilter.Filter(destinationScanline, currentByteIndex, lastByteIndex, previousScanline,
+                int writed = newFilter.Filter(destinationScanline, currentByteIndex, lastByteIndex, currentScanline,
                     upperScanline);
 
                 // The filter-type byte goes to the deflater only with the first part of a row;

@@ -101,22 +101,22 @@ namespace Jalrarex.Media.Images.Png
                 _inputBufferPosition += lastByteIndex;
                 _totalReadedBytes += lastByteIndex;
 
-                ScanlineBuffer previousScanline = _scanlines[scanlineIndex % _scanlines.Length];
+                ScanlineBuffer currentScanline = _scanlines[scanlineIndex % _scanlines.Length];
                 ScanlineBuffer upperScanline = scanlineIndex > 0 ? _scanlines[(scanlineIndex + 1) % _scanlines.Length] : null;
                 ScanlineBuffer destinationScanline = _scanlines[(scanlineIndex + 2) % _scanlines.Length];
                 destinationScanline.FilterType = 0;
 
-                IScanlineFilter filter = _filters.Select(previousScanline.FilterType);
+                IScanlineFilter filter = _filters.Select(currentScanline.FilterType);
                 if (filter == null)
                 {
-                    throw(new InvalidOperationException("Unknown filter type: " + previousScanline.FilterType));
+                    throw(new InvalidOperationException("Unknown filter type: " + currentScanline.FilterType));
                 }
 
                 // Converts scanline positions, which include the filter byte, into pixel indices,
                 // which do not.
                 var scanlineFirstByteIndex = currentByteIndex + (currentByteIndex > 0 ? -1 : 0);
                 var scanlineLastByteIndex = lastByteIndex + (currentByteIndex > 0 ? 0 : -1);
-                var readed = filter.Unfilter(destinationScanline, scanlineFirstByteIndex, scanlineLastByteIndex, previousScanline, upperScanline);
+                var readed = filter.Unfilter(destinationScanline, scanlineFirstByteIndex, scanlineLastByteIndex, currentScanline, upperScanline);
 
                 for (var i = 0; i < readed; i++)
                 {
