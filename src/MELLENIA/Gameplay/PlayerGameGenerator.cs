@@ -326,39 +326,39 @@ namespace MELLENIA.Gameplay
 
         private TrackData GenerateWrongTrack(MusicBundle bundle)
         {
-            List<TrackData> track;
-            if (!_leftWrongAnswers.TryGetValue(bundle.bundleId, out track))
+            List<TrackData> wrongTrackPool;
+            if (!_leftWrongAnswers.TryGetValue(bundle.bundleId, out wrongTrackPool))
             {
-                track = new List<TrackData>();
-                _leftWrongAnswers.Add(bundle.bundleId, track);
+                wrongTrackPool = new List<TrackData>();
+                _leftWrongAnswers.Add(bundle.bundleId, wrongTrackPool);
             }
 
-            if (track.Count <= 0)
+            if (wrongTrackPool.Count <= 0)
             {
-                track.AddRange(bundle.wrongTracks.FindAll(i => !_inCurrentGameItems.Contains(i.uniqueId) && !_inCurrentGameRightItems.Contains(i.uniqueId)));
-                track.AddRange(bundle.level1.tracks.FindAll(i => !_inCurrentGameItems.Contains(i.uniqueId) && !_inCurrentGameRightItems.Contains(i.uniqueId)));
-                track.AddRange(bundle.level2.tracks.FindAll(i => !_inCurrentGameItems.Contains(i.uniqueId) && !_inCurrentGameRightItems.Contains(i.uniqueId)));
-                track.AddRange(bundle.level3.tracks.FindAll(i => !_inCurrentGameItems.Contains(i.uniqueId) && !_inCurrentGameRightItems.Contains(i.uniqueId)));
+                wrongTrackPool.AddRange(bundle.wrongTracks.FindAll(i => !_inCurrentGameItems.Contains(i.uniqueId) && !_inCurrentGameRightItems.Contains(i.uniqueId)));
+                wrongTrackPool.AddRange(bundle.level1.tracks.FindAll(i => !_inCurrentGameItems.Contains(i.uniqueId) && !_inCurrentGameRightItems.Contains(i.uniqueId)));
+                wrongTrackPool.AddRange(bundle.level2.tracks.FindAll(i => !_inCurrentGameItems.Contains(i.uniqueId) && !_inCurrentGameRightItems.Contains(i.uniqueId)));
+                wrongTrackPool.AddRange(bundle.level3.tracks.FindAll(i => !_inCurrentGameItems.Contains(i.uniqueId) && !_inCurrentGameRightItems.Contains(i.uniqueId)));
 
-                // If every track in the bundle is already used in this game, falls back to the
+                // If every wrongTrackPool in the bundle is already used in this game, falls back to the
                 // whole bundle so a wrong answer can still be found.
-                if (track.Count <= 0)
+                if (wrongTrackPool.Count <= 0)
                 {
-                    track.AddRange(bundle.wrongTracks);
-                    track.AddRange(bundle.level1.tracks);
-                    track.AddRange(bundle.level2.tracks);
-                    track.AddRange(bundle.level3.tracks);
+                    wrongTrackPool.AddRange(bundle.wrongTracks);
+                    wrongTrackPool.AddRange(bundle.level1.tracks);
+                    wrongTrackPool.AddRange(bundle.level2.tracks);
+                    wrongTrackPool.AddRange(bundle.level3.tracks);
                 }
             }
             
             // Runs on every call, not just on refill, so tracks already in this quiz or picked as
             // a right answer in this game are dropped even from a pool built earlier.
-            track.RemoveAll(tr => _quizBatch.Contains(tr.uniqueId) || _inCurrentGameRightItems.Contains(tr.uniqueId));
-            if (track.Count > 0)
+            wrongTrackPool.RemoveAll(tr => _quizBatch.Contains(tr.uniqueId) || _inCurrentGameRightItems.Contains(tr.uniqueId));
+            if (wrongTrackPool.Count > 0)
             {
-                int i_Track = Random.Range(0, track.Count);
-                TrackData result = track[i_Track];
-                track.RemoveAt(i_Track);
+                int i_Track = Random.Range(0, wrongTrackPool.Count);
+                TrackData result = wrongTrackPool[i_Track];
+                wrongTrackPool.RemoveAt(i_Track);
                 return result;
             }
 
