@@ -53,28 +53,17 @@ namespace MELLENIA.BackendConnection
             _debitCoinsRequest.SetEventKey("debitCoins");
             _debitCoinsRequest.SetEventAttribute("amount", delta);
             _debitCoinsRequest.SetDurable(true);
-            SendDebitWithRetry(_debitCoinsRequest);
+            var request = _debitCoinsRequest;
+            request.Send(response => OnReduceCoinsSent(request, response));
         }
-        private void SendDebitWithRetry(LogEventRequest request)
-        {
-            request.Send(response =>
-            {
-                if (response.HasErrors && IsTimeoutError(response.Errors))
-                {
-                    SendDebitWithRetry(request);
-                    OnTimeoutOccured("OnRemoveCoinsSent", response.Errors);
-                    return;
-                }
-                OnReduceCoinsSent(response);
-            });
-        }
-        private void OnReduceCoinsSent(LogEventResponse response)
+        // A timeout resends the request this response answers, not the latest one in _debitCoinsRequest.
+        private void OnReduceCoinsSent(LogEventRequest request, LogEventResponse response)
         {
             if (response.HasErrors)
             {
                 if (IsTimeoutError(response.Errors))
                 {
-                    _debitCoinsRequest.Send(OnReduceCoinsSent);
+                    request.Send(retried => OnReduceCoinsSent(request, retried));
                     OnTimeoutOccured("OnRemoveCoinsSent", response.Errors);
                     return;
                 }
