@@ -169,12 +169,6 @@ public class SoundEffectController : UnitySingleton<SoundEffectController>
 
     public void StopLoop(Loops loop)
     {
-        if (MuteAll && !IsLoopPlaying(loop))
-        {
-            return;
-        }
-
-
         if (IsLoopPlaying(loop))
         {
             LoopPlayer[(int)loop].Stop();
