@@ -93,12 +93,7 @@ public class BattleTests
 
         // Much more game time than Alice's whole run takes, so her challenge arrives while Bob is on Home.
         var onHome = System.Threading.Tasks.Task.Run(() => bob.Run(Commands(ToHome, new[] { "screen", "wait 6000", "screen" })));
-        alice.Run(Commands(ToHome, new[]
-        {
-            "press Home BattleArea/Tabs/LatestChallenge/RandomButton", "wait 3",
-            "press PackSelect Rows/PackSelectRow0/Packs/PackSelectItem0/Cover", "wait 3",
-            "press PackStats Content/PlayArea/Level1/PlayButton", "wait 10",
-        }, Answers("GameView", "Button1/AnswerButton"), new[] { "wait 20" }));
+        alice.Run(Commands(ToHome, IssueABattle));
         var output = await onHome;
 
         var before = output.Substring(output.IndexOf("[Home]"), output.LastIndexOf("[Home]") - output.IndexOf("[Home]"));
