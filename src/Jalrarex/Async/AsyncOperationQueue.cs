@@ -183,10 +183,10 @@ namespace Jalrarex.Async
 				{
 					_asyncOperation.Abort();
 				}
-				else
+				else if (!IsCompleted)
 				{
 					// With no inner operation running, an abort fails this queued operation
-					// directly so waiters are released.
+					// directly so waiters are released; a finished one keeps its outcome.
 					Error(new AbortedException());
 				}
 			}
@@ -255,7 +255,7 @@ namespace Jalrarex.Async
 				{
 					_asyncOperation.Abort();
 				}
-				else
+				else if (!IsCompleted)
 				{
 					Error(new AbortedException());
 				}
@@ -325,7 +325,7 @@ namespace Jalrarex.Async
 				{
 					_asyncOperation.Abort();
 				}
-				else
+				else if (!IsCompleted)
 				{
 					Error(new AbortedException());
 				}

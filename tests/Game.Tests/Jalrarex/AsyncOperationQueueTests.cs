@@ -19,7 +19,7 @@ namespace Game.Tests.Jalrarex
         static Func<IAsyncOperation> Work(Func<IAsyncOperation> work) => work;
 
         [Fact]
-        public void QueueRunsOneAtATimeAndAnAbortedWaitingOperationNeverRunsNorKeepsItsPlace()
+        public void QueueRunsOneAtATimeAndAnAbortedWaitingOperationNeverRunsNorKeepsItsPlaceWhileAFinishedOneKeepsItsOutcome()
         {
             EngineHost.Reset();
             new GameObject("CoroutineHost").AddComponent<CoroutineHost>();
@@ -43,6 +43,8 @@ namespace Game.Tests.Jalrarex
             Assert.False(bStarted);
             Assert.True(cStarted);
             Assert.True(c.IsCompleted);
+            c.Abort();
+            Assert.Null(c.ErrorException);
         }
     }
 }
