@@ -148,8 +148,8 @@ public class FriendsMusicView : GuiBaseView
             for (int i = 0; i < length; ++i)
             {
                 tracks[i].trackIndex = i;
-                tracks[i].SetData(trackData[i], true);
                 tracks[i].Show();
+                tracks[i].SetData(trackData[i], true);
             }
             for (int i = length; i < MaxNumOfTracks; ++i)
             {

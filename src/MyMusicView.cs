@@ -152,8 +152,8 @@ public class MyMusicView : GuiBaseView
             for (int i = 0; i < numTracks; i++)
             {
 				tracks[i].trackIndex = i;
-				tracks[i].SetData(trackData[i], true);
                 tracks[i].Show();
+				tracks[i].SetData(trackData[i], true);
             }
             for (int i = numTracks; i < MaxNumOfTracks; i++)
             {

@@ -28,5 +28,18 @@ public class MyMusicTests
         var tracks = clientData["myMusicTracks"].AsArray();
         Assert.Single(tracks);
         Assert.True((bool)tracks[0]["isFavorite"]);
+
+        // A saved track that its pack no longer holds keeps its row hidden.
+        var missing = tracks[0].DeepClone();
+        missing["code"] = "no_such_track";
+        missing["uniqueId"] = "no_such_track";
+        tracks.Add(missing);
+        var player = ReturningPlayer.ServerPlayer(run);
+        player["scriptData"]["clientData"] = clientData.ToJsonString();
+        System.IO.File.WriteAllText(System.IO.Path.Combine(run.ServerDir, "players", "u-" + run.Account + ".json"), player.ToJsonString());
+        output = run.Run("wait 30", "press Top Footer/MyMusicButton", "wait 3", "screen");
+        var screen = output.Split("[MyMusic]").Last();
+        Assert.Contains(lists[2][0], screen);
+        Assert.DoesNotContain("Content/MyMusicTrack1/", screen);
     }
 }
