@@ -130,6 +130,8 @@ namespace MELLENIA.BackendConnection
                 }
 
                 OnErrorOccured("OnSyncDatesResponse", response.Errors);
+                if (_syncDatesRequestCallback != null)
+                    _syncDatesRequestCallback.Invoke(false, null);
                 return;
             }
 

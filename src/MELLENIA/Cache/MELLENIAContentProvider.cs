@@ -249,6 +249,7 @@ namespace MELLENIA.Cache
                 PlayerPrefs.SetInt(syncDateQuestsKey, 0);
                 PlayerPrefs.SetInt(syncDateAchievemntsKey, 0);
                 PlayerPrefs.SetInt(syncDateAvatarsKey, 0);
+                PlayerPrefs.SetInt(syncDateCompetitionsKey, 0);
             }
 
             // The version is stored on every Init, so the wipe above happens only once per version
@@ -369,7 +370,7 @@ namespace MELLENIA.Cache
         {
             if (isSuccess == true)
             {
-                var resultData = JsonUtility.ToJson(loadedData);
+                var resultData = loadedData as string ?? JsonUtility.ToJson(loadedData);
                 PlayerPrefs.SetInt(syncDateCompetitionsKey, syncDateCompetitions);
                 AddToCacheAsync(competitionsFileName, resultData, null);
                 _competitionsReady = true;
@@ -480,11 +481,21 @@ namespace MELLENIA.Cache
             asyncOperation.Completed -= OnCompetitionsLoadedFromCache;
             try
             {
-                // A cache hit is passed on without a null check, so any value that is a string, or
-                // null, counts as loaded.
                 var data = (string)asyncOperation.Result;
 
-                OnCompetitionsLoaded(true, data);
+                if (data != null)
+                {
+                    OnCompetitionsLoaded(true, data);
+                }
+                else if (AppModes.Instance.IsOnline)
+                {
+                    ServerConnection.Instance.SendCompetititonsDataRequest(OnCompetitionsLoaded);
+                    syncDateCompetitions = _dates.syncDate_brandEvents;
+                }
+                else
+                {
+                    OnCompetitionsLoaded(true, string.Empty);
+                }
             }
             catch (Exception ex)
             {
@@ -898,6 +909,11 @@ namespace MELLENIA.Cache
 
         private void OnSyncDatesRecieved(bool isSuccess, object loadedData)
         {
+            if (!isSuccess)
+            {
+                LoadConfigsFromJson();
+                return;
+            }
             SetContentUpdateDates((loadedData as ConfigsDatesData).scriptData);
         }
 
@@ -1320,8 +1336,10 @@ namespace MELLENIA.Cache
                     PlayerPrefs.SetInt(syncDateMusicBundlesKey + bby.bundleId, -1);
                 }
                 // This call removes pending durable getMusicBundle requests before sending new
-                // ones, so retries do not pile up in the queue.
-                RequestBundlesContent();
+                // ones, so retries do not pile up in the queue. Offline it would read the same
+                // cache entry again, so the bundle is left without its content.
+                if (AppModes.Instance.IsOnline)
+                    RequestBundlesContent();
             }
         }
 

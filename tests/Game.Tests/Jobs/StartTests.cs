@@ -26,6 +26,12 @@ public class StartTests
         Assert.Contains("EnergyNumber: 5", screen);
         Assert.Contains("StarNumber: 0", screen);
         Assert.DoesNotContain("[ExistPlayerFound]", output);
+
+        // The competitions read back from the cache on this second start are stored again as they came.
+        var name = System.Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(System.Text.Encoding.UTF8.GetBytes("competitions.json")));
+        using var encrypter = Jalrarex.Encrypting.AesEncrypter.Aes256("CACHE_ENCRYPTION_KEY_PLACEHOLDER");
+        using var reader = new System.IO.StreamReader(encrypter.GetInputStream(System.IO.File.OpenRead(System.IO.Path.Combine(run.DataDir, "cache", name.ToLowerInvariant()))));
+        Assert.StartsWith("{", reader.ReadToEnd());
     }
 
     [Fact]
