@@ -389,13 +389,8 @@ public class HomeController : GuiBaseController
 
 
 		playerPanelData.isSingle = false;
-		playerPanelData.playerOneName = iamPlayerOne ? game.playerOne.displayName : game.playerTwo.displayName;
-		playerPanelData.playerOneUid = iamPlayerOne ? game.playerOne.uid : game.playerTwo.uid;
-		playerPanelData.playerOneDiscs = iamPlayerOne ? game.playerOne.totalDiscs : game.playerTwo.totalDiscs;
-		playerPanelData.playerOneStars = iamPlayerOne ? game.playerOne.totalStars : game.playerTwo.totalStars;
-		playerPanelData.playerOneProfilePicture = iamPlayerOne ? game.playerOne.profilePicture : game.playerTwo.profilePicture;
 		// When we joined as player two and the game has no player two record yet, one is built
-		// from our own profile so the opponent fields below can be read.
+		// from our own profile so the panel fields below can be read.
 		if (!iamPlayerOne && game.playerTwo == null)
 		{
 			//we are player two but for some reason we do not have player two data therefore we create it
@@ -411,6 +406,11 @@ public class HomeController : GuiBaseController
             game.playerTwo.totalXP = MELLENIA.PlayerProfile.PlayerProfile.Instance.XP;
 		}
 
+		playerPanelData.playerOneName = iamPlayerOne ? game.playerOne.displayName : game.playerTwo.displayName;
+		playerPanelData.playerOneUid = iamPlayerOne ? game.playerOne.uid : game.playerTwo.uid;
+		playerPanelData.playerOneDiscs = iamPlayerOne ? game.playerOne.totalDiscs : game.playerTwo.totalDiscs;
+		playerPanelData.playerOneStars = iamPlayerOne ? game.playerOne.totalStars : game.playerTwo.totalStars;
+		playerPanelData.playerOneProfilePicture = iamPlayerOne ? game.playerOne.profilePicture : game.playerTwo.profilePicture;
 		playerPanelData.playerTwoName = iamPlayerOne ? game.playerTwo.displayName : game.playerOne.displayName;
 		playerPanelData.playerTwoUid = iamPlayerOne ? game.playerTwo.uid : game.playerOne.uid;
 		// The opponent's discs, and the stars of a challenger, are held at zero until the battle
