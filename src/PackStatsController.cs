@@ -105,7 +105,8 @@ public class PackStatsController : GuiBaseController
             string profileId = param["otherPlayer"] as string;
 
             // The opponent profile loads asynchronously. Until SetOtherPlayerData runs,
-            // otherPlayer keeps its earlier value, which is null after a solo visit.
+            // otherPlayer is null and Play does nothing.
+            otherPlayer = null;
             ServerConnection.Instance.GetOtherPlayerProfile(profileId, SetOtherPlayerData);
             battle = true;
 
@@ -221,6 +222,8 @@ public class PackStatsController : GuiBaseController
 
     private void OnPlayButtonPressed(int buttonIndex)
     {      
+        if (battle && otherPlayer == null) return;
+
         // A live battle against a human opponent needs that friend online. The popup names the
         // player.
         if(otherPlayer != null && !otherPlayer.IsMoozzo && isRTBattle && !PlayerProfile.Instance.IsFriendOnline(otherPlayer.uid))
@@ -358,7 +361,7 @@ public class PackStatsController : GuiBaseController
         if (!success)
         {
             // After a failed load, pressing Play starts a solo game.
-            otherPlayer = null; return;
+            otherPlayer = null; battle = false; return;
         }
 
         OtherPlayerResponseData response = data as OtherPlayerResponseData;
