@@ -182,6 +182,7 @@ namespace MELLENIA.BackendConnection
                 foreach (var bundle in bundles)
                 {
                     Debug.LogFormat("Bundle '{0}' categories: {1}", bundle.bundleId, bundle.categories);
+                    MELLENIAContentProvider.Instance.OnBundleDataLoadedFromBackend(bundle);
                 }
             }
             catch (Exception e)
