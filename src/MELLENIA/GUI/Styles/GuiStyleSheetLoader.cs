@@ -5,9 +5,11 @@ namespace MELLENIA.GUI.Styles
 {
 	public class GuiStyleSheetLoader : MonoBehaviour
 	{
+		[SerializeField]
+		private string path;
+
 		private void Awake()
 		{
-			string path = null;
 			GuiStyleSheet value = null;
 			if (!string.IsNullOrEmpty(path))
 			{
