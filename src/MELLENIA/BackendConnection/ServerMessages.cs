@@ -147,8 +147,8 @@ namespace MELLENIA.BackendConnection
         private void OnChallengeChatMessage(ChallengeChatMessage message)
         {
             Debug.Log("<color=yellow><b>MESSAGE:</b></color>" + message.Summary + "\n" + message.Title + "\n" + message.JSONString);
-            // Chat sent by the challenger is not shown when the local player is that challenger.
-            if (message.Challenge.Challenger.Id.Equals(ServerConnection.Instance.GamesparkUserId))
+            // The local player's own chat is not shown to them.
+            if (message.Who.Equals(ServerConnection.Instance.GamesparkUserId))
             {
                 return;
             }

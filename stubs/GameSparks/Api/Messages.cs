@@ -59,7 +59,7 @@ namespace GameSparks.Api.Messages
     public class ChallengeLostMessage : GSChallengeMessage { public static Action<ChallengeLostMessage> Listener; public ChallengeLostMessage(GSData d) : base(d) { } }
     public class ChallengeDrawnMessage : GSChallengeMessage { public static Action<ChallengeDrawnMessage> Listener; public ChallengeDrawnMessage(GSData d) : base(d) { } }
     public class ChallengeStartedMessage : GSChallengeMessage { public static Action<ChallengeStartedMessage> Listener; public ChallengeStartedMessage(GSData d) : base(d) { } }
-    public class ChallengeChatMessage : GSChallengeMessage { public static Action<ChallengeChatMessage> Listener; public ChallengeChatMessage(GSData d) : base(d) { } }
+    public class ChallengeChatMessage : GSChallengeMessage { public static Action<ChallengeChatMessage> Listener; public ChallengeChatMessage(GSData d) : base(d) { } public string Who => data.GetString("who"); }
 
     public class MatchFoundMessage : GSMessage
     {

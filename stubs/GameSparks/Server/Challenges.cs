@@ -36,11 +36,11 @@ namespace GameSparks.StandIn
             }
         }
 
-        void Raise(string toId, string messageClass, Doc challenge, string message = null) =>
+        void Raise(string toId, string messageClass, Doc challenge, string message = null, string who = null) =>
             _store.Post(toId, new Doc
             {
                 { "@class", messageClass }, { "challenge", challenge }, { "message", message ?? Text(messageClass, challenge, toId) },
-                { "title", messageClass }, { "summary", messageClass },
+                { "title", messageClass }, { "summary", messageClass }, { "who", who },
             });
 
         Doc CreateChallenge(GSRequest r, Doc me)
@@ -107,7 +107,7 @@ namespace GameSparks.StandIn
         {
             var error = Challenge(r.GetString("challengeInstanceId"), me, out var c);
             if (error != null) return error;
-            Raise(Other(c, me), "ChallengeChatMessage", c, r.GetString("message"));
+            Raise(Other(c, me), "ChallengeChatMessage", c, r.GetString("message"), Str(me, "userId"));
             return Ok();
         }
 
