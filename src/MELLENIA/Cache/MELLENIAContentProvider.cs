@@ -1028,7 +1028,7 @@ namespace MELLENIA.Cache
         /// When offline, the dates object is empty but has an empty extended list. Later lookups by
         /// bundle id then return null instead of failing.
         /// </summary>
-        private void LoadConfigsFromJson() // for offline mode
+        private void LoadConfigsFromJson() // for offline mode, and when the sync dates request fails
         {
             _dates = new ConfigDatesScriptsData();
             _dates.synDate_music_extended = new List<BundleSyncData>();
