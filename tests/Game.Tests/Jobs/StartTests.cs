@@ -28,9 +28,9 @@ public class StartTests
         Assert.DoesNotContain("[ExistPlayerFound]", output);
 
         // The competitions read back from the cache on this second start are stored again as they came.
-        var name = System.Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(System.Text.Encoding.UTF8.GetBytes("competitions.json")));
+        var name = new Jalrarex.Unity.Content.SHA1CacheKeyProvider().GetCacheKey("competitions.json", null);
         using var encrypter = Jalrarex.Encrypting.AesEncrypter.Aes256("CACHE_ENCRYPTION_KEY_PLACEHOLDER");
-        using var reader = new System.IO.StreamReader(encrypter.GetInputStream(System.IO.File.OpenRead(System.IO.Path.Combine(run.DataDir, "cache", name.ToLowerInvariant()))));
+        using var reader = new System.IO.StreamReader(encrypter.GetInputStream(System.IO.File.OpenRead(System.IO.Path.Combine(run.DataDir, "cache", name))));
         Assert.StartsWith("{", reader.ReadToEnd());
     }
 
